@@ -1,0 +1,11 @@
+namespace EVVETIA.Wireless.BLayer.WirelessTools
+{
+    public enum eDeviceTypes:int
+    {
+        None = -1,
+        Gateway = 0x00,
+        Router,
+        Lock,
+        BeHomeGateway,
+    }
+}

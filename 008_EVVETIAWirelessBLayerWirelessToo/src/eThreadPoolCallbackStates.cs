@@ -1,0 +1,11 @@
+namespace EVVETIA.Wireless.BLayer.WirelessTools
+{
+	public enum eThreadPoolCallbackStates 
+	{
+		INITIATED = 0,
+		IDLE,
+		BUSY,
+		DISPOSED,
+
+	}
+}

@@ -1,0 +1,11 @@
+namespace EVVETIA.Wireless.BLayer.WirelessTools
+{
+  public enum eTransactionStatusMain
+  {
+    All = 1000,
+    Completed,
+    Pending,
+    Error,
+    Other
+  }
+}

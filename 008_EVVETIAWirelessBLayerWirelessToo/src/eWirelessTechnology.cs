@@ -1,0 +1,12 @@
+namespace EVVETIA.Wireless.BLayer.WirelessTools
+{
+	/// <summary>
+  /// Represents the wireless technology that is currently selected for a door
+	/// When we add new wireless technology as option just added in this enum
+	/// </summary>
+	public enum eWirelessTechnology
+	{
+    EPlex,
+    Saflok
+	}
+}
