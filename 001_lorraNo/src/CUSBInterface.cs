@@ -1,4 +1,5 @@
 using EVVETIA.Wireless.BLayer.WirelessTools;
+using GenericTools;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.Eventing.Reader;

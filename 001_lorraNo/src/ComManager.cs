@@ -5,6 +5,7 @@ using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using EVVETIA.Wireless.BLayer.WirelessTools;
+using GenericTools;
 using System.Diagnostics;
 using System.Net.Security;
 

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace lorraNo
+namespace GenericTools
 {
     public class PriorityQueueManager<T> where T : class
     {
