@@ -14,7 +14,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Net.Sockets;
 
-using EVVETIA.WSE_Custom.Security;
 namespace EVVETIA.GEN.Tools
 {
     /// <summary>
@@ -33,6 +32,16 @@ namespace EVVETIA.GEN.Tools
     /// Raised when a coded message is read from a client.
     /// </summary>
     public delegate void ConnectionReadMessage(ClientInfo ci, uint code, byte[] bytes, int len);
+
+    /// <summary>
+    /// A connected client, as the connection delegates pass it.
+    /// </summary>
+    public class ClientInfo { }
+
+    /// <summary>
+    /// The server that accepts the clients, as ClientConnect passes it.
+    /// </summary>
+    public class Server { }
 
 }
 
