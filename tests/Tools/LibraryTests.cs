@@ -1,0 +1,64 @@
+using System.Text;
+using EVVETIA.GEN.Tools;
+using StreamZipCompress;
+using Valvivio.Cryptography.DataIntegrity;
+using Xunit;
+
+namespace Tests.Tools
+{
+    public class LibraryTests
+    {
+        [Fact]
+        public void StreamCompress_RoundTripsWithAndWithoutPassword()
+        {
+            byte[] data = Encoding.ASCII.GetBytes(new string('x', 70000) + "end");
+            foreach (string password in new[] { "", "secret" })
+            {
+                var zip = new StreamCompress();
+                zip.SetPassword(password);
+                var packed = zip.Deflate(data);
+                Assert.True(packed.Length < data.Length);
+
+                byte[] back = null;
+                var unzip = new StreamCompress();
+                unzip.SetPassword(password);
+                unzip.Inflate(Copy(packed), ref back, System.TimeSpan.FromSeconds(10));
+                Assert.Equal(data, back);
+            }
+        }
+
+        static System.IO.MemoryStream Copy(System.IO.MemoryStream ms) => new System.IO.MemoryStream(ms.ToArray());
+
+        [Fact]
+        public void TripleDes_DecryptsWhatItEncrypted()
+        {
+            var enc = NewCrypto();
+            enc.IncomingData = "room 101, 2026-12-18";
+            Assert.True(enc.Encrypt());
+            Assert.NotEqual(enc.IncomingData, Encoding.ASCII.GetString(enc.OutgoingDataArray));
+
+            var dec = NewCrypto();
+            dec.IncomingData = enc.OutgoingDataString;
+            dec.TestInputToDecrypt = enc.OutgoingDataArray;
+            Assert.True(dec.Decrypt());
+            Assert.Equal("room 101, 2026-12-18", dec.OutgoingDataString);
+        }
+
+        static SYMELOR_NETCryptoServices NewCrypto() => new SYMELOR_NETCryptoServices
+        {
+            EncryptMode = eEncryptMode.TRIPLEDES,
+            DESKey1 = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 },
+            DESKey2 = new byte[] { 9, 10, 11, 12, 13, 14, 15, 16 },
+            DESKey3 = new byte[] { 17, 18, 19, 20, 21, 22, 23, 24 },
+        };
+
+        [Fact]
+        public void SaltedHash_DependsOnSaltAndPassword()
+        {
+            string salt = Hashing.GenerateSalt(16);
+            Assert.Equal(Hashing.HashPassword("pin1234", salt), Hashing.HashPassword("pin1234", salt));
+            Assert.NotEqual(Hashing.HashPassword("pin1234", salt), Hashing.HashPassword("pin1235", salt));
+            Assert.NotEqual(Hashing.HashPassword("pin1234", salt), Hashing.HashPassword("pin1234", Hashing.GenerateSalt(16)));
+        }
+    }
+}
