@@ -127,7 +127,7 @@ namespace Multi_SegmentRESTLibrary
                     {
                         ValidIssuers = validIssuers,
                         ValidAudiences = validAudiences,
-                        IssuerSigningKey = new ECDsaSecurityKey(certificate.GetECDsaPublicKey())
+                        IssuerSigningKey = new ECDsaSecurityKey(ManagedECDsa.GetECDsaPublicKey(certificate))
                     };
 
                     // Validate the token. This throws a SecurityTokenValidationException if verification fails,
