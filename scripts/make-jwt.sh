@@ -3,7 +3,7 @@
 # token for a role.
 #   usage: scripts/make-jwt.sh ROLE [LIFETIME_SECONDS]      (a negative lifetime gives an expired token)
 #   env:   JWT_ISSUER   (default CN=127.0.0.1: stsconfiguration's validissuers, CN={ExternalServiceIP})
-#          JWT_AUDIENCE (default http://127.0.0.1:8000/MultiSegmentRESTLibrary: stsconfiguration's validaudiences)
+#          JWT_AUDIENCE (default http://127.0.0.1:28080/MultiSegmentRESTLibrary: stsconfiguration's validaudiences)
 #          CERT_DIR     (default <repo>/certs, git-ignored: keys stay there and are never committed)
 # First run: an EC P-256 certificate authority and a signing certificate issued by it (openssl). The signing
 # certificate goes to the machine's "My" store, where Validate looks for certificates of the CA that the token
@@ -14,7 +14,7 @@ set -euo pipefail
 ROLE=${1:?usage: $0 ROLE [LIFETIME_SECONDS]}
 LIFETIME=${2:-3600}
 ISSUER=${JWT_ISSUER:-CN=127.0.0.1}
-AUDIENCE=${JWT_AUDIENCE:-http://127.0.0.1:8000/MultiSegmentRESTLibrary}
+AUDIENCE=${JWT_AUDIENCE:-http://127.0.0.1:28080/MultiSegmentRESTLibrary}
 DIR=${CERT_DIR:-$(cd "$(dirname "$0")/.." && pwd)/certs}
 CA_NAME="CN=HMS Token Test CA"
 mkdir -p "$DIR"
