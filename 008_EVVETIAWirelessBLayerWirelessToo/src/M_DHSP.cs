@@ -1,5 +1,4 @@
 using System;
-using EVVETIA.Wireless.BLayer.Connectivity.CrossFramework;
 
 
 namespace EVVETIA.Wireless.BLayer.WirelessTools

@@ -7,6 +7,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 	public enum eWirelessTechnology
 	{
     EPlex,
-    Saflok
+    Saflok,
+    // controller types a gateway / router identification reports (uDHSP_GatewayRouterIdentification)
+    ZIGBEE_WIRELESS_TECHNOLOGY,
+    PRIVITIX_WIRELESS_TECHNOLOGY
 	}
 }

@@ -1,4 +1,3 @@
-using EVVETIA.WirelessTools;
 using System;
 using System.IO;
 using System.Runtime.Serialization;

@@ -214,7 +214,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                             byte[] bData = (byte[])oData;
                             object[] oET = new object[1];
                             oET[0] = TransactionID;
-                            uDHSP.DeSerialize(ref bData, Marshal.SizeOf(TransactionID), oET[0].GetType(), out oET[0]);
+                            uDHSP.DeSerialize(ref bData, Marshal.SizeOf(TransactionID), oET[0].GetType(), ref oET[0]);
                             TransactionID = Convert.ToUInt32(oET[0]);
                             lbRetVal = true;
                             break;
@@ -237,7 +237,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             return (lbRetVal);
         }
 
-        protected override bool MapToAttributs(UInt16 ID, out object oData, out eAttributeTypes AType, ushort iIndex)
+        protected override bool MapToAttributs(UInt16 ID, ref object oData, ref eAttributeTypes AType, ushort iIndex)
         {
             bool lbRetVal = true;
             oData = default(object);
