@@ -30,7 +30,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes ClientRequestEncoder(
@@ -52,7 +52,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 LogEvent.LogError(ex);
             }
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes ClientSignalHeartbeat(ulong clientID, eClientType clientType, ulong ulSessionTicket)
@@ -65,7 +65,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 LogEvent.LogError(ex);
             }
-            return eMonRetCodes.SUCCESS;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes ClientSignalHeartbeat(ulong clientID, eClientType clientType, eWinAppType winAppType, string sessionID, ulong ulSessionTicket)
@@ -78,7 +78,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 LogEvent.LogError(ex);
             }
-            return eMonRetCodes.SUCCESS;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes ClientUnavailable(ulong clientId, eClientType clientType, eWinAppType winAppType, ulong ulSessionTicket)
@@ -92,7 +92,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes EncoderBatchSignalHeartbeat(string sWorkstationName, ulong ulSessionTicket)
@@ -106,7 +106,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public ArrayList EncoderGetAllLoggedIn(ulong ulSessionTicket)
@@ -133,7 +133,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes EncoderIsFaulty(ulong EncID, ulong ulSessionTicket)
@@ -147,7 +147,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes EncoderIsProcessingCardReadingEncodingStarted(long EncID, long pTransID, ulong ulSessionTicket)
@@ -161,7 +161,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes EncoderIsProcessingData(ulong EncID, ulong ulSessionTicket)
@@ -175,7 +175,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes EncoderIsProcessingRequest(ulong EncID, long pTransID, ulong ulSessionTicket)
@@ -189,7 +189,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes EncoderIsProcessingRequestRemoveCard(long EncID, long pTransID, ulong ulSessionTicket)
@@ -203,7 +203,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes EncoderIsReadyToEncode(ulong EncID, int CyclesSinceLastCleaning, ulong ulSessionTicket)
@@ -217,7 +217,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes EncoderIsStarting(ulong EncID)
@@ -231,7 +231,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public ulong GetClientSessionTicket(ulong clientID, eClientType clientType, ref ulong ulSessionTicket)
@@ -277,7 +277,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eClientStatus.PROBLEM;
+            return eClientStatus.Problem;
         }
 
         public ulong GetClientStatus(ulong clientId, ref long retStatus, eClientType clientType, eWinAppType winAppType, ulong ulSessionTicket)
@@ -289,7 +289,7 @@ namespace EVVETIA.GEN.Server.Tools
             catch (Exception ex)
             {
                 LogEvent.LogError(ex);
-                return (ulong)eClientStatus.PROBLEM;
+                return (ulong)eClientStatus.Problem;
             }
         }
 
@@ -302,7 +302,7 @@ namespace EVVETIA.GEN.Server.Tools
             catch (Exception ex)
             {
                 LogEvent.LogError(ex);
-                return (ulong)eClientStatus.PROBLEM;
+                return (ulong)eClientStatus.Problem;
             }
         }
 
@@ -330,7 +330,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eClientType.CT_UNDEFINED;
+            return eClientType.none;
         }
 
         public ulong GetEncoderStatus(ulong encoderId, ref long retStatus, ref string ReqComputerName, ref string RequesterName, ref bool DoesEncoderNeedCleaning, ulong ulSessionTicket)
@@ -343,7 +343,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 LogEvent.LogError(ex);
 
-                return (ulong)eClientStatus.PROBLEM;
+                return (ulong)eClientStatus.Problem;
             }
         }
 
@@ -371,7 +371,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public DateTime GetLastLoginDateTime(ulong clientID, eClientType clientType, ulong ulSessionTicket)
@@ -476,7 +476,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public ulong GetObjectID(ulong ulSessionTicket)
@@ -503,7 +503,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eObjStatus.Unknown;
+            return eObjStatus.none;
         }
 
         public string GetObjStatusMessage(eObjStatus objStatus, ulong ulSessionTicket)
@@ -571,7 +571,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 LogEvent.LogError(ex);
             }
-            return eTransStatus.Error;
+            return eTransStatus.TransCompletedError;
         }
 
         public eTransStatus GetTransactionStatus(long TransID, ulong ulSessionTicket)
@@ -584,7 +584,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 LogEvent.LogError(ex);
             }
-            return eTransStatus.Error;
+            return eTransStatus.TransCompletedError;
         }
 
         public eWinAppType GetWinAppType(ulong ulSessionTicket)
@@ -598,7 +598,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eWinAppType.WA_UNDEFINED;
+            return eWinAppType.none;
         }
 
         public eMonRetCodes Login(ulong clientId, string workstation, eClientType clientType, ref ulong ulSessionTicket)
@@ -612,7 +612,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes Login(ulong clientId, string workstation, eClientType clientType, eWinAppType winAppType, string clientName, string sessionID, ref ulong ulSessionTicket)
@@ -626,7 +626,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes Logout(ulong clientId, eClientType clientType, ulong ulSessionTicket)
@@ -640,7 +640,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes Logout(ulong clientID, eClientType clientType, eWinAppType winAppType, ulong ulSessionTicket)
@@ -654,7 +654,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes LogoutAutomatic(ulong clientID, eClientType clientType, eWinAppType winAppType)
@@ -668,21 +668,21 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes LogoutAutomatic(ulong clientID, eClientType clientType)
         {
             try
             {
-                return MonitoringManager.LogoutAutomatic(clientID, clientType, eWinAppType.WA_UNDEFINED);
+                return MonitoringManager.LogoutAutomatic(clientID, clientType, eWinAppType.none);
             }
             catch (Exception ex)
             {
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public bool NotifyMMClientsOnEvent(bool bVal)
@@ -713,7 +713,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes PMSBatchSignalHeartbeat(string sWorkstationName, ulong ulSessionTicket)
@@ -727,7 +727,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public eMonRetCodes ResumeHeartbeat(ulong clientId, eClientType clientType, eWinAppType winAppType, string sSessionID)
@@ -741,7 +741,7 @@ namespace EVVETIA.GEN.Server.Tools
                 LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
         public bool SetActivateSound(bool val)
@@ -823,7 +823,7 @@ namespace EVVETIA.GEN.Server.Tools
                LogEvent.LogError(ex);
             }
 
-            return eMonRetCodes.FAILED;
+            return eMonRetCodes.Failed;
         }
 
 

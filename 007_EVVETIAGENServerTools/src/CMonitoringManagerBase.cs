@@ -75,8 +75,7 @@ namespace EVVETIA.GEN.Server.Tools
 
         /// <summary>
         /// Drawn once per process by GenerateServerSessionTicket. ValidateSessionTicket accepts
-        /// this value without any list lookup, and the heartbeat timer passes it to Logout so it
-        /// can act on any client's record.
+        /// this value without any list lookup.
         /// </summary>
         private static ulong ulServerSessionTicket = 0;
         /// <summary>
@@ -313,15 +312,15 @@ namespace EVVETIA.GEN.Server.Tools
 
         #region "Client operational status"
         // Client type
-        private static EVVETIA.GEN.Tools.EVVETIATools.eClientType ClientType = EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_UNKNOWN;
+        private static EVVETIA.GEN.Tools.EVVETIATools.eClientType ClientType = EVVETIA.GEN.Tools.EVVETIATools.eClientType.none;
         // Client current status.
-        private static EVVETIA.GEN.Tools.EVVETIATools.eClientStatus ClientStatus = EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_SERVER_NOT_AVAILABLE;
+        private static EVVETIA.GEN.Tools.EVVETIATools.eClientStatus ClientStatus = EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.ServerNotAvailable;
         // Object status
-        private static EVVETIA.GEN.Tools.EVVETIATools.eObjStatus ObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_NOT_AVAILABLE;
+        private static EVVETIA.GEN.Tools.EVVETIATools.eObjStatus ObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.none;
         // Transaction status
-        private static EVVETIA.GEN.Tools.EVVETIATools.eTransStatus TransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.SYMELOR_MON_TRANS_STATUS_NOT_AVAILABLE;
+        private static EVVETIA.GEN.Tools.EVVETIATools.eTransStatus TransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.none;
         // Application type
-        private static EVVETIA.GEN.Tools.EVVETIATools.eWinAppType WinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED;
+        private static EVVETIA.GEN.Tools.EVVETIATools.eWinAppType WinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none;
 
         #endregion
 
@@ -435,7 +434,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             try
             {
-                EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 CMonObjDesc oData = null;
                 int iObjectIndex = 0;
 
@@ -446,9 +445,9 @@ namespace EVVETIA.GEN.Server.Tools
                 // without touching the list.
                 if (oData != null)
                 {
-                    if (oData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT) == false)
+                    if (oData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut) == false)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_OBJECT_EXIST_BUTLOGGED_OUT;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ObjectExistButLoggedOut;
                     }
                     else
                     {
@@ -493,13 +492,13 @@ namespace EVVETIA.GEN.Server.Tools
                 ListOfMonObj.Add(oData);
                 ReleaseResource();
 
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB048", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         /// <summary>
@@ -516,7 +515,7 @@ namespace EVVETIA.GEN.Server.Tools
                 // Ends a pending encoder request. Only a client in WAITING_FOR_SERVICE, the state
                 // ClientRequestEncoder puts OPR clients in, moves back to LOGGED_IN. A missing
                 // record and any other state each get their own code.
-                EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+                EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
                 CMonObjDesc oData = null;
                 int iObjectIndex = 0;
 
@@ -528,23 +527,23 @@ namespace EVVETIA.GEN.Server.Tools
                     // No record for this client ID, type and app type.
                     if (oData == null)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                     }
                     else
-                        if (oData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_WAITING_FOR_SERVICE) == false)
+                        if (oData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.WaitingServiceResponse) == false)
                         {
-                            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REQUEST_MADE;
+                            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NoRequestMade;
                         }
                         else // Update status
                         {
                             // SetClientStatus looks the record up again, stores the new status and
                             // queues a status-change message.
-                            eRet = SetClientStatus(clientId, clientType, winAppType, EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_IN);
+                            eRet = SetClientStatus(clientId, clientType, winAppType, EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedIn);
                         }
                 }
                 else
                 {
-                    eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                    eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                 }
                 return eRet;
             }
@@ -552,7 +551,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 m_EventLogger.LogError("MONMB022", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         /// <summary>
@@ -571,7 +570,7 @@ namespace EVVETIA.GEN.Server.Tools
                 // transaction and, for OPR callers, moves the caller to WAITING_FOR_SERVICE. The
                 // ticket is checked here and again inside EncoderIsProcessingRequest, which also
                 // refreshes its validation time.
-                EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+                EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
                 CMonObjDesc oData = null;
                 int iObjectIndex = 0;
 
@@ -579,7 +578,7 @@ namespace EVVETIA.GEN.Server.Tools
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
                     // Update encoder info
-                    oData = GetObject(EncID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ref iObjectIndex);
+                    oData = GetObject(EncID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref iObjectIndex);
                     // The lookup uses EncID with the caller's clientType, and the requester fields
                     // are set only when such a record exists; the encoder status step below runs
                     // either way.
@@ -598,19 +597,19 @@ namespace EVVETIA.GEN.Server.Tools
 
                     // For OPR callers the client-status result is returned in place of the encoder
                     // result.
-                    if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPR)
+                    if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.WebClient)
                     {
-                        return  SetClientStatus(clientId, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_WAITING_FOR_SERVICE);
+                        return  SetClientStatus(clientId, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.WaitingServiceResponse);
                     }
                     return eRet;
                 }
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB029", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         /// <summary>
@@ -619,7 +618,7 @@ namespace EVVETIA.GEN.Server.Tools
         /// </summary>
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes ClientSignalHeartbeat(UInt64 clientId, EVVETIA.GEN.Tools.EVVETIATools.eClientType clientType, UInt64 ulSessionTicket)
         {
-            return ClientSignalHeartbeat(clientId, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, String.Empty, ulSessionTicket);
+            return ClientSignalHeartbeat(clientId, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, String.Empty, ulSessionTicket);
         }
 
         /// <summary>
@@ -637,14 +636,14 @@ namespace EVVETIA.GEN.Server.Tools
                 // DEV_ENCODER and PMS callers need no ticket. Other types are checked by
                 // ValidateSessionTicketOnClientSignalHeartbeat, which searches client records
                 // only, so the server ticket is not accepted on this path.
-                EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+                EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
                 CMonObjDesc oData = null;
                 int iObjectIndex = 0;
                 bool bSessionTicketIsRequired = true;
 
                 // Encoders and PMS skip the ticket check, so their heartbeat passes even with
                 // ticket 0.
-                if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER || clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_PMS)
+                if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient || clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.PMSClient)
                 {
                     bSessionTicketIsRequired = false;
                 }
@@ -660,31 +659,31 @@ namespace EVVETIA.GEN.Server.Tools
                         // their own codes, and every other type gets the generic client code.
                         switch (clientType)
                         {
-                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPERATOR_GUI:
-                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_ADMIN:
-                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPR:
-                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_PIC:
-                                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_PMS:
-                                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_PMS_NOT_REGISTERED;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER:
-                                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED;
+                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.WindowsClient:
+                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.AdminClient:
+                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.WebClient:
+                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.PICClient:
+                                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
+                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.PMSClient:
+                                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.PMSNotRegistered;
+                            case EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient:
+                                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
                             default:
-                                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                         }
                     }
                     else
-                        if (oData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT)
+                        if (oData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut)
                         {
-                            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                         }
 
                     // An OPR client must also present the session ID stored at Login. A mismatch,
                     // for example another browser session, is reported as not registered and
                     // leaves the heartbeat time unchanged.
-                    if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPR && oData.m_SessionID != sessionID)
+                    if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.WebClient && oData.m_SessionID != sessionID)
                     {
-                        eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                        eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                     }
                     else
                     {
@@ -693,14 +692,14 @@ namespace EVVETIA.GEN.Server.Tools
                         // changed the stored record; UpdateObject puts the same reference back at
                         // its index.
                         UpdateObject(oData, iObjectIndex);
-                        eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                        eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                     }
                 }
                 else
                 {
                     // A rejected ticket gives SYMELOR_MON_CLIENT_STATUS_NOT_AVAILABLE here, while
                     // most other methods return SYMELOR_MON_IVALID_SESSIONTICKET.
-                    eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_STATUS_NOT_AVAILABLE;
+                    eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientStatusNotAvailable;
                 }
                 return eRet;
             }
@@ -708,7 +707,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 m_EventLogger.LogError("MONMB011", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         /// <summary>
@@ -726,15 +725,15 @@ namespace EVVETIA.GEN.Server.Tools
                 // watched by the heartbeat timer, because both of them exclude only LOGGED_OUT.
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
-                    return SetClientStatus(clientId, clientType, winAppType, EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_NOT_AVAILABLE);
+                    return SetClientStatus(clientId, clientType, winAppType, EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.NotAvailable);
                 }
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB023", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
 
@@ -756,18 +755,18 @@ namespace EVVETIA.GEN.Server.Tools
                     TakeResource();
                     foreach (CMonObjDesc SearchData in ListOfMonObj)
                     {
-                        if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER)
+                        if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient)
                         {
                             if (SearchData.m_ExtraInfo == sWorkstationName)
                             {
                                 // The first matching record that is logged out or unavailable ends
                                 // the scan with SYMELOR_MON_ENCODER_NOT_REGISTERED; matches
                                 // earlier in the list have already been refreshed by then.
-                                if ((SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT) ||
-                                    (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_SERVER_NOT_AVAILABLE) ||
-                                    (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_NOT_AVAILABLE))
+                                if ((SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut) ||
+                                    (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.ServerNotAvailable) ||
+                                    (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.NotAvailable))
                                 {
-                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED;
+                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
                                 }
                                 // Update status
                                 SearchData.m_LastHeartbeatDetectionUTC = DateTime.Now.ToUniversalTime();
@@ -775,9 +774,9 @@ namespace EVVETIA.GEN.Server.Tools
                         }
                     }
                     // Returned even when no record matched the workstation name.
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 }
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
             }
             catch (Exception ex)
             {
@@ -787,7 +786,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 ReleaseResource();
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         /// <summary>
@@ -827,14 +826,14 @@ namespace EVVETIA.GEN.Server.Tools
                 // SYMELOR_MON_NOT_REGISTERED.
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
-                    return SetObjectStatus(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_BUSY);
+                    return SetObjectStatus(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Busy);
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB037", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes EncoderIsFaulty(UInt64 EncID, UInt64 ulSessionTicket)
@@ -845,14 +844,14 @@ namespace EVVETIA.GEN.Server.Tools
                 // call, such as EncoderIsReadyToEncode, overwrites it.
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
-                    return SetObjectStatus(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_FAULTY);
+                    return SetObjectStatus(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Faulty);
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB034", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes EncoderIsProcessingCardReadingEncodingStarted(long EncID, long pTransID, UInt64 ulSessionTicket)
@@ -867,32 +866,32 @@ namespace EVVETIA.GEN.Server.Tools
                     CMonObjDesc oData = null;
                     int iObjectIndex = 0;
 
-                    oData = GetObject((UInt64)EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ref iObjectIndex);
+                    oData = GetObject((UInt64)EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref iObjectIndex);
                     if (oData == null)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
                     }
 
                     // Object status and transaction status change together here and the
                     // transaction ID is replaced, so GetTransactionStatus for the new ID now finds
                     // this encoder.
-                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING_CARD_READING_ENCODING_STARTED;
+                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReqCardReadEncStarted;
                     oData.m_LastRequest = System.DateTime.Now;
-                    oData.m_eTransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.SYMELOR_MON_TRANS_CARD_READING_ENCODING_STARTED;
+                    oData.m_eTransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.TransPendingCardReadEncStarted;
                     oData.m_TransID = pTransID;
                     // Forced to UNDEFINED, the app type every encoder lookup in this class passes.
-                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED;
+                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none;
                     UpdateObject(oData, iObjectIndex);
                     // Notify MM
                     SendMessageToMonitoringManager(1);
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB041A", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes EncoderIsProcessingData(UInt64 EncID, UInt64 ulSessionTicket)
@@ -904,14 +903,14 @@ namespace EVVETIA.GEN.Server.Tools
                 // this encoder returns SYMELOR_MON_ENCODER_IS_MANAGING_PREVIOUS_REQUEST.
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
-                    return SetObjectStatus(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING);
+                    return SetObjectStatus(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReq);
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB037", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes EncoderIsProcessingRequest(UInt64 EncID, long pTransID, UInt64 ulSessionTicket)
@@ -926,31 +925,31 @@ namespace EVVETIA.GEN.Server.Tools
                     CMonObjDesc oData = null;
                     int iObjectIndex = 0;
 
-                    oData = GetObject(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ref iObjectIndex);
+                    oData = GetObject(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref iObjectIndex);
                     if (oData == null)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
                     }
 
                     // PROCESSING is the one object status that makes Logout refuse this encoder,
                     // so the encoder cannot be logged out by Logout until a later status call
                     // replaces it.
-                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING;
+                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReq;
                     oData.m_LastRequest = System.DateTime.Now;
-                    oData.m_eTransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.SYMELOR_MON_TRANS_IN_PROGRESS;
+                    oData.m_eTransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.TransPending;
                     oData.m_TransID = pTransID;
-                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED;
+                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none;
                     UpdateObject(oData, iObjectIndex);
                     // Notify MM
                     SendMessageToMonitoringManager(1);
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB035", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes EncoderIsProcessingRequestRemoveCard(long EncID, long pTransID, UInt64 ulSessionTicket)
@@ -962,32 +961,32 @@ namespace EVVETIA.GEN.Server.Tools
                     CMonObjDesc oData = null;
                     int iObjectIndex = 0;
 
-                    oData = GetObject((UInt64)EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ref iObjectIndex);
+                    oData = GetObject((UInt64)EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref iObjectIndex);
                     if (oData == null)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
                     }
 
                     // The remove-card state has its own object and transaction statuses. It does
                     // not block Logout, GetObjectStatusMessage shows it as processing, and the
                     // encoder table of GetObjStatusMessage has no entry for it, so that method
                     // gives an empty string.
-                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING_REQUEST_REMOVE_CARD;
+                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReqRemoveCard;
                     oData.m_LastRequest = System.DateTime.Now;
-                    oData.m_eTransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.SYMELOR_MON_TRANS_REQUEST_REMOVE_CARD;
+                    oData.m_eTransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.TransPendingRemoveCard;
                     oData.m_TransID = pTransID;
-                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED;
+                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none;
                     UpdateObject(oData, iObjectIndex);
                     // Notify MM
                     SendMessageToMonitoringManager(1);
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB041", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes EncoderIsReadyToEncode(UInt64 EncID, int CyclesSinceLastCleaning, UInt64 ulSessionTicket)
@@ -999,22 +998,22 @@ namespace EVVETIA.GEN.Server.Tools
                     CMonObjDesc oData = null;
                     int iObjectIndex = 0;
 
-                    oData = GetObject(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ref iObjectIndex);
+                    oData = GetObject(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref iObjectIndex);
                     if (oData == null)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
                     }
 
                     // An encoder already logged out at the device level cannot go back to READY
                     // through this call and is reported as not registered.
-                    if (oData.m_eObjectStatus == EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_LOGGED_OUT)
+                    if (oData.m_eObjectStatus == EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedOut)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
                     }
 
-                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_READY;
+                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Ready;
                     oData.m_LastRequest = System.DateTime.Now;
-                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED;
+                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none;
                     // Stored for GetEncoderStatus, which compares it with
                     // NumberOfCyclesBeforeCleaning.
                     oData.m_CyclesSinceLastCleaning = CyclesSinceLastCleaning;
@@ -1025,14 +1024,14 @@ namespace EVVETIA.GEN.Server.Tools
                     // Notify MM
                     SendMessageToMonitoringManager(1);
 
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB038", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes EncoderIsStarting(UInt64 EncID)
@@ -1041,13 +1040,13 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 // No ticket is asked for, so a device can report STARTING before it holds one. An
                 // unregistered encoder still gets SYMELOR_MON_NOT_REGISTERED.
-                return SetObjectStatus(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_STARTING);
+                return SetObjectStatus(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Starting);
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB036", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         private ulong GenerateServerSessionTicket()
@@ -1058,7 +1057,7 @@ namespace EVVETIA.GEN.Server.Tools
                 // stored value.
                 if (ServerSessionTicketGenerationCount == 0)
                 {
-                    ulServerSessionTicket = GenerateSessionTicket(0, String.Empty, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_UNKNOWN, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED);
+                    ulServerSessionTicket = GenerateSessionTicket(0, String.Empty, EVVETIA.GEN.Tools.EVVETIATools.eClientType.none, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none);
                     // We want the session ticket to stay the same until we restart the service
                     ServerSessionTicketGenerationCount++;
                 }
@@ -1107,7 +1106,7 @@ namespace EVVETIA.GEN.Server.Tools
         /// <returns></returns>
         public ulong GetClientSessionTicket(UInt64 clientID, EVVETIA.GEN.Tools.EVVETIATools.eClientType clientType, ref UInt64 ulSessionTicket)
         {
-            return GetClientSessionTicket(clientID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ref ulSessionTicket);
+            return GetClientSessionTicket(clientID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref ulSessionTicket);
         }
 
         /// <summary>
@@ -1136,7 +1135,7 @@ namespace EVVETIA.GEN.Server.Tools
                     oData = GetObject(clientID, clientType, winAppType, ref iObjectIndex);
                     if (oData == null)
                     {
-                        return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_NOT_REGISTERED;
+                        return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NotRegistered;
                     }
                     else
                     {
@@ -1161,7 +1160,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             if (ValidateSessionTicket(ulSessionTicket) == false)
             {
-                return EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_SERVER_NOT_AVAILABLE;
+                return EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.ServerNotAvailable;
             }
             return ClientStatus;
         }
@@ -1181,26 +1180,26 @@ namespace EVVETIA.GEN.Server.Tools
                     oData = GetObject(clientId, clientType, winAppType, ref iObjectIndex);
                     if (oData == null)
                     {
-                        return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_NOT_REGISTERED;
+                        return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NotRegistered;
                     }
                     retStatus = (int)oData.m_ClientStatus;
                     return 0;
                 }
                 else
                 {
-                    return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                    return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB014", ex);
             }
-            return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         public ulong GetClientStatus(UInt64 clientId, EVVETIA.GEN.Tools.EVVETIATools.eClientType clientType, UInt64 ulSessionTicket)
         {
-            UInt64 retCode = (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            UInt64 retCode = (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
             
             try
             {
@@ -1211,13 +1210,13 @@ namespace EVVETIA.GEN.Server.Tools
                     // Only tells whether a record exists for the ID and type with app type
                     // UNDEFINED, which for OPERATOR_GUI clients finds only records stored with
                     // that app type. The result is 0 if found and the NOT_REGISTERED code if not.
-                    if (GetObject(clientId, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ref iObjectIndex) != null)
+                    if (GetObject(clientId, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref iObjectIndex) != null)
                     {
                         retCode = 0;
                     }
                     else
                     {
-                        retCode = (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_NOT_REGISTERED;
+                        retCode = (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NotRegistered;
                     }
                     return retCode;
                 }
@@ -1230,7 +1229,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 m_EventLogger.LogError("MONMB015", ex);
             }
-            return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public String GetClientStatusMessage(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus eStatus, UInt64 ulSessionTicket)
@@ -1243,14 +1242,14 @@ namespace EVVETIA.GEN.Server.Tools
                     // empty string.
                     switch (eStatus)
                     {
-                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_IN:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedIn:
                             return "Logged IN";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut:
                             return "Logged OUT";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_WAITING_FOR_SERVICE:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.WaitingServiceResponse:
                             return "Waiting for Service...";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_NOT_AVAILABLE:
-                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_SERVER_NOT_AVAILABLE:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.NotAvailable:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.ServerNotAvailable:
                             return "N/A";
                     }
                 }
@@ -1270,7 +1269,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             if (ValidateSessionTicket(ulSessionTicket) == false)
             {
-                return EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_UNKNOWN;
+                return EVVETIA.GEN.Tools.EVVETIATools.eClientType.none;
             }
             return ClientType;
         }
@@ -1291,10 +1290,10 @@ namespace EVVETIA.GEN.Server.Tools
                 CMonObjDesc oData = null;
                 int iObjectIndex = 0;
 
-                oData = GetObject(encoderId, EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ref iObjectIndex);
+                oData = GetObject(encoderId, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref iObjectIndex);
                 if (oData == null)
                 {
-                    return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED;
+                    return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
                 }
 
                 retStatus = (int)oData.m_eObjectStatus;
@@ -1319,7 +1318,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 m_EventLogger.LogError("MONMB016", ex);
             }
-            return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         public String GetExtraInfo(UInt64 clientID, EVVETIA.GEN.Tools.EVVETIATools.eClientType clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType winAppType, UInt64 ulSessionTicket)
@@ -1366,23 +1365,23 @@ namespace EVVETIA.GEN.Server.Tools
                     // SYMELOR_MON_IVALID_SESSIONTICKET, the same code as a rejected ticket.
                     if (GetNext(null) != null)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                     }
                     else
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                     }
                 }
                 else
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB025", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         /// <summary>
@@ -1396,7 +1395,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             // With app type UNDEFINED, an OPERATOR_GUI record is found here only if it was stored
             // with that app type.
-            return GetLastLoginDateTime(clientID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ulSessionTicket);
+            return GetLastLoginDateTime(clientID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ulSessionTicket);
         }
 
         /// <summary>
@@ -1445,7 +1444,7 @@ namespace EVVETIA.GEN.Server.Tools
         /// <returns></returns>
         public DateTime GetLastLogoutDateTime(UInt64 clientID, EVVETIA.GEN.Tools.EVVETIATools.eClientType clientType, UInt64 ulSessionTicket)
         {
-            return GetLastLogoutDateTime(clientID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ulSessionTicket);
+            return GetLastLogoutDateTime(clientID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ulSessionTicket);
         }
 
         /// <summary>
@@ -1498,7 +1497,7 @@ namespace EVVETIA.GEN.Server.Tools
                     {
                         // Counts every record that is not LOGGED_OUT, so clients and encoders in
                         // NOT_AVAILABLE or WAITING_FOR_SERVICE are included.
-                        if (SearchData.m_ClientStatus != EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT)
+                        if (SearchData.m_ClientStatus != EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut)
                         {
                             iRetVal++;
                         }
@@ -1618,29 +1617,29 @@ namespace EVVETIA.GEN.Server.Tools
                     // unlisted code and a rejected ticket all give an empty string.
                     switch (eCode)
                     {
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success:
                             return "Success";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_INVALID:
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_OBJECT_EXIST_BUTLOGGED_OUT:
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Invalid:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ObjectExistButLoggedOut:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError:
                             return String.Empty;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_NOT_REGISTERED:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NotRegistered:
                             return "Resource is not registered";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_IS_MANAGING_PREVIOUS_REQUEST:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ResourceIsProcessingRequest:
                             return "Encoder is processing request";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_READY:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NotReady:
                             return "Encoder not ready.";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REQUEST_MADE:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NoRequestMade:
                             return "No request made.";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered:
                             return "Encoder not registered.";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered:
                             return "Client not registered.";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_TRANSACT_NOT_LOGGED:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.TransNotRegistered:
                             return "Transaction not logged.";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ADMIN_NOT_REGISTERED:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.AdminNotRegistered:
                             return "ADMIN not registered.";
-                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_PMS_NOT_REGISTERED:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.PMSNotRegistered:
                             return "PMS not registered.";
                         default:
                             return String.Empty;
@@ -1672,25 +1671,25 @@ namespace EVVETIA.GEN.Server.Tools
 
                     if (GetNext(SearchData) != null)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                     }
                     else
                     {
                         // Past the last record this returns SYMELOR_MON_IVALID_SESSIONTICKET, and
                         // that is how the end of the walk shows.
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                     }
                 }
                 else
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB026", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         /// <summary>
@@ -1734,7 +1733,7 @@ namespace EVVETIA.GEN.Server.Tools
                     }
                     else if (SearchData.m_ClientID == ID.m_ClientID && SearchData.m_ClientType == ID.m_ClientType && SearchData.m_eWinAppType == ID.m_eWinAppType)
                     {
-                        if (SearchData.m_ClientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPERATOR_GUI)
+                        if (SearchData.m_ClientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.WindowsClient)
                         {
                             ID = null;
                         }
@@ -1776,7 +1775,7 @@ namespace EVVETIA.GEN.Server.Tools
                 {
                     if (SearchData.m_ClientID == clientID && SearchData.m_ClientType == clientType)
                     {
-                        if (SearchData.m_ClientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPERATOR_GUI)
+                        if (SearchData.m_ClientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.WindowsClient)
                         {
                             return SearchData;
                         }
@@ -1812,7 +1811,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             if (ValidateSessionTicket(ulSessionTicket) == false)
             {
-                return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                return (UInt64)EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
             }
             return ulObjectID;
         }
@@ -1825,7 +1824,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             if (ValidateSessionTicket(ulSessionTicket) == false)
             {
-                return EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_NOT_AVAILABLE;
+                return EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.none;
             }
             return ObjectStatus;
         }
@@ -1841,41 +1840,41 @@ namespace EVVETIA.GEN.Server.Tools
                     // "Processing Request...", and statuses not listed give an empty string.
                     switch (eStatus)
                     {
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_READY: // Green (or Blue for PMS)
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Ready: // Green (or Blue for PMS)
                             sRet = "Ready";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_REGISTERED: // Blue
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedIn: // Blue
                             sRet = "Logged IN";
                             Thread.Sleep(500);
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_UNREGISTERED:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedOut:
                             sRet = "Logged OUT";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING: // Blue
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReq: // Blue
                             sRet = "Processing Request...";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_TIMED_OUT: // Orange
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.TimedOut: // Orange
                             sRet = "Timed Out";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_RESETING: // Black
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Reseting: // Black
                             sRet = "Resetting...";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_FAULTY: // Red
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Faulty: // Red
                             sRet = "Faulty";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_BUSY: // Orange
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Busy: // Orange
                             sRet = "Busy";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_NOT_AVAILABLE:
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.none:
                             sRet = "N/A";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_STARTING: // Grey
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Starting: // Grey
                             sRet = "Starting";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING_REQUEST_REMOVE_CARD: // Blue
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReqRemoveCard: // Blue
                             sRet = "Processing Request...";
                             break;
-                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING_CARD_READING_ENCODING_STARTED: // Blue
+                        case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReqCardReadEncStarted: // Blue
                             sRet = "Processing Request...";
                             break;
                     }
@@ -1953,80 +1952,80 @@ namespace EVVETIA.GEN.Server.Tools
                     // begin with Encoder. Each table covers its own set of statuses, so for
                     // example STARTING reads "Starting..." for a client but gives an empty string
                     // for an encoder, as does any unlisted status or a rejected ticket.
-                    if (clientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER)
-                        #region "Encoder Status" //when !EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER
+                    if (clientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient)
+                        #region "Encoder Status" //when !EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient
                     {
                         switch (objStatus)
                         {
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_READY: // Green (or Blue for PMS)
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Ready: // Green (or Blue for PMS)
                                 sRet = "Ready";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_LOGGED_IN: // Blue
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedIn: // Blue
                                 sRet = "Logged IN";
                                 Thread.Sleep(500);
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_LOGGED_OUT:
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedOut:
                                 sRet = "Logged OUT";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING: // Blue
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReq: // Blue
                                 sRet = "Processing Request...";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_TIMED_OUT: // Orange
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.TimedOut: // Orange
                                 sRet = "Timed Out";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_RESETING: // Black
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Reseting: // Black
                                 sRet = "Resetting...";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_FAULTY: // Red
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Faulty: // Red
                                 sRet = "Faulty";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_BUSY: // Orange
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Busy: // Orange
                                 sRet = "Busy";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_NOT_AVAILABLE:
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.none:
                                 sRet = "N/A";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_STARTING: // Grey
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Starting: // Grey
                                 sRet = "Starting...";
                                 break;
                         }
                     }
-                        #endregion "Encoder Status" //when !EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER
+                        #endregion "Encoder Status" //when !EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient
                     else
-                        #region "Client Status" // when  EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER
+                        #region "Client Status" // when  EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient
                     {
                         switch (objStatus)
                         {
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_READY: // Green (or Blue for PMS)
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Ready: // Green (or Blue for PMS)
                                 sRet = "Encoder ready";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_REGISTERED: // Blue
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedIn: // Blue
                                 sRet = "Registered";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_UNREGISTERED:
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedOut:
                                 sRet = "Unregistered";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING: // Blue
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReq: // Blue
                                 sRet = "Encoder processing request";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_TIMED_OUT: // Orange
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.TimedOut: // Orange
                                 sRet = "Encoder timed-Out";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_RESETING: // Black
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Reseting: // Black
                                 sRet = "Encoder resetting";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_FAULTY: // Red
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Faulty: // Red
                                 sRet = "Encoder faulty";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_BUSY: // Orange
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.Busy: // Orange
                                 sRet = "Encoder busy";
                                 break;
-                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_NOT_AVAILABLE:
+                            case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.none:
                                 sRet = "Status unavailable";
                                 break;
                         }
                     }
-                        #endregion " Client Status" // when  EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER
+                        #endregion " Client Status" // when  EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient
                     return sRet;
                 }
                 else
@@ -2088,7 +2087,7 @@ namespace EVVETIA.GEN.Server.Tools
                     // Check if the operator is already logged in
                     if (SearchData.m_ClientID == clientID)
                     {
-                        if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPR)
+                        if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.WebClient)
                         {
                             return SearchData;
                         }
@@ -2166,7 +2165,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             if (ValidateSessionTicket(ulSessionTicket) == false)
             {
-                return EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.SYMELOR_MON_TRANS_STATUS_NOT_AVAILABLE;
+                return EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.none;
             }
             return TransStatus;
         }
@@ -2198,7 +2197,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 ReleaseResource();
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.SYMELOR_MON_TRANS_STATUS_NOT_AVAILABLE;
+            return EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.none;
         }
 
         /// <summary>
@@ -2208,7 +2207,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             if (ValidateSessionTicket(ulSessionTicket) == false)
             {
-                return EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED;
+                return EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none;
             }
             return WinAppType;
         }
@@ -2227,7 +2226,7 @@ namespace EVVETIA.GEN.Server.Tools
             // This local empty string hides the static sSessionID of the same name; only the local
             // is passed on.
             String sSessionID = String.Empty;
-            return Login(clientId, workstation, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, String.Empty, sSessionID, ref ulSessionTicket, RunInMonitoringMode);
+            return Login(clientId, workstation, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, String.Empty, sSessionID, ref ulSessionTicket, RunInMonitoringMode);
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes Login(UInt64 clientId, String workstation, EVVETIA.GEN.Tools.EVVETIATools.eClientType clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType winAppType, String clientName, String sessionID, ref UInt64 ulSessionTicket)
@@ -2254,9 +2253,9 @@ namespace EVVETIA.GEN.Server.Tools
                 // SYMELOR_MON_OBJECT_EXIST_BUTLOGGED_OUT.
                 switch (clientType)
                 {
-                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPERATOR_GUI:
-                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_ADMIN:
-                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPR:
+                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.WindowsClient:
+                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.AdminClient:
+                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.WebClient:
                         if (oData == null)
                         {
                             SessionTicket = GenerateSessionTicket(clientId, workstation, clientType, winAppType);
@@ -2267,7 +2266,7 @@ namespace EVVETIA.GEN.Server.Tools
                             LastLoginDateTime = System.DateTime.Now;
                             LastLogoutDateTime = BaseTime;
                         }
-                        else if (oData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT)
+                        else if (oData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut)
                         {
                             SessionTicket = GenerateSessionTicket(clientId, workstation, clientType, winAppType);
                             ulSessionTicket = SessionTicket;
@@ -2280,12 +2279,12 @@ namespace EVVETIA.GEN.Server.Tools
                         break;
                     // PIC clients, and any unlisted type in the default branch, are refused with
                     // SYMELOR_MON_IVALID_SESSIONTICKET before any staged value changes.
-                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_PIC:
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.PICClient:
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                     // PMS and encoder logins draw no ticket and leave ulSessionTicket unchanged;
                     // their heartbeats are accepted without one.
-                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_PMS:
-                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER:
+                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.PMSClient:
+                    case EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient:
                         if (oData == null)
                         {
                             LastLoginDateTime = System.DateTime.Now;
@@ -2298,7 +2297,7 @@ namespace EVVETIA.GEN.Server.Tools
                         }
                         break;
                     default:
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                 }
 
                 // From here on the staged values describe the new record, with LOGGED_IN and
@@ -2306,8 +2305,8 @@ namespace EVVETIA.GEN.Server.Tools
                 ulObjectID = clientId;
                 ClientType = clientType;
                 WinAppType = winAppType;
-                ClientStatus = EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_IN;
-                ObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_REGISTERED;
+                ClientStatus = EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedIn;
+                ObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedIn;
                 // A fresh heartbeat time gives the client a full timeout window, for example 60 s
                 // for OPR, before its first heartbeat is due.
                 LastHeartbeatDetectionUTC = DateTime.Now.ToUniversalTime();
@@ -2317,7 +2316,7 @@ namespace EVVETIA.GEN.Server.Tools
                 // The workstation string becomes m_ExtraInfo, the value the batch heartbeat
                 // methods match by.
                 ExtraInfo = workstation;
-                TransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.SYMELOR_MON_TRANS_STATUS_NOT_AVAILABLE;
+                TransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.none;
                 TransID = 0;
                 CleaningEncoderInProgress = false;
                 sSessionID = sessionID;
@@ -2342,12 +2341,12 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 m_EventLogger.LogError("MONMB007", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes Logout(UInt64 clientID, EVVETIA.GEN.Tools.EVVETIATools.eClientType clientType, UInt64 ulSessionTicket)
         {
-            return Logout(clientID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED, ulSessionTicket);
+            return Logout(clientID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ulSessionTicket);
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes Logout(UInt64 clientID, EVVETIA.GEN.Tools.EVVETIATools.eClientType clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType winAppType, UInt64 ulSessionTicket)
@@ -2363,14 +2362,14 @@ namespace EVVETIA.GEN.Server.Tools
                     oData = GetObject(clientID, clientType, winAppType, ref iObjectIndex);
                     if (oData == null)
                     {
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_NOT_REGISTERED;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NotRegistered;
                     }
 
                     // Only a record that is not already LOGGED_OUT is changed, so a second logout
                     // returns SYMELOR_MON_NOT_REGISTERED.
-                    if (oData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT) == false)
+                    if (oData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut) == false)
                     {
-                        if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER)
+                        if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient)
                         {
                             // An encoder busy with a request, with object status PROCESSING,
                             // cannot be logged out, and one already logged out at the device level
@@ -2378,17 +2377,17 @@ namespace EVVETIA.GEN.Server.Tools
                             // remove-card and card-reading states, do not block.
                             switch (oData.m_eObjectStatus)
                             {
-                                case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_LOGGED_OUT:
-                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_NOT_REGISTERED;
-                                case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_PROCESSING:
-                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_ENCODER_IS_MANAGING_PREVIOUS_REQUEST;
+                                case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedOut:
+                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
+                                case EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.ProcReq:
+                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ResourceIsProcessingRequest;
                             }
                         }
                         // The record stays in the list so its last logout time survives. The
                         // cleared ticket and session ID stop ticket validation and OPR heartbeats
                         // from matching it.
-                        oData.m_ClientStatus = EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT;
-                        oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_LOGGED_OUT;
+                        oData.m_ClientStatus = EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut;
+                        oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedOut;
                         oData.m_LastLogout = System.DateTime.Now;
                         oData.m_LastRequest = System.DateTime.Now;
                         oData.m_SessionTicket = 0;
@@ -2411,20 +2410,20 @@ namespace EVVETIA.GEN.Server.Tools
                         // Notify MM
                         SendMessageToMonitoringManager(2);
 
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                     }
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_NOT_REGISTERED;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NotRegistered;
                 }
                 else
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                 }
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB008", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         /// <summary>
@@ -2446,22 +2445,22 @@ namespace EVVETIA.GEN.Server.Tools
                 oData = GetObject(clientID, clientType, winAppType, ref iObjectIndex);
                 if (oData == null)
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                 }
 
-                if (oData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT) == false)
+                if (oData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut) == false)
                 {
-                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.SYMELOR_MON_STATUS_LOGGED_OUT;
-                    oData.m_ClientStatus = EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT;
+                    oData.m_eObjectStatus = EVVETIA.GEN.Tools.EVVETIATools.eObjStatus.LoggedOut;
+                    oData.m_ClientStatus = EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut;
                     oData.m_LastRequest = System.DateTime.Now;
                     oData.m_LastLogout = System.DateTime.Now;
-                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.SYMELOR_MON_WINAPPTYPE_UNDEFINED;
+                    oData.m_eWinAppType = EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none;
                     oData.m_SessionID = String.Empty;
                     oData.m_SessionTicket = 0;
                     oData.m_SessionTicketLastValidation = DateTime.MinValue;
 
                     // In case the transaction status was not changed from read and encode.
-                    oData.m_eTransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.SYMELOR_MON_TRANS_COMPLETED;
+                    oData.m_eTransStatus = EVVETIA.GEN.Tools.EVVETIATools.eTransStatus.TransCompletedSuccess;
 
                     UpdateObject(oData, iObjectIndex);
                     if (ActivateSound == true)
@@ -2472,17 +2471,17 @@ namespace EVVETIA.GEN.Server.Tools
 
                     // Notify MM
                     SendMessageToMonitoringManager(2);
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 }
                 // An already logged-out record gives the same SYMELOR_MON_CLIENT_NOT_REGISTERED as
                 // a missing one.
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB009", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         public void NotifyMMClientsOnEvent(bool bVal)
@@ -2517,7 +2516,7 @@ namespace EVVETIA.GEN.Server.Tools
 
                 // Runs every 5 s on a thread-pool thread. Each pass scans the list under the mutex
                 // and stops at the first client it logs out. bSemaphore false then makes the
-                // do-while release the mutex and scan again from the start, because Logout writes
+                // do-while release the mutex and scan again from the start, because LogoutAutomatic writes
                 // through the ArrayList indexer, which invalidates the enumerator in use.
                 Boolean bSemaphore = false;
                 double MaxTimeout;
@@ -2530,7 +2529,7 @@ namespace EVVETIA.GEN.Server.Tools
                     {
                         // Logged-out and paused records are skipped, so neither the timeout nor
                         // the ticket expiry applies to them.
-                        if ((SearchData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT) == false)
+                        if ((SearchData.m_ClientStatus.Equals(EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut) == false)
                                 && (SearchData.m_HeartbeatPaused == false))
                         {
                             // Determine time out, either default from below or overridden by site param 'ClientHeartbeatTimeout'.
@@ -2540,11 +2539,11 @@ namespace EVVETIA.GEN.Server.Tools
                             TimeSpan ticketSpan = DateTime.Now.ToUniversalTime() - SearchData.m_SessionTicketLastValidation;
                             // Default heartbeat timeouts in seconds: 120 for ADMIN, 60 for OPR and
                             // 30 for every other type.
-                            if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_ADMIN)
+                            if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.AdminClient)
                             {
                                 MaxTimeout = 120.0;
                             }
-                            else if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPR)
+                            else if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.WebClient)
                             {
                                 MaxTimeout = 60.0;
                             }
@@ -2567,7 +2566,7 @@ namespace EVVETIA.GEN.Server.Tools
                                 // records, and records flagged m_SkipTicketValidation, are exempt
                                 // and stay logged in as long as their heartbeats arrive.
                                 Boolean bModels = true;
-                                if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_PMS || SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_DEV_ENCODER)
+                                if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.PMSClient || SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient)
                                 {
                                     bModels = false;
                                 }
@@ -2584,7 +2583,7 @@ namespace EVVETIA.GEN.Server.Tools
                                 if (bModels == true && (TicketExpiryTimeMinutes > 0 && ticketSpan.TotalSeconds > (TicketExpiryTimeMinutes * 60)))
                                 {
                                     // Ticket expiry check.
-                                    Logout(SearchData.m_ClientID, SearchData.m_ClientType, SearchData.m_eWinAppType, ulServerSessionTicket);
+                                    LogoutAutomatic(SearchData.m_ClientID, SearchData.m_ClientType, SearchData.m_eWinAppType);
                                     // Warning log msg for QA purposes.
                                     m_EventLogger.LogWarning("MONMB054B: " + "Session ticket expired, user logged out.");
                                     bSemaphore = false;
@@ -2593,9 +2592,9 @@ namespace EVVETIA.GEN.Server.Tools
                             }
                             else
                             {
-                                // A silent client is logged out with the server ticket, which
-                                // Logout accepts without a matching record.
-                                Logout(SearchData.m_ClientID, SearchData.m_ClientType, SearchData.m_eWinAppType, ulServerSessionTicket);
+                                // A silent client is logged out by LogoutAutomatic, which needs
+                                // no ticket and always ends in LOGGED_OUT, so the rescan ends.
+                                LogoutAutomatic(SearchData.m_ClientID, SearchData.m_ClientType, SearchData.m_eWinAppType);
                                 bSemaphore = false;
                                 break;
                             }
@@ -2624,30 +2623,30 @@ namespace EVVETIA.GEN.Server.Tools
                 oData = GetObject(clientId, clientType, winAppType, ref iObjectIndex);
                 if (oData == null)
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                 }
-                if (oData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT)
+                if (oData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut)
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                 }
                 // No ticket is checked. An OPR client must present its stored session ID, while
                 // other types need only the key. Resetting the heartbeat time here and in
                 // ResumeHeartbeat gives a resumed client a full timeout before its next heartbeat
                 // is due.
-                if (clientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPR || oData.m_SessionID == sSessionID)
+                if (clientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.WebClient || oData.m_SessionID == sSessionID)
                 {
                     oData.m_HeartbeatPaused = true;
                     oData.m_LastHeartbeatDetectionUTC = DateTime.Now.ToUniversalTime();
                     UpdateObject(oData, iObjectIndex);
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 }
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB030", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         /// <summary>
@@ -2668,24 +2667,24 @@ namespace EVVETIA.GEN.Server.Tools
                     TakeResource();
                     foreach (CMonObjDesc SearchData in ListOfMonObj)
                     {
-                        if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_PMS)
+                        if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.PMSClient)
                         {
                             if (SearchData.m_ExtraInfo == sWorkstationName)
                             {
-                                if ((SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT) ||
-                                    (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_SERVER_NOT_AVAILABLE) ||
-                                    (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_NOT_AVAILABLE))
+                                if ((SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut) ||
+                                    (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.ServerNotAvailable) ||
+                                    (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.NotAvailable))
                                 {
-                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_PMS_NOT_REGISTERED;
+                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.PMSNotRegistered;
                                 }
                                 // Update status
                                 SearchData.m_LastHeartbeatDetectionUTC = DateTime.Now.ToUniversalTime();
                             }
                         }
                     }
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 }
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
             }
             catch (Exception ex)
             {
@@ -2695,7 +2694,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 ReleaseResource();
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         /// <summary>
@@ -2730,19 +2729,19 @@ namespace EVVETIA.GEN.Server.Tools
                 {
                     if (SearchData.m_ClientID == clientID && SearchData.m_ClientType == clientType)
                     {
-                        if (SearchData.m_ClientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPERATOR_GUI)
+                        if (SearchData.m_ClientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.WindowsClient)
                         {
                             ListOfMonObj.Remove(SearchData);
-                            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                         }
                         else if (SearchData.m_eWinAppType == winAppType)
                         {
                             ListOfMonObj.Remove(SearchData);
-                            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                         }
                     }
                 }
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_NOT_REGISTERED;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NotRegistered;
             }
             catch (Exception ex)
             {
@@ -2752,7 +2751,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 ReleaseResource();
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes ResumeHeartbeat(UInt64 clientId, EVVETIA.GEN.Tools.EVVETIATools.eClientType clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType winAppType, String sSessionID)
@@ -2763,28 +2762,28 @@ namespace EVVETIA.GEN.Server.Tools
                 CMonObjDesc oData = GetObject(clientId, clientType, winAppType, ref iObjectIndex);
                 if (oData == null)
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                 }
-                if (oData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.SYMELOR_MON_LOGGED_OUT)
+                if (oData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut)
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                 }
                 // Clearing the pause puts the record back under the heartbeat timer, and the fresh
                 // timestamp gives it a full timeout window from now, for example 60 s for OPR.
-                if (clientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPR || oData.m_SessionID == sSessionID)
+                if (clientType != EVVETIA.GEN.Tools.EVVETIATools.eClientType.WebClient || oData.m_SessionID == sSessionID)
                 {
                     oData.m_HeartbeatPaused = false;
                     oData.m_LastHeartbeatDetectionUTC = DateTime.Now.ToUniversalTime();
                     UpdateObject(oData, iObjectIndex);
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                 }
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB031", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         public void SendMessageToMonitoringManager(Object Message)
@@ -2848,12 +2847,12 @@ namespace EVVETIA.GEN.Server.Tools
                 CMonObjDesc oData = GetObject(clientId, clientType, winAppType, ref iClientIndex);
                 if (oData == null)
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_CLIENT_NOT_REGISTERED;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.ClientNotRegistered;
                 }
 
                 oData.m_ClientStatus = eStatus;
 
-                if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.SYMELOR_MON_OPR)
+                if (clientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.WebClient)
                 {
                     oData.m_LastRequestStartTimeUTC = DateTime.Now.ToUniversalTime();
                 }
@@ -2863,13 +2862,13 @@ namespace EVVETIA.GEN.Server.Tools
                 // Notify MM
                 SendMessageToMonitoringManager(1);
 
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB047", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_UNMANAGED_ERROR;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
 
         /// <summary>
@@ -2903,7 +2902,7 @@ namespace EVVETIA.GEN.Server.Tools
                 CMonObjDesc oData = GetObject(clientId, clientType, winAppType, ref iObjectIndex);
                 if (oData == null)
                 {
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_NOT_REGISTERED;
+                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.NotRegistered;
                 }
 
                 oData.m_eObjectStatus = eStatus;
@@ -2915,13 +2914,13 @@ namespace EVVETIA.GEN.Server.Tools
                 // Notify MM
                 SendMessageToMonitoringManager(1);
 
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
             }
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB046", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         /// <summary>
@@ -2955,7 +2954,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 m_EventLogger.LogError("MONMB028", ex);
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         private EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes SetTransStatus(long TransID, EVVETIA.GEN.Tools.EVVETIATools.eTransStatus TStatus)
@@ -2975,12 +2974,12 @@ namespace EVVETIA.GEN.Server.Tools
                         // Notify MM
                         SendMessageToMonitoringManager(1);
 
-                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                        return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                     }
                 }
 
                 // No record carries this transaction ID.
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_TRANSACT_NOT_LOGGED;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.TransNotRegistered;
             }
             catch (Exception ex)
             {
@@ -2990,7 +2989,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 ReleaseResource();
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         /// <summary>
@@ -3030,10 +3029,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             try
             {
-                // The handler must be attached before Enabled is set. Start this only after
-                // GetServerSessionTicket has run, because the handler logs clients out with the
-                // server ticket and a server ticket of 0 is rejected by ValidateSessionTicket, so
-                // no logout would happen.
+                // The handler must be attached before Enabled is set.
                 CheckClientHeartbeatTimer.Elapsed += new ElapsedEventHandler(OnTimedEventCheckClientHeartbeat);
                 CheckClientHeartbeatTimer.AutoReset = true;
                 CheckClientHeartbeatTimer.Enabled = true;
@@ -3099,7 +3095,7 @@ namespace EVVETIA.GEN.Server.Tools
 
                 ListOfMonObj[iObjectIndex] = obj;
 
-                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_SUCCESSFUL;
+                return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -3109,7 +3105,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 ReleaseResource();
             }
-            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.SYMELOR_MON_IVALID_SESSIONTICKET;
+            return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
         }
 
         /// <summary>

@@ -847,7 +847,7 @@ namespace EVVETIA.GEN.Server.Tools
 		{
 			// Validate Session Ticket
 			if (!MonitoringManager.ValidateSessionTicket(ulSessionTicket))
-				return EVVETIATools.SQLServerType.Local;
+				return EVVETIATools.SQLServerType.none;
 
 			try
 			{
@@ -861,7 +861,7 @@ namespace EVVETIA.GEN.Server.Tools
 				LogEvent.LogError("GetSqlServerType failed: " + e.Message);
 			}
 
-			return EVVETIATools.SQLServerType.Local;
+			return EVVETIATools.SQLServerType.none;
 		}
 
 		public string GetSqlUserName(ulong ulSessionTicket)

@@ -1345,12 +1345,12 @@ namespace EVVETIA.GEN.Server.Tools
 			{
 				switch (SqlServerType)
 				{
-					case EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.sqlServer2000:
+					case EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.SQLServer2000:
 						strRegValue = GetSQLServerFolder("select top 1 [filename] FROM [sysfiles] where fileid=1");
 						sRet = Path.GetDirectoryName(Path.GetDirectoryName(strRegValue)); 
 						break;
 
-					case EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.sqlServer2005orHigher:
+					case EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.SQLServer2005:
 						strRegValue = GetSQLServerFolder("select top 1 physical_name from sys.database_files where type = 0");
 						sRet = Path.GetDirectoryName(Path.GetDirectoryName(strRegValue));
 						break;
@@ -1420,18 +1420,18 @@ namespace EVVETIA.GEN.Server.Tools
 		public EVVETIA.GEN.Tools.EVVETIATools.SQLServerType GetSqlServerType()
 		// return the SQL Server type
 		{
-            sqlServerType = EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.sqlServer2005orHigher;
+            sqlServerType = EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.SQLServer2005;
 			try
 			{
 				if (serverType == "SQL2000") 
 				{
-					sqlServerType = EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.sqlServer2000;
+					sqlServerType = EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.SQLServer2000;
 				}
 			}
 			catch(System.Exception sysEx)
 			{
 				LogEvent.LogError("Get SQL Server type failed: " + sysEx.Message);
-                sqlServerType = EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.sqlServer2005orHigher;
+                sqlServerType = EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.SQLServer2005;
 			}
 			return sqlServerType;
 		}
@@ -1613,7 +1613,7 @@ namespace EVVETIA.GEN.Server.Tools
 
 				cmdStr = "USE master RESTORE DATABASE [" + SqlIdentifier(db) + "] FROM DISK = N'" + SqlLiteral(restoreFile) + "'";
 			
-				if (SqlServerType == EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.sqlServer2005orHigher)
+				if (SqlServerType == EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.SQLServer2005)
 				{
 					cmdStr = cmdStr + " WITH REPLACE";
 				}
@@ -1642,7 +1642,7 @@ namespace EVVETIA.GEN.Server.Tools
 
                 cmdStr = "USE master;ALTER DATABASE [" + SqlIdentifier(db) + "] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;RESTORE DATABASE [" + SqlIdentifier(db) + "] FROM DISK = N'" + SqlLiteral(restoreFile) + "'";
 
-                if (SqlServerType == EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.sqlServer2005orHigher)
+                if (SqlServerType == EVVETIA.GEN.Tools.EVVETIATools.SQLServerType.SQLServer2005)
                 {
                     cmdStr = cmdStr + " WITH REPLACE;";
                 }

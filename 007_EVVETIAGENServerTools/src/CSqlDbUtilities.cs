@@ -23,7 +23,7 @@ namespace EVVETIA.GEN.Server.Tools
         private int sqlTimeout = 30;
         private int sqlTimeoutConnection = 5;
 
-        private EVVETIATools.SQLServerType sqlServerType = EVVETIATools.SQLServerType.SqlServer2005;
+        private EVVETIATools.SQLServerType sqlServerType = EVVETIATools.SQLServerType.SQLServer2005;
         private EVVETIATools m_tools;
         private Encryptor crypto;
 
@@ -249,7 +249,7 @@ namespace EVVETIA.GEN.Server.Tools
 		public EVVETIATools.SQLServerType GetSqlServerType()
 		{
 			// default
-			sqlServerType = EVVETIATools.SQLServerType.SqlServer2005;
+			sqlServerType = EVVETIATools.SQLServerType.SQLServer2005;
 
             try
             {
@@ -257,12 +257,12 @@ namespace EVVETIA.GEN.Server.Tools
                 // value, including "sql2000", maps to 2005.
                 if (serverType == "SQL2000")
 	            {
-		            sqlServerType = EVVETIATools.SQLServerType.SqlServer2000;
+		            sqlServerType = EVVETIATools.SQLServerType.SQLServer2000;
 	            }
             }
             catch(Exception)
             {
-                sqlServerType = EVVETIATools.SQLServerType.SqlServer2005;
+                sqlServerType = EVVETIATools.SQLServerType.SQLServer2005;
             }
 
 			return sqlServerType;
@@ -1867,7 +1867,7 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 switch (SqlServerType)
                 {
-                    case EVVETIATools.SQLServerType.SqlServer2000:
+                    case EVVETIATools.SQLServerType.SQLServer2000:
 						// SQL Server 2000 exposes file paths through sysfiles, and 2005 and later
 						// through sys.database_files. The first data file of master is used.
 						string tmpPath = GetSQLServerFolder("select top 1 [filename] FROM [sysfiles] where fileid=1");
@@ -1877,7 +1877,7 @@ namespace EVVETIA.GEN.Server.Tools
 						sSqlDir = Path.GetDirectoryName(Path.GetDirectoryName(tmpPath));
 						break;
 
-                    case EVVETIATools.SQLServerType.SqlServer2005:
+                    case EVVETIATools.SQLServerType.SQLServer2005:
 					    string tmpPath1 = GetSQLServerFolder("select top 1 physical_name from sys.database_files where type = 0");
 					    sSqlDir = Path.GetDirectoryName(Path.GetDirectoryName(tmpPath1));
                         break;
@@ -2216,7 +2216,7 @@ namespace EVVETIA.GEN.Server.Tools
                 // build and execute sql
                 sSql = "USE master RESTORE DATABASE [" + EscapeSqlIdentifier(db) + "]" + 
                        " FROM DISK = N'" + EscapeSqlString(restoreFile) + "'";
-                if (SqlServerType == EVVETIATools.SQLServerType.SqlServer2005)
+                if (SqlServerType == EVVETIATools.SQLServerType.SQLServer2005)
                 {
 			        // REPLACE is added only for 2005 and later, so an existing database can be
 			        // overwritten by a backup of a different database.
@@ -2261,7 +2261,7 @@ namespace EVVETIA.GEN.Server.Tools
 				sSql = "USE master;" +
                        "ALTER DATABASE [" + EscapeSqlIdentifier(db) + "] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;" +
                        "RESTORE DATABASE [" + EscapeSqlIdentifier(db) + "] FROM DISK = N'" + EscapeSqlString(restoreFile) + "'";
-                if (SqlServerType == EVVETIATools.SQLServerType.SqlServer2005)
+                if (SqlServerType == EVVETIATools.SQLServerType.SQLServer2005)
                 {
 					sSql += " WITH REPLACE;";
                 }

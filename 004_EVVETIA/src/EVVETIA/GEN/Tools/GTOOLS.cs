@@ -104,7 +104,9 @@ namespace EVVETIA.GEN.Tools
             MonitoringClient,
             PMSClient,
             EncoderClient,
-            none
+            none,
+            AdminClient,
+            PICClient
         }
 
         [Serializable()]
@@ -114,7 +116,9 @@ namespace EVVETIA.GEN.Tools
             LoggedOut,
             WaitingServiceResponse,
             NotAvailable,
-            none
+            none,
+            ServerNotAvailable,
+            Problem
         }
 
         [Serializable()]
@@ -197,7 +201,12 @@ namespace EVVETIA.GEN.Tools
             /// none is 13, and SessionTicketExpired and DeniedMaxLogins follow it at 14 and 15.
             /// </summary>
             SessionTicketExpired,
-            DeniedMaxLogins
+            DeniedMaxLogins,
+            InvalidSessionTicket,
+            UnmanagedError,
+            ObjectExistButLoggedOut,
+            ClientStatusNotAvailable,
+            Invalid
         }
 
         [Serializable()]
