@@ -22,13 +22,6 @@ using System.IO.Ports;
 
 namespace lorraNo
 {
-    public enum InternalGatewayStatus
-    {
-        OnLine,
-        OffLine,
-        Unknown
-    }
-
     /// <summary>
     /// Handlers receive the raising object and a SecureConnectionResults instance.
     /// </summary>

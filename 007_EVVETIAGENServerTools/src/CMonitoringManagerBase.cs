@@ -412,17 +412,6 @@ namespace EVVETIA.GEN.Server.Tools
         #endregion
 
 
-        public class CSessionAuthenticationInfoBase
-        {
-            public UInt32 OperatorID;
-            public UInt64 OperatorType;
-            public UInt64 ClientID;
-            public UInt64 ClientType;
-            public UInt64 SessionTicket;
-            public UInt32 SiteID;
-            public String Workstation;
-        }
-
         #region "Private subroutines"
 
         /// <summary>
