@@ -1,0 +1,74 @@
+// Stand-in for a lock gateway: the console program around Gateway (see GatewayStandIn.cs).
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+
+namespace GatewayStandIn
+{
+    public static class Program
+    {
+        const string Usage =
+@"usage: mono GatewayStandIn.exe [options]
+  --kind multi|legacy     multi-segment gateway over TLS (default) or legacy gateway over TCP
+  --mac 0A1B2C3D4E5F      the gateway's unique ID (6 bytes, hex)
+  --host 127.0.0.1        HMS's address
+  --port N                MultiSegmentGatewayPort (default 28002) or LegacyGatewayPort (default 27702)
+  --cert file.pfx         client certificate for TLS (--password for its password)
+  --send a,b,...          what to send after registering, in order: " + MessageFactory.Names + @"
+  --seconds N             stay connected N seconds, printing and answering what HMS sends (default: until Enter)";
+
+        public static int Main(string[] args)
+        {
+            var opt = new Dictionary<string, string>();
+            for (int i = 0; i + 1 < args.Length; i += 2)
+                opt[args[i].TrimStart('-')] = args[i + 1];
+            if (args.Length % 2 != 0 || opt.ContainsKey("help"))
+            {
+                Console.WriteLine(Usage);
+                return 2;
+            }
+
+            var kind = Get(opt, "kind", "multi") == "legacy" ? GatewayKind.Legacy : GatewayKind.MultiSegment;
+            byte[] mac = ParseMac(Get(opt, "mac", "0A1B2C3D4E5F"));
+            string host = Get(opt, "host", "127.0.0.1");
+            int port = int.Parse(Get(opt, "port", kind == GatewayKind.Legacy ? "27702" : "28002"));
+            var factory = new MessageFactory(kind, mac);
+
+            using (var gw = new Gateway(kind, mac))
+            {
+                if (opt.ContainsKey("cert"))
+                    gw.ClientCertificate = new X509Certificate2(opt["cert"], Get(opt, "password", ""));
+                Console.WriteLine("{0} gateway {1} connecting to {2}:{3}", kind, BitConverter.ToString(mac), host, port);
+                bool registered = gw.Connect(host, port, factory.Registration());
+                Console.WriteLine(registered ? "registered" : "registration refused");
+                if (!registered)
+                    return 1;
+
+                foreach (string name in Get(opt, "send", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    Console.WriteLine(gw.Send(factory.Build(name.Trim())) ? "   acknowledged" : "   NOT acknowledged");
+
+                if (opt.ContainsKey("seconds"))
+                    Thread.Sleep(int.Parse(opt["seconds"]) * 1000);
+                else
+                {
+                    Console.WriteLine("connected; press Enter to disconnect");
+                    Console.ReadLine();
+                }
+            }
+            return 0;
+        }
+
+        static string Get(Dictionary<string, string> opt, string key, string fallback) =>
+            opt.TryGetValue(key, out string v) ? v : fallback;
+
+        public static byte[] ParseMac(string hex)
+        {
+            hex = hex.Replace("-", "").Replace(":", "");
+            var mac = new byte[hex.Length / 2];
+            for (int i = 0; i < mac.Length; i++)
+                mac[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
+            return mac;
+        }
+    }
+}
