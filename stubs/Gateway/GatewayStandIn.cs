@@ -152,6 +152,9 @@ namespace GatewayStandIn
             var parsed = new M_uDHSP();
             bool ok = parsed.DeSerialize(msg, Technology);
             var cls = ok ? parsed.GetMessageClass() : eMultiSegmentMessageClass.UNDEFINDED;
+            if (ok && (cls == eMultiSegmentMessageClass.Lock_Identification || cls == eMultiSegmentMessageClass.Lock_Status ||
+                       cls == eMultiSegmentMessageClass.Lock_Configuration))
+                ok = ReadOta(msg, ref parsed);
             if (cls == eMultiSegmentMessageClass.Message_Received || cls == eMultiSegmentMessageClass.Message_Error)
             {
                 replies.Add(parsed);
@@ -165,6 +168,31 @@ namespace GatewayStandIn
             if (ok)
                 Received.Add(parsed);
         }
+
+        // HMS sends a lock-cluster message as an OTA message (a ZigBee frame for the lock) under the lock class's
+        // header (CSSLStreamIF.StreamMessageToGatewayMultiSegment): read the body as an OTA message, as a gateway
+        // does before it forwards the frame, and show what the frame holds
+        bool ReadOta(byte[] msg, ref M_uDHSP parsed)
+        {
+            byte[] asOta = (byte[])msg.Clone();
+            BitConverter.GetBytes((uint)eMultiSegmentMessageClass.OTA_Message).CopyTo(asOta, 0);   // header offset 0: class
+            var ota = new M_uDHSP();
+            if (!ota.DeSerialize(asOta, Technology) || ((uDHSP_OTAMessage)ota.GetMessage()).ZigBeeMessage == null)
+                return true;   // a plain lock-class message
+            byte[] zb = ((uDHSP_OTAMessage)ota.GetMessage()).ZigBeeMessage;
+            var frame = Renrara.Wireless.Zigbee.ZigbeeFrame.CreateNew(0, Renrara.Wireless.Zigbee.ClusterID.Reserved_For_OTA_Firmware_Update);
+            frame.OTAMsg = zb;
+            frame.Payload.Message = new byte[zb.Length];
+            int n = frame.GetPayload();
+            Log.WriteLine("<- OTA for node 0x{0:X4}: ZigBee frame of {1} bytes, cluster {2}, {3} bytes of attributes",
+                ota.GetMessage().NodeID, zb.Length, frame.Cluster, n);
+            LastOtaCluster = frame.Cluster;
+            parsed = ota;
+            return true;
+        }
+
+        /// <summary>The cluster of the last ZigBee frame HMS sent inside an OTA message.</summary>
+        public Renrara.Wireless.Zigbee.ClusterID? LastOtaCluster { get; private set; }
 
         // XDHSP over TCP: single bytes ENQ/ACK, 4-byte confirmations, or a message whose total length is the
         // little-endian uint32 at offset 24 of its 32-byte header

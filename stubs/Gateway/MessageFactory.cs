@@ -7,7 +7,7 @@ namespace GatewayStandIn
 {
     public class MessageFactory
     {
-        public const string Names = "ident, status, lockid, lockstatus (multi: with audits), audit (legacy), ota (lock status inside a ZigBee frame, multi)";
+        public const string Names = "ident, status, lockid, lockstatus (multi: with audits), audit (legacy), ota (lock identification inside a ZigBee frame, multi)";
         public const ushort LockNode = 0x1234;
 
         readonly GatewayKind kind;
@@ -34,7 +34,7 @@ namespace GatewayStandIn
                 case "lockid": return kind == GatewayKind.Legacy ? LegacyLockId() : MultiLockId();
                 case "lockstatus": return kind == GatewayKind.Legacy ? LegacyLockStatus() : MultiLockStatus();
                 case "audit": return LegacyAudit();
-                case "ota": return Ota(ClusterID.LOCK_STATUS, MultiLockStatus(false));
+                case "ota": return Ota(ClusterID.LOCK_ID, MultiLockId("L1", false));
                 default: throw new ArgumentException("unknown message '" + name + "'; known: " + Names);
             }
         }
@@ -86,15 +86,18 @@ namespace GatewayStandIn
             return m;
         }
 
-        M_DHSP MultiLockId()
+        // a ZigBee frame holds no more than ApplicationPayload.MaxSize (77) bytes of attributes: over the air, a short
+        // product string and no ZigBee MAC
+        M_uDHSP MultiLockId(string product = "stand-in lock", bool withMac = true)
         {
             var m = Multi(eMultiSegmentMessageClass.Lock_Identification, eDeviceTypes.Lock, LockNode);
             var l = (uDHSP_LockIdentification)m.GetMessage();
             l.LockInternalID = 7;
-            l.ProductString = "stand-in lock";
+            l.ProductString = product;
             l.LockFWVersion = 0x01020304;
             l.ConfigTimeStamp = new DateTime(2026, 1, 1);
-            l.ZigBeeMAC = new byte[] { 0, 0x0D, 0x6F, 0, 1, 2, 3, 4 };
+            if (withMac)
+                l.ZigBeeMAC = new byte[] { 0, 0x0D, 0x6F, 0, 1, 2, 3, 4 };
             return m;
         }
 
@@ -111,7 +114,7 @@ namespace GatewayStandIn
             return m;
         }
 
-        M_uDHSP MultiLockStatus(bool withAudits = true)
+        M_uDHSP MultiLockStatus()
         {
             var m = Multi(eMultiSegmentMessageClass.Lock_Status, eDeviceTypes.Lock, LockNode);
             var s = (uDHSP_LockStatus)m.GetMessage();
@@ -119,8 +122,7 @@ namespace GatewayStandIn
             s.LockState = 1;
             s.LockID = LockNode;
             s.AuditCount = 2;
-            if (withAudits)   // a ZigBee frame holds no more than ApplicationPayload.MaxSize bytes: no audits over the air
-                s.LockEvent = AuditTrail();
+            s.LockEvent = AuditTrail();
             return m;
         }
 
