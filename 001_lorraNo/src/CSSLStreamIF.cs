@@ -121,6 +121,13 @@ namespace lorraNo
             {
                 return true;
             }
+            else if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors && certificate != null && Type.GetType("Mono.Runtime") != null &&
+                     BuildsWithTrustedRoot(certificate))
+            {
+                // Mono's TLS reports a chain error for every client certificate, even one whose root is trusted;
+                // X509Chain takes Mono's trust store (certmgr -add -c Trust), so the chain is checked there
+                return true;
+            }
             else
             {
                 if (certificate == null)
@@ -129,6 +136,13 @@ namespace lorraNo
                     Logging.WriteEventLog("Certificate Validation: " + certificate.Subject + " - " + sslPolicyErrors.ToString(), System.Diagnostics.EventLogEntryType.Error);
                 return false;
             }
+        }
+
+        private static bool BuildsWithTrustedRoot(X509Certificate certificate)
+        {
+            X509Chain chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;   // offline: no revocation lists here
+            return chain.Build(new X509Certificate2(certificate));
         }
 
         public void StartRouting(SslStream GWYSSLStream, TcpClient GWYSocket, string sGatewayMAC)

@@ -35,7 +35,7 @@ namespace lorraNo
         public int ToServerQueueCntPeak;
         public int FromServerQueueCntPeak;
 
-        public bool bClientCertificateRequired;
+        public bool bClientCertificateRequired = true;   // SecureTcpServer always asks the gateway for its certificate
         public CUSBInterface USBObj;
 
         public static bool CfgEnableIncrementalCollisionTimeoutVal = false;
