@@ -40,7 +40,16 @@ namespace GatewayStandIn
                 if (opt.ContainsKey("cert"))
                     gw.ClientCertificate = new X509Certificate2(opt["cert"], Get(opt, "password", ""));
                 Console.WriteLine("{0} gateway {1} connecting to {2}:{3}", kind, BitConverter.ToString(mac), host, port);
-                bool registered = gw.Connect(host, port, factory.Registration());
+                bool registered;
+                try
+                {
+                    registered = gw.Connect(host, port, factory.Registration());
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("cannot connect: " + ex.Message);
+                    return 1;
+                }
                 Console.WriteLine(registered ? "registered" : "registration refused");
                 if (!registered)
                     return 1;
