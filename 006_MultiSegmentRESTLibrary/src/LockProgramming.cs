@@ -402,7 +402,7 @@ namespace Multi_SegmentRESTLibrary
                 buf[20] = (byte)0x00;
                 buf[20] |= 0x10; //TAMP
 
-                buf[21] = CalcLRC(buf);
+                buf[22] = CalcLRC(buf);
                 WriteMessage(ref ms, buf);
 
                 //Lock Settings
@@ -431,7 +431,7 @@ namespace Multi_SegmentRESTLibrary
                 buf[18] = Convert.ToByte(1); //FCAudioMsg
                 buf[19] = Convert.ToByte(settings.ManualPassageDuration);
                 buf[20] = Convert.ToByte(true); //Door Warning
-                buf[21] = CalcLRC(buf);
+                buf[22] = CalcLRC(buf);
                 WriteMessage(ref ms, buf);
 
                 //DST and Time Zone
@@ -506,7 +506,7 @@ namespace Multi_SegmentRESTLibrary
 
 
 
-                buf[21] = CalcLRC(buf);
+                buf[22] = CalcLRC(buf);
                 WriteMessage(ref ms, buf);
 
                 WriteMessage(ref ms, CloseFile());
@@ -560,7 +560,7 @@ namespace Multi_SegmentRESTLibrary
                 for (i = 9; i <= 20; i++)
                     buf[i] = 0xFF;
 
-                buf[21] = CalcLRC(buf);
+                buf[22] = CalcLRC(buf);
                 WriteMessage(ref ms, buf);
 
                 WriteMessage(ref ms, CloseFile());
@@ -590,7 +590,7 @@ namespace Multi_SegmentRESTLibrary
                 header.WriteProtected = false;
                 WriteMessage(ref ms, WriteFileHeader(header));
 
-                if (Schedules.Count() > 16) throw new Exception("Door is allowed the maximum of 16 schedules");
+                if (Schedules.Count(s => s.Number != 1) > 15) throw new Exception("Door is allowed the maximum of 16 schedules");
 
                 Hashtable h = new Hashtable();
 
@@ -1093,7 +1093,7 @@ namespace Multi_SegmentRESTLibrary
                 foreach (Credential Cred in Credentials.Where(c => c.UserType != UserTypes.Master))
                 {
                     userPIN = Convert.ToString(Cred.PIN).PadLeft(8, '0');
-                    if (userPIN.Length > 0)
+                    if (Convert.ToString(Cred.PIN).Length > 0)
                     {
                         avData = (AVLData)avlList[Convert.ToInt64(Cred.ID)];
                         RecNumber = avData.Index;
@@ -1124,11 +1124,13 @@ namespace Multi_SegmentRESTLibrary
 
                         //userHEX
                         // - trim off lead '0x' chars - prevent stray '0x'
-                        userHEX = Cred.HEX;
+                        userHEX = Cred.HEX ?? string.Empty;
                         if (!string.IsNullOrWhiteSpace(userHEX))
                         { 
                             if (userHEX.Substring(0, 2).ToUpper().CompareTo("0X") == 0)
                                 userHEX = userHEX.Substring(2);
+                            while (userHEX.Length < 22)
+                                userHEX = userHEX + "0";
                         }
 
 
@@ -1326,7 +1328,7 @@ namespace Multi_SegmentRESTLibrary
                                 break;
                         }
 
-                        message2[43] = CalcLRC(message2);
+                        message2[44] = CalcLRC(message2);
                         WriteMessage(ref ms, message2);
                     }
                 }

@@ -81,7 +81,7 @@ namespace Multi_SegmentRESTLibrary
 
         private void GatewayControl(Command cmd)
         {
-            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.GatewayControl, GetServerType());
+            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Control, GetServerType());
 
             if ((cmd.GatewayControlType == GatewayControlTypes.Reset) ||
                 (cmd.GatewayControlType == GatewayControlTypes.SetCommunicationState) ||
@@ -100,8 +100,8 @@ namespace Multi_SegmentRESTLibrary
                 switch (cmd.GatewayControlType)
                 {
                     case GatewayControlTypes.Reset:
-                        gwCont.DetailEventID = eWirelessCommandType.ResetGateway;
-                        gwCont.SelectedCommand = uDHSP_GatewayControl.eCommandTypeMasks.Reset;
+                        gwCont.DetailEventID = eWirelessCommandType.ResetToFactory;
+                        gwCont.SelectedCommand = uDHSP_GatewayControl.eCommandTypeMasks.Reset_To_Factory;
                         break;
 
                     case GatewayControlTypes.SetCommunicationState:
@@ -127,7 +127,7 @@ namespace Multi_SegmentRESTLibrary
 
         private void ZigBeeNetworkControl(Command cmd)
         {
-            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.ZigBeeNetworkControl, GetServerType());
+            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.ZigBee_Network_Control, GetServerType());
 
             uDHSP_ZigBeeNetworkControl zcont = uDHSP_ZigBeeNetworkControl.JsonDeserialization(cmd.Serialize());
             msg.SetMessage(zcont);
@@ -138,7 +138,7 @@ namespace Multi_SegmentRESTLibrary
 
         private void LockControl(Command cmd)
         {
-            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.LockControl, GetServerType());
+            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.Lock_Control, GetServerType());
             uDHSP_LockControl e = uDHSP_LockControl.JsonDeserialization(cmd.Serialize());
             msg.SetMessage(e);
 
@@ -146,23 +146,23 @@ namespace Multi_SegmentRESTLibrary
             switch (cmd.LockControlType)
             {
                 case LockControlTypes.Unlatch:
-                    lc.DetailEventID = eWirelessCommandType.RemoteUnlatch;
-                    lc.RemoteCommand(uDHSP_LockControl.eRemoteLockCommand.Unlatch);
+                    lc.DetailEventID = eWirelessCommandType.RemoteUnlock;
+                    lc.RemoteCommand(uDHSP_LockControl.eRemoteLockCommand.ESGIP_REMOTE_UNLOCK);
                     break;
 
                 case LockControlTypes.Lock:
-                    lc.DetailEventID = eWirelessCommandType.RemoteLock;
-                    lc.RemoteCommand(uDHSP_LockControl.eRemoteLockCommand.Lock);
+                    lc.DetailEventID = eWirelessCommandType.RemoteLockdown;
+                    lc.RemoteCommand(uDHSP_LockControl.eRemoteLockCommand.ESGIP_REMOTE_LOCK);
                     break;
 
                 case LockControlTypes.Unsecure:
-                    lc.DetailEventID = eWirelessCommandType.RemoteUnsecure;
-                    lc.RemoteCommand(uDHSP_LockControl.eRemoteLockCommand.Unsecure);
+                    lc.DetailEventID = eWirelessCommandType.RemotePassage;
+                    lc.RemoteCommand(uDHSP_LockControl.eRemoteLockCommand.ESGIP_REMOTE_PASSAGE);
                     break;
 
                 case LockControlTypes.CancelUnsecure:
-                    lc.DetailEventID = eWirelessCommandType.RemoteCancellUnsecure;
-                    lc.RemoteCommand(uDHSP_LockControl.eRemoteLockCommand.Cancel_Unsecure);
+                    lc.DetailEventID = eWirelessCommandType.CancelPassageLockDown;
+                    lc.RemoteCommand(uDHSP_LockControl.eRemoteLockCommand.ESGIP_REMOTE_CANCEL_PASSAGE_LOCK);
                     break;
 
                 case LockControlTypes.NodeProvision:
@@ -184,7 +184,7 @@ namespace Multi_SegmentRESTLibrary
                     break;
 
                 case LockControlTypes.RequestAudit:
-                    lc.DetailEventID = eWirelessCommandType.RequestAudits;
+                    lc.DetailEventID = eWirelessCommandType.AuditLock;
                     lc.GetMostRecentAudits(cmd.RequestAudit);
                     break;
 
@@ -202,7 +202,7 @@ namespace Multi_SegmentRESTLibrary
 
         private void LockRequestControl(Command cmd)
         {
-            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.LockRequest, GetServerType());
+            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.Lock_Request, GetServerType());
 
             uDHSP_LockRequest lr = uDHSP_LockRequest.JsonDeserialization(cmd.Serialize());
             msg.SetMessage(lr);
@@ -213,7 +213,7 @@ namespace Multi_SegmentRESTLibrary
 
         private void FirmwareUpdate(Command cmd)
         {
-            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.FirmwareUpdate, GetServerType());
+            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.Firmware_Update, GetServerType());
 
             uDHSP_FirmwareUpdate uFU = (uDHSP_FirmwareUpdate)msg.GetMessage();
             uFU.GatewayID = cmd.GatewayID;
@@ -248,7 +248,7 @@ namespace Multi_SegmentRESTLibrary
                         uFU.SetData(data);
                     }
 
-                    uFU.UpdateAction = uDHSP_FirmwareUpdate.UpdateActions.Update;
+                    uFU.UpdateAction = uDHSP_FirmwareUpdate.UpdateActions.Lock_Programming_Full;
                     break;
 
                 case FirmwareUpdateActionTypes.ClearUpdate:
@@ -271,7 +271,7 @@ namespace Multi_SegmentRESTLibrary
 
         private void AddClearToQueue(Command cmd)
         {
-            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.FirmwareUpdate, GetServerType());
+            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.Firmware_Update, GetServerType());
             uDHSP_FirmwareUpdate uFU = (uDHSP_FirmwareUpdate)msg.GetMessage();
             uFU.GatewayID = cmd.GatewayID;
             uFU.MessageTime = cmd.MessageTime;
@@ -281,7 +281,7 @@ namespace Multi_SegmentRESTLibrary
             uFU.GatewayUniqueID = cmd.GatewayUniqueID;
             uFU.NodeID = cmd.NodeID;
 
-            uFU.UpdateAction = uDHSP_FirmwareUpdate.UpdateActions.Clear_Update;
+            uFU.UpdateAction = uDHSP_FirmwareUpdate.UpdateActions.Clear_Firmware_Store;
 
             if (AddMessageToQueueEvent != null)
                 AddMessageToQueueEvent(msg);
@@ -289,7 +289,7 @@ namespace Multi_SegmentRESTLibrary
 
         private void OTAMessage(Command cmd)
         {
-            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.OTAMessage, GetServerType());
+            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.OTA_Message, GetServerType());
 
             uDHSP_OTAMessage ota = (uDHSP_OTAMessage)msg.GetMessage();
             ota.GatewayID = cmd.GatewayID;
@@ -308,7 +308,7 @@ namespace Multi_SegmentRESTLibrary
 
         private byte[] ConstructGatewayConfigurationMessage(Command gatewayConfig, bool AddToQueue)
         {
-            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.GatewayConfiguration, GetServerType());
+            M_uDHSP msg = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Configuration, GetServerType());
 
             uDHSP_GatewayConfiguration gwConfig = (uDHSP_GatewayConfiguration)msg.GetMessage();
             gwConfig.GatewayID = gatewayConfig.GatewayID;
@@ -336,7 +336,7 @@ namespace Multi_SegmentRESTLibrary
             gwConfig.OperatorName = "OPERATOR";
             gwConfig.Priority = (byte)0;
             gwConfig.ExtendedPANID = gatewayConfig.ExtendedPANID;
-            if (GetServerType() == eWirelessTechnology.Zigbee)
+            if (GetServerType() == eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY)
                 gwConfig.GatewayMode = (byte)2;
             else
                 gwConfig.GatewayMode = (byte)1;
@@ -399,7 +399,7 @@ namespace Multi_SegmentRESTLibrary
             if (!ExtensionMethods.IsAuthorized(context, "Lock_Programming", out authenticationError))
                 return;
 
-            M_XDHSP msg = new M_XDHSP(eLegacyMessageClass.LockProgramming);
+            M_XDHSP msg = new M_XDHSP(eLegacyMessageClass.LockConfig);
             XDHSP_LockConfig xLK = XDHSP_LockConfig.JsonDeserialization(cmd.Serialize());
             msg.SetMessage(xLK);
 
@@ -423,7 +423,7 @@ namespace Multi_SegmentRESTLibrary
             if (!ExtensionMethods.IsAuthorized(context, "ZigBee_Network_Control", out authenticationError))
                 return;
 
-            M_XDHSP msg = new M_XDHSP(eLegacyMessageClass.ZigbeeNetworkControl);
+            M_XDHSP msg = new M_XDHSP(eLegacyMessageClass.ZigBeeNetworkControl);
             XDHSP_ZigBeeNetworkControl zcont = XDHSP_ZigBeeNetworkControl.JsonDeserialization(cmd.Serialize());
             msg.SetMessage(zcont);
             zcont = (XDHSP_ZigBeeNetworkControl)msg.GetMessage();
@@ -432,17 +432,17 @@ namespace Multi_SegmentRESTLibrary
             {
                 case ZigBeeNetworkControlTypes.OpenNetwork:
                     zcont.OpenZigbeeNetwork(Convert.ToByte(cmd.JoinOnDuration));
-                    zcont.DetailEventID = eWirelessCommandType.OpenZigbeeBeaconing;
+                    zcont.DetailEventID = eWirelessCommandType.JoinModeON;
                     break;
 
                 case ZigBeeNetworkControlTypes.CloseNetwork:
                     zcont.CloseZigbeeNetwork();
-                    zcont.DetailEventID = eWirelessCommandType.CloseZigbeeBeaconing;
+                    zcont.DetailEventID = eWirelessCommandType.JoinModeOFF;
                     break;
 
                 case ZigBeeNetworkControlTypes.DestroyNetwork:
                     zcont.DestroyNetwork();
-                    zcont.DetailEventID = eWirelessCommandType.DestroyNetwork;
+                    zcont.DetailEventID = eWirelessCommandType.DestroyZigBeeNetwork;
                     break;
 
                 case ZigBeeNetworkControlTypes.ChangeChannel:
@@ -547,7 +547,7 @@ namespace Multi_SegmentRESTLibrary
             if (!ExtensionMethods.IsAuthorized(context, "Firmware_Update", out authenticationError))
                 return;
 
-            M_XDHSP msg = new M_XDHSP(eLegacyMessageClass.FWUpgrade);
+            M_XDHSP msg = new M_XDHSP(eLegacyMessageClass.ZigbeeFirmwareMiscControl);
             XDHSP_FirmwareUpgrade xFU = XDHSP_FirmwareUpgrade.JsonDeserialization(cmd.Serialize());
             msg.SetMessage(xFU);
             xFU.SetFirmwareUpgradeData(cmd.FirmwareUpgradeData);
@@ -572,11 +572,11 @@ namespace Multi_SegmentRESTLibrary
         /// <returns></returns>
         private eWirelessTechnology GetServerType()
         {
-            eWirelessTechnology retType = eWirelessTechnology.Legacy;
+            eWirelessTechnology retType = eWirelessTechnology.EPlex;
 
             if (ConfigurationSettings.AppSettings["ServiceType"] != null)
-                if (Convert.ToInt32(ConfigurationSettings.AppSettings["ServiceType"]) == (int)eWirelessTechnology.Zigbee)
-                    retType = eWirelessTechnology.Zigbee;
+                if (Convert.ToInt32(ConfigurationSettings.AppSettings["ServiceType"]) == (int)eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY)
+                    retType = eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY;
 
             return retType;
         }

@@ -30,6 +30,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
     FailedRejected,      
     FailedDeviceOffline,
     FailedDeviceNotInService,
+    AcknowledgeReceived,
     Pending2PMS = 100
   }
 

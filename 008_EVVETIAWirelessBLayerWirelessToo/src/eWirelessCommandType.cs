@@ -85,6 +85,11 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
     RequestEarlyCheckin = 85,
 
     ReminderSent = 120,
+    SetCommunicationState = 121,
+    PasswordRecoveryMode = 122,
+    RemoteNodeProvision = 123,
+    RemoteDisdatch = 124,
+    RequestTamperStatus = 125,
 
 		ChangeZigbeeChannel = 114,
 		ZigbeeChannelScan = 115,

@@ -33,7 +33,13 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             // When the lock binary file transfer fails, a lock binary file containing invalid data
             // will be sent to trigger the lock binary verification failure.
             // Then	the EASANode will delete this invalid lock binary file from flash memory.
-            Clear_Firmware_Store            = 101
+            Clear_Firmware_Store            = 101,
+            // Actions without a lock binary file
+            NoAction                        = 0x30,
+            Verification                    = 0x31,
+            Automatic_Verification          = 0x32,
+            FirmwareVersionRequest          = 0x33,
+            RestartModule                   = 0x34
         } // enum UpdateActions
 
         public enum eFirmwareUpdateAttributes

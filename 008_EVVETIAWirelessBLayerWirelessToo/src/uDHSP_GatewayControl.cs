@@ -23,6 +23,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             Device_Status = 0x04,
             Firmware_Store_Status = 0x08,
             Event_Log = 0x10,
+            SetCommunicationState = 0x20,
+            PasswordRecoveryMode = 0x40,
             Reboot = 0x4000,
             Reset_To_Factory = 0x8000
         };
@@ -409,6 +411,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                     case (eCommandTypeMasks.Device_Status):
                     case (eCommandTypeMasks.Firmware_Store_Status):
                     case (eCommandTypeMasks.Event_Log):
+                    case (eCommandTypeMasks.SetCommunicationState):
+                    case (eCommandTypeMasks.PasswordRecoveryMode):
                         if (ID == (ushort)eGatewayControlAttributes.ESGIP_CONTROL_GATEWAY_CONTROL)
                         {
                             ushort iSelectedCommand = (ushort)SelectedCommand;
