@@ -99,7 +99,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         [DataMember(Name = "ClientTransactionStatus")]
         public eTransactionStatus ClientTransactionStatus { get { return m_ClientTransactionStatus; } set { m_ClientTransactionStatus = value; } }
 
-        [DataMember(Name = "TransactionStatus")]
+        // Not a JSON data member: uDHSP_TransactionStatus and XDHSP_TransactionResponse carry their own
+        // "TransactionStatus", and a second member of that name makes their JSON unreadable.
         public eTransactionStatus TransactionStatus { get { return m_TransactionStatus; } set { m_TransactionStatus = value; } }
 
         [DataMember(Name = "DetailEventID")]

@@ -20,9 +20,6 @@ namespace Multi_Segment_Gateway_Commmands.Legacy
         [DataMember(Name = "Message_ID")]
         public LegacyMessageID Message_ID { get; set; }
 
-        [DataMember(Name = "IsLegacy")]
-        public bool IsLegacy { get { return true; } private set { } }
-
         [DataMember(Name = "FirmwareVersion", EmitDefaultValue = false)]
         public uint FirmwareVersion { get; set; }
         [DataMember(Name = "ZigBeeChannel", EmitDefaultValue = false)]

@@ -57,6 +57,10 @@ namespace Multi_Segment_Gateway_Commmands.Legacy
         [DataMember(Name = "MessageTTL", EmitDefaultValue = false)]
         public ushort MessageTTL { get; set; }
 
+        // Marks the JSON of a legacy message, as XDHSP does
+        [DataMember(Name = "IsLegacy")]
+        public bool IsLegacy { get { return true; } private set { } }
+
         public string Serialize()
         {
             using (MemoryStream stream = new MemoryStream())
