@@ -99,7 +99,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         [DataMember(Name = "ClientTransactionStatus")]
         public eTransactionStatus ClientTransactionStatus { get { return m_ClientTransactionStatus; } set { m_ClientTransactionStatus = value; } }
 
-        [DataMember(Name = "TransactionStatus")]
+        // named apart from the TransactionStatus that transaction classes carry as an attribute
+        [DataMember(Name = "MessageTransactionStatus")]
         public eTransactionStatus TransactionStatus { get { return m_TransactionStatus; } set { m_TransactionStatus = value; } }
 
         [DataMember(Name = "DetailEventID")]
@@ -151,7 +152,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                     object oData = null;
                     eAttributeTypes AType = eAttributeTypes.ZCL_UNKNOWN_ATTRIBUTE_TYPE;
 
-                    if (MapToAttributs(wAttribId, ref oData, ref AType, nMsgNumber))
+                    // an attribute left without a type (the NONE entries of the enums) is not sent
+                    if (MapToAttributs(wAttribId, ref oData, ref AType, nMsgNumber) && AType != eAttributeTypes.ZCL_UNKNOWN_ATTRIBUTE_TYPE)
                     {
                         aRet.AddRange(BuildAttribute(wAttribId, oData, AType));
                         GrandTotalNumberOfAttributs++;

@@ -430,7 +430,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                                 AddToList();
                             }
                             string sDataConv = HexEncoder.ToString((byte[])oData);
-                            ZDeviceType = Convert.ToByte(sDataConv);
+                            ZDeviceType = Convert.ToByte(sDataConv, 16);
                             break;
                         case eZigbeeNetworkTopologyAttributes.ESGIP_ROUTE_INFO_NODE_ID:
                             byte[] voData = (byte[])oData;

@@ -215,8 +215,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                         case (UInt16)eFirmwareUpdateAttributes.ESGIP_FW_FIRMWARE_DATA:
                             {
                                 byte[] arrayIn = (byte[])oData;
-                                m_LockCfgData = new byte[arrayIn.Length - 4];   //Reformat from Zigbee payload.               
-                                Array.Copy(arrayIn, 4, m_LockCfgData, 0, m_LockCfgData.Length);
+                                int iStamp = (UpdateAction == UpdateActions.Lock_Programming_Full || UpdateAction == UpdateActions.Lock_Programming_Differential || UpdateAction == UpdateActions.Lock_Programming_Differential_New) ? 4 : 0;   // timestamp MapToAttributs puts before lock programming data
+                                m_LockCfgData = new byte[arrayIn.Length - iStamp];   //Reformat from Zigbee payload.               
+                                Array.Copy(arrayIn, iStamp, m_LockCfgData, 0, m_LockCfgData.Length);
                                 break;
                             }
                         case (UInt16)eFirmwareUpdateAttributes.ESGIP_FW_NODE_ID:
@@ -439,13 +440,13 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                                 arrClassAttributes[iAttribCount].BinAttribute[0] = (byte)((uint)wAttribId & 0xFF);
                                 arrClassAttributes[iAttribCount].BinAttribute[2] = (byte)AType;
                                 object obLength = mulen;
-                                byte[] arrayLength = Serialize(obLength, Marshal.SizeOf(mulen));
+                                byte[] arrayLength = Serialize(obLength, 2);
 
                                 for (int iByteCount = 0; iByteCount < arrayLength.Length; iByteCount++)
                                 {
                                     arrClassAttributes[iAttribCount].BinAttribute[3 + iByteCount] = arrayLength[iByteCount];
                                 }
-                                for (int iByteCount = 0; iByteCount < sAttrLen; iByteCount++)
+                                for (int iByteCount = 0; iByteCount < mulen; iByteCount++)
                                 {
                                     arrClassAttributes[iAttribCount].BinAttribute[3 + arrayLength.Length + iByteCount] = dataBytes[iByteCount];
                                 }

@@ -198,7 +198,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 					if (ID == (ushort)eGatewayRequestAttributes.ESGIP_ROUTE_INFO_REQUEST_TYPE)
 					{
 						string theHexString = (string)HexEncoder.ToString((byte[])oData);
-						RequestType = Convert.ToByte(theHexString);
+						RequestType = Convert.ToByte(theHexString, 16);
 					}
 				}
       }

@@ -440,7 +440,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                                 if (iIndex > 1)
                                     AddToList();
                                 string aaa = uDHSP.HexEncoder.ToString((byte[])oData);
-                                ControllerType = Convert.ToByte(aaa);
+                                ControllerType = Convert.ToByte(aaa, 16);
                             }
                             break;
 

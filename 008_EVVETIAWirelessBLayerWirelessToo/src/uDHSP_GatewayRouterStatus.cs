@@ -465,7 +465,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                                 AddToList();
                             }
                             string sTemp = HexEncoder.ToString((byte[])oData);
-                            ControllerType = Convert.ToByte(sTemp);
+                            ControllerType = Convert.ToByte(sTemp, 16);
                             break;
                         case eGatewayRouterStatusAttributes.ESGIP_HUB_STATUS_ZIGBEE_NODE_ID:
                             Byte[] pByteData = (byte[])oData;

@@ -409,7 +409,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                                 if (iIndex > 1)
                                     AddToList();
                                 string sDeviceType = HexEncoder.ToString((byte[])(oData));
-                                this.DeviceType = Convert.ToByte(sDeviceType);
+                                this.DeviceType = Convert.ToByte(sDeviceType, 16);
                                 break;
                             case eZigbeeNetworkTopologyAttributes.ESGIP_ROUTE_INFO_NODE_ID:
                                 byte[] uiByte1 = (byte[])oData;
