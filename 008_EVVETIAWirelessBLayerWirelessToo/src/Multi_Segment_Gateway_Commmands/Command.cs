@@ -46,6 +46,8 @@ namespace Multi_Segment_Gateway_Commmands
         public eTransactionStatus ClientTransactionStatus { get; set; }
         [DataMember(Name = "TransactionStatus", EmitDefaultValue = false)]
         public eTransactionStatus TransactionStatus { get; set; }
+        [DataMember(Name = "MessageTransactionStatus", EmitDefaultValue = false)]
+        public eTransactionStatus MessageTransactionStatus { get; set; }
         [DataMember(Name = "DetailEventID", EmitDefaultValue = false)]
         public eWirelessCommandType DetailEventID { get; set; }
         [DataMember(Name = "MessageExpiry", EmitDefaultValue = false)]

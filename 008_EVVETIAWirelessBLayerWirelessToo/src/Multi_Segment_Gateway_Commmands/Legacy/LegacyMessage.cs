@@ -51,6 +51,9 @@ namespace Multi_Segment_Gateway_Commmands.Legacy
         [DataMember(Name = "TransactionStatus", EmitDefaultValue = false)]
         public eTransactionStatus TransactionStatus { get; set; }
 
+        [DataMember(Name = "MessageTransactionStatus", EmitDefaultValue = false)]
+        public eTransactionStatus MessageTransactionStatus { get; set; }
+
         [DataMember(Name = "DetailEventID", EmitDefaultValue = false)]
         public eWirelessCommandType DetailEventID { get; set; }
 
