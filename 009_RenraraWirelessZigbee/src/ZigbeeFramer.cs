@@ -14,6 +14,8 @@ namespace Renrara.Wireless.Zigbee
         Reserved_For_OTA_Firmware_Update = 0x0000,
         Device_Secure_Firmware_Update_Information = 0x0001,
         Product_Specific_Device_Extension_Messages = 0x0002,
+        DoorLockSecureConfig = 0x0003,
+        DoorLockConfiguration = 0x00FF,
 
         GENERAL = 0x20,
         ROUTER_ID = 0x21,
