@@ -227,7 +227,7 @@ namespace lorraNo
 
                 ClusterID eClusterID = (ClusterID)0;     //  Processed by Hub, not to be forwarded to the gateway
 
-                eMultiSegmentMessageClass eMessageClass = eMultiSegmentMessageClass.Invalid;
+                eMultiSegmentMessageClass eMessageClass = eMultiSegmentMessageClass.UNDEFINDED;
 
 
                 //
@@ -240,26 +240,26 @@ namespace lorraNo
                     //
                     //  Lock control messages
                     //
-                    case eMultiSegmentMessageClass.DeviceSecureConfigUpdateInformation:
+                    case eMultiSegmentMessageClass.Lock_Configuration:
                         eClusterID = ClusterID.DoorLockSecureConfig;
-                        eMessageClass = eMultiSegmentMessageClass.DeviceSecureConfigUpdateInformation;
+                        eMessageClass = eMultiSegmentMessageClass.Lock_Configuration;
                         break;
 
-                    case eMultiSegmentMessageClass.maDeviceIdentifyInformationResponse:
-                        eClusterID = ClusterID.DoorLockIdentify;
-                        eMessageClass = eMultiSegmentMessageClass.maDeviceIdentifyInformationResponse;
+                    case eMultiSegmentMessageClass.Lock_Identification:
+                        eClusterID = ClusterID.LOCK_ID;
+                        eMessageClass = eMultiSegmentMessageClass.Lock_Identification;
                         break;
 
-                    case eMultiSegmentMessageClass.maDeviceZigBeeStatusMessage:
-                        eClusterID = ClusterID.DoorLock;
-                        eMessageClass = eMultiSegmentMessageClass.maDeviceZigBeeStatusMessage;
+                    case eMultiSegmentMessageClass.Lock_Status:
+                        eClusterID = ClusterID.LOCK_STATUS;
+                        eMessageClass = eMultiSegmentMessageClass.Lock_Status;
                         break;
 
                     //
                     //  OTA over RF
                     //
                     case eMultiSegmentMessageClass.RouterZigBeeAPS:
-                        eClusterID = ClusterID.OTA;
+                        eClusterID = ClusterID.Reserved_For_OTA_Firmware_Update;
                         eMessageClass = eMultiSegmentMessageClass.RouterZigBeeAPS;
                         break;
                 }
@@ -292,7 +292,7 @@ namespace lorraNo
                         {
                             uDHSP.MESSAGE_CLASS_HEADER aHeaderInfo = obj.GetHeader();
 
-                            MPQParse = new M_uDHSP(eMultiSegmentMessageClass.OTAMessage, HMS._serviceType);
+                            MPQParse = new M_uDHSP(eMultiSegmentMessageClass.OTA_Message, HMS._serviceType);
 
                             obj = MPQParse.GetMessage();
 
@@ -458,7 +458,7 @@ namespace lorraNo
 
                                 bResult = PQParse.DeSerialize(ReadBuffer, HMS.m_bEnableEncryptionMultiSegment, HMS._serviceType);
 
-                                if (bResult == true && uParse.MessageClass == eMultiSegmentMessageClass.MessageReceived)
+                                if (bResult == true && uParse.MessageClass == eMultiSegmentMessageClass.Message_Received)
                                 {
                                     HMS.eComManagerObj.SignalDeliveryMessageStatus(obj, eMSGDeliveryStatus.MSG_DELIVERY_SUCCESSFUL);
 
@@ -471,7 +471,7 @@ namespace lorraNo
                                             ((uDHSP_FirmwareUpdate)(obj)).UpdateAction == uDHSP_FirmwareUpdate.UpdateActions.BackToApplication ||
                                             ((uDHSP_FirmwareUpdate)(obj)).UpdateAction == uDHSP_FirmwareUpdate.UpdateActions.Validate)
                                         {
-                                            PQObj = new M_uDHSP(eMultiSegmentMessageClass.FileTransfer, HMS._serviceType);
+                                            PQObj = new M_uDHSP(eMultiSegmentMessageClass.Firmware_Update, HMS._serviceType);
 
                                             PQObj.OperatorID = 0; // Cloud
 
@@ -713,8 +713,8 @@ namespace lorraNo
 
                             if (bSignalled)
                             {
-                                if (ReadBuffer[0] == 240 &&
-                                    ReadBuffer[1] == 254 &&
+                                if (ReadBuffer[0] == 254 &&
+                                    ReadBuffer[1] == 240 &&
                                     ReadBuffer[2] == 48 &&
                                     ReadBuffer[3] == 0)
                                 {
@@ -812,7 +812,7 @@ namespace lorraNo
 
                         bool bResult = PQParse.DeSerialize(ReadBuffer, HMS.m_bEnableEncryptionMultiSegment, HMS._serviceType);
 
-                        if (bResult == true && PQParse.GetMessage().MessageClass == eMultiSegmentMessageClass.MessageReceived)
+                        if (bResult == true && PQParse.GetMessage().MessageClass == eMultiSegmentMessageClass.Message_Received)
                         {
                             bCollision = true;
 
@@ -916,14 +916,14 @@ namespace lorraNo
 
                             if (iCurrentPosition == iMsgLen)
                             {
-                                eMultiSegmentMessageClass eMC = eMultiSegmentMessageClass.Invalid;
+                                eMultiSegmentMessageClass eMC = eMultiSegmentMessageClass.UNDEFINDED;
 
                                 try
                                 {
                                     bProper = PQParse.DeSerialize(btsReadBuffer, HMS.m_bEnableEncryptionMultiSegment, HMS._serviceType);
                                     eMC = PQParse.GetMessageClass();
 
-                                    if (eMC == eMultiSegmentMessageClass.InformationResponse)
+                                    if (eMC == eMultiSegmentMessageClass.Gateway_Status)
                                     {
                                         uDHSP_GatewayRouterStatus XIR = (uDHSP_GatewayRouterStatus)PQParse.GetMessage();
 
@@ -937,17 +937,17 @@ namespace lorraNo
                                             }
                                         }
                                     }
-                                    else if (eMC == eMultiSegmentMessageClass.GatewayInformationRequest)
+                                    else if (eMC == eMultiSegmentMessageClass.Gateway_Request)
                                     {
                                         // Send back zigbee Info
                                         //
                                         uDHSP_GatewayRequest GR = (uDHSP_GatewayRequest)PQParse.GetMessage();
 
-                                        M_uDHSP PInfo = new M_uDHSP(eMultiSegmentMessageClass.GatewayControl, 0);
+                                        M_uDHSP PInfo = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Control, 0);
 
                                         uDHSP_GatewayControl GC = (uDHSP_GatewayControl)PInfo.GetMessage();
 
-                                        GC.SelectedCommand = uDHSP_GatewayControl.eCommandTypeMasks.GatewayInformationRequest;
+                                        GC.SelectedCommand = uDHSP_GatewayControl.eCommandTypeMasks.Gateway_Identify;
 
                                         GC.GatewayID = GR.GatewayID;
                                         GC.MessageTime = DateTime.Now;
@@ -963,7 +963,7 @@ namespace lorraNo
                                         HMS.eComManagerObj.ConsumerOfMessageFromServer(PInfo);
 
                                     }
-                                    else if (eMC == eMultiSegmentMessageClass.OTAMessage && HMS._serviceType == eWirelessTechnology.ZIgBee)
+                                    else if (eMC == eMultiSegmentMessageClass.OTA_Message && HMS._serviceType == eWirelessTechnology.Zigbee)
                                     {
                                         uDHSP_OTAMessage OTAMsg = (uDHSP_OTAMessage)PQParse.GetMessage();
 
@@ -971,7 +971,7 @@ namespace lorraNo
 
                                         if (Gateway != null)
                                         {
-                                            ZigbeeFrame ZCC = ZigbeeFrame.CreateNew(1, ClusterID.OTA);
+                                            ZigbeeFrame ZCC = ZigbeeFrame.CreateNew(1, ClusterID.Reserved_For_OTA_Firmware_Update);
                                             ZCC.OTAMsg = OTAMsg.ZigBeeMessage;
 
                                             ZCC.Payload.Message = new byte[OTAMsg.ZigBeeMessage.Length];  //  Zigbee Payload length, not yet known
@@ -981,12 +981,12 @@ namespace lorraNo
                                             {
                                                 switch (ZCC.Cluster)
                                                 {
-                                                    case ClusterID.OTA:
+                                                    case ClusterID.Reserved_For_OTA_Firmware_Update:
                                                     case ClusterID.DoorLockSecureConfig:
                                                         break;
 
-                                                    case ClusterID.Basic:
-                                                        uDHSP_DeviceSecureFirmwareUpdateInformation DAK = new uDHSP_DeviceSecureFirmwareUpdateInformation(eMultiSegmentMessageClass.DeviceSecureFirmwareUpdate, HMS._serviceType);
+                                                    case ClusterID.Device_Secure_Firmware_Update_Information:
+                                                        uDHSP_DeviceSecureFirmwareUpdateInformation DAK = new uDHSP_DeviceSecureFirmwareUpdateInformation(eMultiSegmentMessageClass.Device_Secure_Firmware_Update_Information, HMS._serviceType);
 
                                                         DAK.CopyToBase(OTAMsg);  //  Copy the base info to the sub info
 
@@ -994,12 +994,12 @@ namespace lorraNo
 
                                                         DAK.Deserialize(ZCC.Payload.Message);       //  Parse into Message Block
 
-                                                        PQParse.ChangeMessage(DAK, eMultiSegmentMessageClass.DeviceSecureFirmwareUpdate);
+                                                        PQParse.ChangeMessage(DAK, eMultiSegmentMessageClass.Device_Secure_Firmware_Update_Information);
 
                                                         break;
 
-                                                    case ClusterID.DoorLockIdentify:
-                                                        uDHSP_LockIdentification PID = new uDHSP_LockIdentification(eMultiSegmentMessageClass.maDeviceIdentifyInformationResponse, HMS._serviceType);
+                                                    case ClusterID.LOCK_ID:
+                                                        uDHSP_LockIdentification PID = new uDHSP_LockIdentification(eMultiSegmentMessageClass.Lock_Identification, HMS._serviceType);
 
                                                         PID.CopyToBase(OTAMsg);  //  Copy the base info to the sub info
 
@@ -1007,12 +1007,12 @@ namespace lorraNo
 
                                                         PID.Deserialize(ZCC.Payload.Message);       //  Parse into Message Block
 
-                                                        PQParse.ChangeMessage(PID, eMultiSegmentMessageClass.maDeviceIdentifyInformationResponse);
+                                                        PQParse.ChangeMessage(PID, eMultiSegmentMessageClass.Lock_Identification);
 
                                                         break;
 
-                                                    case ClusterID.DoorLock:
-                                                        uDHSP_LockStatus PLS = new uDHSP_LockStatus(eMultiSegmentMessageClass.maDeviceZigBeeStatusMessage, HMS._serviceType);
+                                                    case ClusterID.LOCK_STATUS:
+                                                        uDHSP_LockStatus PLS = new uDHSP_LockStatus(eMultiSegmentMessageClass.Lock_Status, HMS._serviceType);
 
                                                         PLS.CopyToBase(OTAMsg);  //  Copy the base info to the sub info
 
@@ -1020,7 +1020,7 @@ namespace lorraNo
 
                                                         PLS.Deserialize(ZCC.Payload.Message);       //  Parse into Message Block
 
-                                                        PQParse.ChangeMessage(PLS, eMultiSegmentMessageClass.maDeviceZigBeeStatusMessage);
+                                                        PQParse.ChangeMessage(PLS, eMultiSegmentMessageClass.Lock_Status);
 
                                                         break;
 
@@ -1056,7 +1056,7 @@ namespace lorraNo
                             {
                                 if (bProper)
                                 {
-                                    M_uDHSP PQObj = new M_uDHSP(eMultiSegmentMessageClass.MessageReceived, HMS._serviceType);
+                                    M_uDHSP PQObj = new M_uDHSP(eMultiSegmentMessageClass.Message_Received, HMS._serviceType);
 
                                     uDHSP_MessageReveived MR = (uDHSP_MessageReveived)PQObj.GetMessage();
 
@@ -1069,7 +1069,7 @@ namespace lorraNo
                                 }
                                 else
                                 {
-                                    M_uDHSP PQObj = new M_uDHSP(eMultiSegmentMessageClass.MessageError, HMS._serviceType);
+                                    M_uDHSP PQObj = new M_uDHSP(eMultiSegmentMessageClass.Message_Error, HMS._serviceType);
 
                                     uDHSP_MessageError ME = (uDHSP_MessageError)PQObj.GetMessage();
 
@@ -1344,11 +1344,11 @@ namespace lorraNo
 
                                 if (iCurrentPosition == iMsgLen)
                                 {
-                                    eLegacyMessageClass eMC = eLegacyMessageClass.Invalid;
+                                    eLegacyMessageClass eMC = eLegacyMessageClass.UNDEFINDED;
 
                                     try
                                     {
-                                        bProper = PQParse.DeSerialize(btsReadBuffer, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.ZIgBee);
+                                        bProper = PQParse.DeSerialize(btsReadBuffer, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.Zigbee);
                                         eMC = PQParse.GetMessageClass();
                                     }
                                     catch (Exception ex3)

@@ -88,6 +88,9 @@ namespace lorraNo
             try
             {
                 bGatewayRouterIdentified = false;
+                // WMI exists on Windows only: Mono's watchers throw, even from their finalizer
+                if (Type.GetType("Mono.Runtime") == null)
+                {
                 //Binding to  Win32_DeviceChangeEvent
                 removeWatcher = new ManagementEventWatcher();
                 var wmiQueryRemove = new WqlEventQuery(
@@ -103,6 +106,7 @@ namespace lorraNo
                 insertWatcher.EventArrived += new EventArrivedEventHandler(watcher_EventArrived);
                 insertWatcher.Query = wmiQueryInsert;
                 insertWatcher.Start();
+                }
 
                 if (bUSBDeviceIdentified == false)
                 {
@@ -219,7 +223,7 @@ namespace lorraNo
                 StopRouting();
                 Thread.Sleep(2000);
                 UnregisterHandles();
-                bool bResult = Win32Usb.UnregisterDeviceNotification(deviceEventHandle);
+                bool bResult = Win32.UnregisterDeviceNotification(deviceEventHandle);
                 Thread.Sleep(200);
                 Environment.Exit(0);
             }
@@ -463,11 +467,11 @@ namespace lorraNo
 
                                         HMS.eComManagerObj.EnqueueMessageToServer(xdhspObj);
                                     }
-                                    if (msdhsp.GetMessageClass() == eLegacyMessageClass.GatewayRouter)
+                                    if (msdhsp.GetMessageClass() == eLegacyMessageClass.GatewayRouterIdentification)
                                     {
                                         HMS.eComManagerObj.RegisterGatewayUSB(msdhsp.GetMessage());
                                     }
-                                    if (msdhsp.GetMessageClass() == eLegacyMessageClass.GatewayRouter)
+                                    if (msdhsp.GetMessageClass() == eLegacyMessageClass.GatewayRouterIdentification)
                                     {
                                         GatewayRouterIdentification = (XDHSP_GatewayRouterIdentification)msdhsp.GetMessage();
 
@@ -658,14 +662,14 @@ namespace lorraNo
                 {
                     if (HMS.m_bServerConnectionEnabled == true)
                     {
-                        M_XDHSP gatewayMiscRequest = new M_XDHSP(eLegacyMessageClass.MiscRequest);
+                        M_XDHSP gatewayMiscRequest = new M_XDHSP(eLegacyMessageClass.StatusRequest);
                         XDHSP_StatusRequest gatewayStatusRequest = (XDHSP_StatusRequest)gatewayMiscRequest.GetMessage();
 
                         gatewayStatusRequest.ClientTransactionID = 0;
-                        gatewayStatusRequest.ClientTransactionStatus = eTransactionStatus.InTransit;
-                        gatewayStatusRequest.DetailEventID = eWirelessCommandType.ZigBeeGeneric;
+                        gatewayStatusRequest.ClientTransactionStatus = eTransactionStatus.Pending2Hub;
+                        gatewayStatusRequest.DetailEventID = eWirelessCommandType.RequestIdentityGateway;
                         gatewayStatusRequest.DeviceID = 0;
-                        gatewayStatusRequest.DeviceType = eDeviceTypes.UnknownDevice;
+                        gatewayStatusRequest.DeviceType = eDeviceTypes.None;
                         gatewayStatusRequest.GatewayID = 0;
                         gatewayStatusRequest.GatewayUniqueID = new byte[6];
                         gatewayStatusRequest.MessageTime = DateTime.Now;
@@ -673,8 +677,8 @@ namespace lorraNo
                         gatewayStatusRequest.OperatorName = "Discover";
                         gatewayStatusRequest.Priority = 0;
                         gatewayStatusRequest.TransactionID = 0;
-                        gatewayStatusRequest.TransactionStatus = eTransactionStatus.InTransit;
-                        gatewayStatusRequest.SelectedRequest = XDHSP_StatusRequest.eStatusRequestAttributes.ZigBeeTechnology;
+                        gatewayStatusRequest.TransactionStatus = eTransactionStatus.Pending2Hub;
+                        gatewayStatusRequest.SelectedRequest = XDHSP_StatusRequest.eStatusRequestAttributes.ESGIP_REQUEST_IDENTIFY;
 
                         if (SendMessageToUSBGateway(gatewayMiscRequest, false) == false)
                         {
@@ -1017,12 +1021,15 @@ namespace lorraNo
 
         public bool DisposeUSBPortForDevice()
         {
+            if (insertWatcher != null)
+            {
             insertWatcher.Stop();
             insertWatcher.Dispose();
             insertWatcher.EventArrived -= new EventArrivedEventHandler(watcher_EventArrived);
             removeWatcher.Stop();
             removeWatcher.Dispose();
             removeWatcher.EventArrived -= new EventArrivedEventHandler(watcher_EventRemoved);
+            }
             string errorString = string.Empty;
             if (usb != null)
             {

@@ -78,7 +78,15 @@ namespace lorraNo
             
             try
             {
-                USBObj = new CUSBInterface();
+                try
+                {
+                    USBObj = new CUSBInterface();
+                }
+                catch (Exception ex)
+                {
+                    // The USB interface is a Form: without a display it cannot be made, and the IP gateways still start
+                    Logging.WriteEventLog("CreateUSBInterface:" + Environment.NewLine + ex.Message, EventLogEntryType.Warning);
+                }
                 ThreadPoolManagerObj.Initialize();
 
                 // Start the listening for the SSL Incoming Connection socket
@@ -113,7 +121,10 @@ namespace lorraNo
                 
                 ThreadPoolManagerObj.Dispose();
                 // We need to close the socket if it exists
-                USBObj.DisposeUSBPortForDevice();
+                if (USBObj != null)
+                {
+                    USBObj.DisposeUSBPortForDevice();
+                }
 
                 // Abort the server communicartions thread
                 _serverCommunicationsThread.Dispose();
@@ -471,10 +482,10 @@ namespace lorraNo
                 byte[] GatewayUniqueID = msgObj.GatewayUniqueID;
                 uint msgId = msgObj.TransactionID;
 
-                if (MsgDeliveryStatus != eMSGDeliveryStatus.UNDEFINED)
+                if (MsgDeliveryStatus != eMSGDeliveryStatus.UNKNOWN)
                 {
-                    if ((msgObj is uDHSP && ((uDHSP)msgObj).MessageClass == eMultiSegmentMessageClass.UNDEFINED) ||
-                        (msgObj is XDHSP && ((XDHSP)msgObj).MessageClass == eLegacyMessageClass.Response))
+                    if ((msgObj is uDHSP && ((uDHSP)msgObj).MessageClass == eMultiSegmentMessageClass.UNDEFINDED) ||
+                        (msgObj is XDHSP && ((XDHSP)msgObj).MessageClass == eLegacyMessageClass.TransactionResponse))
                     {
                         M_XDHSP GatewayMsgStatus = new M_XDHSP(eLegacyMessageClass.MessageDeliveryStatus);
                         XDHSP_MessageDeliveryStatus GWYStatus = (XDHSP_MessageDeliveryStatus)
@@ -503,19 +514,19 @@ namespace lorraNo
                         switch (MsgDeliveryStatus)
                         {
                             case eMSGDeliveryStatus.MSG_DELIVERY_SUCCESSFUL:
-                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.MsgDeliverySuccessful;
+                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.DELIVEREDTOHUB;
                                 break;
                             case eMSGDeliveryStatus.MSG_DELIVERY_FAILED_HUB_OFFLINE:
-                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.MsgDeliveryFailed_HubOffLine;
+                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.HUB_OFFLINE;
                                 break;
                             case eMSGDeliveryStatus.MSG_DELIVERY_FAILED_EXPIRED:
-                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.MsgDeliveryFailed_Expired;
+                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.MSG_EXPIRED;
                                 break;
                             case eMSGDeliveryStatus.MSG_DELIVERY_FAILED_MSGACK_FAILED:
-                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.MsgDeliveryFailed_MsgAckFailed;
+                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.MSG_ACKFAILED;
                                 break;
                             case eMSGDeliveryStatus.UNKNOWN:
-                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.Unknown;
+                                GWYStatus.DeliveryStatus = XDHSP_MessageDeliveryStatus.eDeliveryStatus.UNDEFINED;
                                 break;
 
                             default:
@@ -525,7 +536,7 @@ namespace lorraNo
                         // We need to make sure that the message Gets through.
                         GWYStatus.Priority = 255;
 
-                        GatewayMsgStatus.Serialize(false);
+                        EnqueueMessageToServer(GatewayMsgStatus);
 
                         _GWYEngine.Dispose();
                         _GWYEngine = null;
@@ -645,11 +656,11 @@ namespace lorraNo
                     // When you receive uDHSP_GatewayRouterStatus, update Communication Manager's ZigBeeChannel property.
                     switch (((uDHSP)DHSPMsg).MessageClass)
                     {
-                        case eMultiSegmentMessageClass.GatewayRouterStatus:
+                        case eMultiSegmentMessageClass.Gateway_Status:
                             uDHSP_GatewayRouterStatus status = (uDHSP_GatewayRouterStatus)DHSPMsg;
                             GWYEngineObj.ZigbeeChannel = status.ZigBeeChannel;
                             //I only want Standard gw's status
-                            if (DHSPMsg.DeviceType == eDeviceTypes.MultiSegmentGateway)
+                            if (DHSPMsg.DeviceType == eDeviceTypes.Gateway)
                             {
                                 uDHSP_GatewayRouterStatus _uDHSP_GWStatus = (uDHSP_GatewayRouterStatus)DHSPMsg;
                                 IList<uDHSP_GatewayRouterStatus.ControllerStatusInfo> statusInfo = _uDHSP_GWStatus.GetControllerList();
@@ -665,8 +676,8 @@ namespace lorraNo
                     switch (((XDHSP)DHSPMsg).MessageClass)
                     {
                         case eLegacyMessageClass.GatewayRouterStatus:
-                        case eLegacyMessageClass.ManagementMessageResponse:
-                        case eLegacyMessageClass.ManagementMessageRequest:
+                        case eLegacyMessageClass.TransactionResponse:
+                        case eLegacyMessageClass.MiscellaneousRequest:
                             break;
 
                         case eLegacyMessageClass.GatewayRouterIdentification:    //This is the status sent over USB
@@ -679,7 +690,7 @@ namespace lorraNo
                     }
 
                     //I only want Standard gw's status
-                    if (DHSPMsg.DeviceType == eDeviceTypes.MultiSegmentGateway)
+                    if (DHSPMsg.DeviceType == eDeviceTypes.Gateway)
                     {
                         XDHSP_GatewayRouterStatus _XDHSP_GWStatus = (XDHSP_GatewayRouterStatus)DHSPMsg;
                         IList<XDHSP_GatewayRouterStatus.ControllerStatusInfo> statusInfo = _XDHSP_GWStatus.GetControllerList();
@@ -866,7 +877,7 @@ namespace lorraNo
             DHSP dhspMsg = PQObj.GetMessage();
 
             //If it is miscellaneous request messages without status, set thread to go back to top of the loop.
-            if (dhspMsg is XDHSP && ((XDHSP)dhspMsg).MessageClass == (eLegacyMessageClass.ManagementMessageRequest))
+            if (dhspMsg is XDHSP && ((XDHSP)dhspMsg).MessageClass == (eLegacyMessageClass.MiscellaneousRequest))
             {
                 XDHSP_MiscellaneousRequest status = (XDHSP_MiscellaneousRequest)dhspMsg;
 
@@ -882,7 +893,7 @@ namespace lorraNo
                 }
             }
             //If it is uDHSP GatewayRequest messages without status, set thread to go back to top of the loop.
-            else if (dhspMsg is uDHSP && ((uDHSP)dhspMsg).MessageClass == eMultiSegmentMessageClass.GatewayRequest)
+            else if (dhspMsg is uDHSP && ((uDHSP)dhspMsg).MessageClass == eMultiSegmentMessageClass.Gateway_Request)
             {
                 uDHSP_GatewayRequest statusPing = (uDHSP_GatewayRequest)dhspMsg;
 
@@ -1221,17 +1232,17 @@ namespace lorraNo
             {
                 if (!gateway.IsLegacy)
                 {
-                    M_uDHSP GWSprayMsg = new M_uDHSP(eMultiSegmentMessageClass.GatewayRouterStatus,
+                    M_uDHSP GWSprayMsg = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Status,
                                                     HMS._serviceType);
 
                     uDHSP_GatewayRouterStatus Status = (uDHSP_GatewayRouterStatus)
                                                         GWSprayMsg.GetMessage();
 
                     Status.ClientTransactionID = 0;
-                    Status.ClientTransactionStatus = eTransactionStatus.AwaitingResponse;
-                    Status.DetailEventID = eWirelessCommandType.UNDEFINED;
+                    Status.ClientTransactionStatus = eTransactionStatus.Pending;
+                    Status.DetailEventID = eWirelessCommandType.None;
                     Status.DeviceID = 0;
-                    Status.DeviceType = eDeviceTypes.UNDEFINED;
+                    Status.DeviceType = eDeviceTypes.None;
                     Status.GatewayID = (ushort)gateway.GWYID;
                     Status.GatewayUniqueID = gateway.GWYMAC;
                     Status.MessageTime = DateTime.Now;
@@ -1239,33 +1250,33 @@ namespace lorraNo
                     Status.OperatorName = "Discover";
                     Status.Priority = 0;
                     Status.TransactionID = 0;
-                    Status.TransactionStatus = eTransactionStatus.AwaitingResponse;
+                    Status.TransactionStatus = eTransactionStatus.Pending;
 
                     bMessage = GWSprayMsg.Serialize();
                 }
                 else
                 {
-                    M_XDHSP GWSprayMsg = new M_XDHSP(eLegacyMessageClass.ManagementMessageRequest);
+                    M_XDHSP GWSprayMsg = new M_XDHSP(eLegacyMessageClass.MiscellaneousRequest);
                     XDHSP_MiscellaneousRequest Status = (XDHSP_MiscellaneousRequest)
                                                         GWSprayMsg.GetMessage();
 
                     Status.ClientTransactionID = 0;
                     if (Equals(eStatus, InternalGatewayStatus.OffLine))
                     {
-                        Status.MiscellaneousRequestAttributes = XDHSP_MiscellaneousRequest.eMiscellaneousRequestAttributes.GatewayOffline;
+                        Status.MiscellaneousRequestAttributes = XDHSP_MiscellaneousRequest.eMiscellaneousRequestAttributes.ESGIP_HUB_MISC_INTERNAL_GATEWAY_OFFLINE;
                         Status.ClientTransactionID = InternalClientTransID;
                     }
 
                     if (Equals(eStatus, InternalGatewayStatus.OnLine))
                     {
-                        Status.MiscellaneousRequestAttributes = XDHSP_MiscellaneousRequest.eMiscellaneousRequestAttributes.GatewayOnline;
+                        Status.MiscellaneousRequestAttributes = XDHSP_MiscellaneousRequest.eMiscellaneousRequestAttributes.ESGIP_HUB_MISC_INTERNAL_GATEWAY_ONLINE;
                         Status.ClientTransactionID = InternalClientTransID;
                     }
                     Status.ClientTransactionID = 0;
-                    Status.ClientTransactionStatus = eTransactionStatus.AwaitingResponse;
-                    Status.DetailEventID = eWirelessCommandType.UNDEFINED;
+                    Status.ClientTransactionStatus = eTransactionStatus.Pending;
+                    Status.DetailEventID = eWirelessCommandType.None;
                     Status.DeviceID = 0;
-                    Status.DeviceType = eDeviceTypes.UNDEFINED;
+                    Status.DeviceType = eDeviceTypes.None;
                     Status.GatewayID = (ushort)gateway.GWYID;
                     Status.GatewayUniqueID = gateway.GWYMAC;
                     Status.MessageTime = DateTime.Now;
@@ -1273,7 +1284,7 @@ namespace lorraNo
                     Status.OperatorName = "Discover";
                     Status.Priority = 0;
                     Status.TransactionID = 0;
-                    Status.TransactionStatus = eTransactionStatus.AwaitingResponse;
+                    Status.TransactionStatus = eTransactionStatus.Pending;
 
                     bMessage = GWSprayMsg.Serialize(HMS.m_bEnableEncryptionLegacy);
                 }

@@ -15,7 +15,7 @@ namespace lorraNo
     public class HMS : ServiceBase
     {
         public static string sServiceName = string.Empty;
-        public static eWirelessTechnology _serviceType = eWirelessTechnology.EPLEX;
+        public static eWirelessTechnology _serviceType = eWirelessTechnology.EPlex;
 
 
         #region Service Control block
@@ -46,6 +46,8 @@ namespace lorraNo
         #endregion
 
         public static bool m_bEnableDebugInfoToEMon = true;  // Default value is 1 (true)
+
+        private const string EPLEXServerLockFile = "/tmp/EPLEXServer.exe.lock";
 
         private ServiceHost oServiceHost;
         private System.ComponentModel.IContainer components = null;
@@ -79,10 +81,10 @@ namespace lorraNo
                 MultiSegmentCommand.AddMessageToQueueEvent += AddMessageToQueue;
 
 
-                // Read the Host Computer IP setting.No it is hardcoded to 127.0.0.1  
+                // Read the Host Computer IP setting (127.0.0.1 by default)
                 if ((System.Configuration.ConfigurationManager.AppSettings["hostComputerIP"] != null))
                 {
-                    _externalServiceIP = System.Configuration.ConfigurationManager.AppSettings["hostComputerIP"];
+                    _hostComputerIP = System.Configuration.ConfigurationManager.AppSettings["hostComputerIP"];
                 }
 
                 // Read the MultiSegment Gateway port setting
@@ -170,7 +172,9 @@ namespace lorraNo
                 ServiceController myController;
                 myController = new ServiceController("EPLEX Server");
                 // Server started skip this:
-                if (myController.Status != ServiceControllerStatus.Stopped)
+                // Mono has no service control manager: there the server runs under mono-service, which holds
+                // its lock file (/tmp/<exe>.lock) while the service runs.
+                if (Type.GetType("Mono.Runtime") != null ? System.IO.File.Exists(EPLEXServerLockFile) : myController.Status != ServiceControllerStatus.Stopped)
                 {
                     if (m_bServerConnectionEnabled == false)
                     {

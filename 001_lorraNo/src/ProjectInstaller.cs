@@ -181,6 +181,9 @@ namespace lorraNo
         {
             base.OnAfterInstall(savedState);
 
+            // Write the installer's parameters into the service's configuration file
+            AddConfigurationFileDetails();
+
             try
             {
                 string sEventLogName = "renrara HMS";

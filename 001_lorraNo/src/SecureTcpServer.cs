@@ -136,13 +136,7 @@ namespace lorraNo
                     }
 
                     string certificateName = HMS._hostComputerIP;
-                    X509Certificate2 x509certificate2 = new X509Certificate2();
-                    X509Store storecert = new X509Store(StoreLocation.LocalMachine);
-                    storecert.Open(OpenFlags.ReadOnly);
-                    X509Certificate2Collection certcollection = storecert.Certificates.Find(X509FindType.FindBySubjectName, certificateName, true);
-                    storecert.Close();
-                    if(certcollection.Count>0)
-                        x509certificate2 = certcollection[0];
+                    X509Certificate2 x509certificate2 = GetCertificate(certificateName) ?? new X509Certificate2();
                     
                     stream.AuthenticateAsServer(x509certificate2, true, System.Security.Authentication.SslProtocols.Tls12, false);
 
@@ -191,14 +185,16 @@ namespace lorraNo
                                     while (iBytessofar != iLen)
                                     {
                                         lengthq = stream.Read(buffer, 0, buffer.Length);
+                                        if (lengthq <= 0)
+                                            throw new IOException("Connection closed before the first message was complete");
                                         int iByte = 0;
-                                        if (iLen - iBytessofar >= lengthq - 1)
+                                        if (iLen - iBytessofar >= lengthq)
                                         {
-                                            iByte = lengthq - 1;
+                                            iByte = lengthq;
                                         }
                                         else
                                             iByte = iLen - iBytessofar;
-                                        msData.Write(buffer, 1, iByte);
+                                        msData.Write(buffer, 0, iByte);
 
                                         iBytessofar = iBytessofar + iByte;
                                     }
@@ -211,11 +207,11 @@ namespace lorraNo
                                 EVVETIA.Wireless.BLayer.WirelessTools.uDHSP m_uDhsp;
                                 if (bDecode == true)
                                 {
-                                    if ((uDhsp.GetMessageClass() == EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.uDHSP_cSTATUS_UPDATE) ||
-                                        (uDhsp.GetMessageClass() == EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.uDHSP_cSTATUS_RESPONSE))
+                                    if ((uDhsp.GetMessageClass() == EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.Gateway_Status) ||
+                                        (uDhsp.GetMessageClass() == EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.Gateway_Identification))
                                     {
                                         m_uDhsp = uDhsp.GetMessage();
-                                        EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP uDhspmsp = new EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP(EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.uDHSP_ACK_SUCCESS, HMS._serviceType);
+                                        EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP uDhspmsp = new EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP(EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.Message_Received, HMS._serviceType);
                                         EVVETIA.Wireless.BLayer.WirelessTools.uDHSP_MessageReveived udhspAck = (EVVETIA.Wireless.BLayer.WirelessTools.uDHSP_MessageReveived)uDhspmsp.GetMessage();
                                         byte[] bAckViaGateway = uDhspmsp.Serialize();
                                         stream.Write(bAckViaGateway, 0, bAckViaGateway.Length);
@@ -238,7 +234,7 @@ namespace lorraNo
                                     else
                                     {
                                         //DHSP Error message to server on Wrong Message Type
-                                        EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP uDhspmsp = new EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP(EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.uDHSP_ACK_FAILURE, HMS._serviceType);
+                                        EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP uDhspmsp = new EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP(EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.Message_Error, HMS._serviceType);
                                         EVVETIA.Wireless.BLayer.WirelessTools.uDHSP_MessageError udhspAck = (EVVETIA.Wireless.BLayer.WirelessTools.uDHSP_MessageError)uDhspmsp.GetMessage();
                                         byte[] bAckViaGateway = uDhspmsp.Serialize();
                                         stream.Write(bAckViaGateway, 0, bAckViaGateway.Length);
@@ -247,7 +243,7 @@ namespace lorraNo
                                 }
                                 else
                                 {
-                                    EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP uDhspmsp = new EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP(EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.uDHSP_ACK_FAILURE, HMS._serviceType);
+                                    EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP uDhspmsp = new EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP(EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.Message_Error, HMS._serviceType);
                                     EVVETIA.Wireless.BLayer.WirelessTools.uDHSP_MessageError udhspAck = (EVVETIA.Wireless.BLayer.WirelessTools.uDHSP_MessageError)uDhspmsp.GetMessage();
                                     byte[] bAckViaGateway = uDhspmsp.Serialize();
                                     stream.Write(bAckViaGateway, 0, bAckViaGateway.Length);
@@ -285,6 +281,26 @@ namespace lorraNo
             {
                 Logging.WriteEventLog(String.Format("OnAcceptConnection:{0}{1}", Environment.NewLine, e.ToString()),System.Diagnostics.EventLogEntryType.Error);
             }
+        }
+
+        /// <summary>
+        /// HMS's certificate: the one for certificateName in the machine's store. Mono's store gives no private
+        /// key, so under Mono it is read from certs/&lt;certificateName&gt;.pfx beside the program (scripts/make-certs.sh).
+        /// </summary>
+        public static X509Certificate2 GetCertificate(string certificateName)
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                string sPfxPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "certs", certificateName + ".pfx");
+                return File.Exists(sPfxPath) ? new X509Certificate2(sPfxPath, string.Empty) : null;
+            }
+            X509Store storecert = new X509Store(StoreLocation.LocalMachine);
+            storecert.Open(OpenFlags.ReadOnly);
+            X509Certificate2Collection certcollection = storecert.Certificates.Find(X509FindType.FindBySubjectName, certificateName, true);
+            storecert.Close();
+            if(certcollection.Count>0)
+                return certcollection[0];
+            return null;
         }
 
         private static void DisplaySecurityLevel(SslStream stream)

@@ -4,15 +4,12 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Diagnostics;
 using EVVETIA.Wireless.BLayer.WirelessTools;
-using EVVETIA.Wireless.BLayer.Security;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Runtime.Serialization.Json;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Authentication;
 using System.Net.Security;
-using EVVETIA.Wireless.BLayer.WirelessTools.Logging;
-using PropertyChanged;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
@@ -151,7 +148,7 @@ namespace lorraNo
           if (recBytes != 0)
           {
             M_XDHSP legacyTransitMessage = new M_XDHSP();
-            if (!legacyTransitMessage.DeSerialize(TempData, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.ZigBeeLLabs) && 
+            if (!legacyTransitMessage.DeSerialize(TempData, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.Zigbee) && 
               legacyTransitMessage.GetMessageClass() != eLegacyMessageClass.HEARTBEAT)
             {
               //send nak

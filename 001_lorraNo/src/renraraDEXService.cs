@@ -7,17 +7,11 @@ using System.Net.NetworkInformation;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using System.Timers;
-using Wireless.ThirdParty;
 using System.Resources;
 using System.Xml.Serialization;
-using lorraNo.Properties;
 using System.Diagnostics.Eventing;
 using System.Management;
 using UsbLibrary;
-using Zigbee.Framing_Library;
-using WClassLibrary2;
-using lorraNo.POLLService;
-using lorraNo.EventsService;
 using System.IO.Ports;
 
 namespace lorraNo

@@ -35,6 +35,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         GatewayConnectionStatus = 0xC000,
         MessageDeliveryStatus,
         LockConnectionStatus,
+        HEARTBEAT,
         PMSToEplexMessage = 0xC100,
         EplexToPMSMessage,
         ProgressTransactionUpdate=0xEEEE, 

@@ -21,6 +21,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         Transaction_Status = 0x80,
         Lock_Configuration = 0xff,
         OTA_Message = 0x20,
+        RouterZigBeeAPS = 0x21,
         Device_Secure_Firmware_Update_Information = 0xF001,
         Lock_Request = 0xf020,
         Lock_Identification = 0xf024,

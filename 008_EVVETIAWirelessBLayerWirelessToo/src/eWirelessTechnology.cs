@@ -7,6 +7,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 	public enum eWirelessTechnology
 	{
     EPlex,
-    Saflok
+    Saflok,
+    EPLEX_IP,
+    Zigbee
 	}
 }

@@ -33,7 +33,11 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             // When the lock binary file transfer fails, a lock binary file containing invalid data
             // will be sent to trigger the lock binary verification failure.
             // Then	the EASANode will delete this invalid lock binary file from flash memory.
-            Clear_Firmware_Store            = 101
+            Clear_Firmware_Store            = 101,
+            StartUpgrade                    = 102,
+            BackToApplication               = 103,
+            Validate                        = 104,
+            Invalid                         = 0xFF
         } // enum UpdateActions
 
         public enum eFirmwareUpdateAttributes
