@@ -963,7 +963,7 @@ namespace lorraNo
                                         HMS.eComManagerObj.ConsumerOfMessageFromServer(PInfo);
 
                                     }
-                                    else if (eMC == eMultiSegmentMessageClass.OTA_Message && HMS._serviceType == eWirelessTechnology.Zigbee)
+                                    else if (eMC == eMultiSegmentMessageClass.OTA_Message && HMS._serviceType == eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY)
                                     {
                                         uDHSP_OTAMessage OTAMsg = (uDHSP_OTAMessage)PQParse.GetMessage();
 
@@ -1348,7 +1348,7 @@ namespace lorraNo
 
                                     try
                                     {
-                                        bProper = PQParse.DeSerialize(btsReadBuffer, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.Zigbee);
+                                        bProper = PQParse.DeSerialize(btsReadBuffer, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY);
                                         eMC = PQParse.GetMessageClass();
                                     }
                                     catch (Exception ex3)

@@ -428,10 +428,10 @@ namespace lorraNo
                             }
 
                             M_XDHSP msdhsp = new M_XDHSP();
-                            bool bResult = msdhsp.DeSerialize(bRead, true, eWirelessTechnology.Zigbee);
+                            bool bResult = msdhsp.DeSerialize(bRead, true, eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY);
                             if (!bResult)
                             {
-                                bResult = msdhsp.DeSerialize(bRead, false, eWirelessTechnology.Zigbee);
+                                bResult = msdhsp.DeSerialize(bRead, false, eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY);
                             }
 
                             //Defect-595 - Need to send 'Consider data transmission confirmation' for even failure cases also. 
@@ -458,7 +458,7 @@ namespace lorraNo
                                 {
                                     M_XDHSP xdhspObj = new M_XDHSP();
 
-                                    bResult = xdhspObj.DeSerialize(bRead, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.Zigbee);
+                                    bResult = xdhspObj.DeSerialize(bRead, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY);
                                     if (bResult)
                                     {
                                         Hex myHex = new Hex();

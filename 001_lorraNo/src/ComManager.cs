@@ -452,7 +452,7 @@ namespace lorraNo
                     XDHSP GWYAdapterNotifyMsgObj = GetXDHSPMessage(byStatusMsg, ref bGetMsgResult);
 
                     bDeSerializeSuccess = GWYAdapterNotifyMsgObj != null && bGetMsgResult;
-                    bDeSerializeSuccess = GWYAdapterNotifyStatus.DeSerialize(byStatusMsg, true, eWirelessTechnology.Zigbee);
+                    bDeSerializeSuccess = GWYAdapterNotifyStatus.DeSerialize(byStatusMsg, true, eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY);
                     if (bDeSerializeSuccess)
                     {
                         HMS.eComManagerObj.EnqueueMessageToServer(GWYAdapterNotifyStatus);
@@ -1169,11 +1169,11 @@ namespace lorraNo
 
                 // Check if Zigbee Message Deserializ is OK.
                 bool bMsgSerializeResult = XDHSPZigBee.DeSerialize(FullStreamFromGateway, 
-                                                HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.Zigbee);
+                                                HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY);
                 if (!bMsgSerializeResult)
                 {
                     bMsgSerializeResult = XDHSPZigBee.DeSerialize(FullStreamFromGateway, 
-                                            !HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.Zigbee);
+                                            !HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY);
                 }
 
                 if (!bMsgSerializeResult)

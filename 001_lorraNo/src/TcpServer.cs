@@ -148,7 +148,7 @@ namespace lorraNo
           if (recBytes != 0)
           {
             M_XDHSP legacyTransitMessage = new M_XDHSP();
-            if (!legacyTransitMessage.DeSerialize(TempData, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.Zigbee) && 
+            if (!legacyTransitMessage.DeSerialize(TempData, HMS.m_bEnableEncryptionLegacy, eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY) && 
               legacyTransitMessage.GetMessageClass() != eLegacyMessageClass.HEARTBEAT)
             {
               //send nak

@@ -8,7 +8,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 	{
     EPlex,
     Saflok,
-    EPLEX_IP,
-    Zigbee
+    // controller types a gateway / router identification reports (uDHSP_GatewayRouterIdentification)
+    ZIGBEE_WIRELESS_TECHNOLOGY,
+    PRIVITIX_WIRELESS_TECHNOLOGY,
+    EPLEX_IP
 	}
 }
