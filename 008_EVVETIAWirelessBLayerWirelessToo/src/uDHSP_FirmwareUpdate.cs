@@ -39,7 +39,11 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             Verification                    = 0x31,
             Automatic_Verification          = 0x32,
             FirmwareVersionRequest          = 0x33,
-            RestartModule                   = 0x34
+            RestartModule                   = 0x34,
+            StartUpgrade                    = 102,
+            BackToApplication               = 103,
+            Validate                        = 104,
+            Invalid                         = 0xFF
         } // enum UpdateActions
 
         public enum eFirmwareUpdateAttributes
