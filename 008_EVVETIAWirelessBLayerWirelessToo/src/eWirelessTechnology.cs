@@ -10,6 +10,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
     Saflok,
     // controller types a gateway / router identification reports (uDHSP_GatewayRouterIdentification)
     ZIGBEE_WIRELESS_TECHNOLOGY,
-    PRIVITIX_WIRELESS_TECHNOLOGY
+    PRIVITIX_WIRELESS_TECHNOLOGY,
+    EPLEX_IP
 	}
 }
