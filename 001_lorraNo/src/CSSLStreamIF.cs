@@ -811,8 +811,8 @@ namespace lorraNo
 
                 if (ReadBufferLen <= 0)
                 {
-                    bAbortingConnection = true;
-                    return;
+                    // the gateway closed the connection: handled as a broken one (offline unless it comes back)
+                    throw new System.IO.EndOfStreamException("The gateway closed the connection");
                 }
 
 
@@ -1203,8 +1203,8 @@ namespace lorraNo
 
                 if (ReadBufferLen <= 0)
                 {
-                    bAbortingConnection = true;
-                    return;
+                    // the gateway closed the connection: handled as a broken one (offline unless it comes back)
+                    throw new System.IO.EndOfStreamException("The gateway closed the connection");
                 }
 
                 bCollision = false;

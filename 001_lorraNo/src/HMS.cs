@@ -75,6 +75,10 @@ namespace lorraNo
                 {
                     _serviceType = eWirelessTechnology.EPLEX_IP;
                 }
+                else if (Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["ServiceType"]) == (int)eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY)
+                {
+                    _serviceType = eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY;   // as MultiSegmentCommand reads it (2)
+                }
 
 
                 oServiceHost = new ServiceHost(typeof(MultiSegmentCommand)); oServiceHost.Open();

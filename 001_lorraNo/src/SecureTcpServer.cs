@@ -306,7 +306,8 @@ namespace lorraNo
         private static void DisplaySecurityLevel(SslStream stream)
         {
             Console.WriteLine("Cipher: {0} strength {1}", stream.CipherAlgorithm, stream.CipherStrength);
-            Console.WriteLine("Hash: {0} strength {1}", stream.HashAlgorithm, stream.HashStrength);
+            if (Type.GetType("Mono.Runtime") == null)   // Mono's SslStream throws on the hash strength of AEAD (GCM) suites
+                Console.WriteLine("Hash: {0} strength {1}", stream.HashAlgorithm, stream.HashStrength);
             Console.WriteLine("Key exchange: {0} strength {1}", stream.KeyExchangeAlgorithm, stream.KeyExchangeStrength);
             Console.WriteLine("Protocol: {0}", stream.SslProtocol);
         }
@@ -324,7 +325,8 @@ namespace lorraNo
 
         private static void DisplayCertificateInformation(SslStream stream)
         {
-            Console.WriteLine("Certificate revocation list checked: {0}", stream.CheckCertRevocationStatus);
+            if (Type.GetType("Mono.Runtime") == null)   // not implemented by Mono's SslStream
+                Console.WriteLine("Certificate revocation list checked: {0}", stream.CheckCertRevocationStatus);
 
             X509Certificate localCertificate = stream.LocalCertificate;
             if (stream.LocalCertificate != null)

@@ -162,6 +162,7 @@ namespace GatewayStandIn
             }
             Log.WriteLine("<- {0}", ok ? Describe(parsed) : "undecodable message of " + total + " bytes");
             var answer = new M_uDHSP(ok ? eMultiSegmentMessageClass.Message_Received : eMultiSegmentMessageClass.Message_Error, Technology);
+            answer.GetMessage().GatewayUniqueID = (byte[])Mac.Clone();   // HMS forwards the answer to the server
             if (ok)
                 answer.GetMessage().MessageSequence = parsed.GetMessage().MessageSequence;
             Write(answer.Serialize());
