@@ -7,7 +7,7 @@ namespace GatewayStandIn
 {
     public class MessageFactory
     {
-        public const string Names = "ident, status, lockid, lockstatus (multi: with audits), audit (legacy), ota (lock identification inside a ZigBee frame, multi)";
+        public const string Names = "ident, status, lockid, lockstatus (multi: with audits), audit (legacy), request (multi: HMS answers with a Gateway_Control command), ota (lock identification inside a ZigBee frame, multi)";
         public const ushort LockNode = 0x1234;
 
         readonly GatewayKind kind;
@@ -34,6 +34,7 @@ namespace GatewayStandIn
                 case "lockid": return kind == GatewayKind.Legacy ? LegacyLockId() : MultiLockId();
                 case "lockstatus": return kind == GatewayKind.Legacy ? LegacyLockStatus() : MultiLockStatus();
                 case "audit": return LegacyAudit();
+                case "request": return Multi(eMultiSegmentMessageClass.Gateway_Request);
                 case "ota": return Ota(ClusterID.LOCK_ID, MultiLockId("L1", false));
                 default: throw new ArgumentException("unknown message '" + name + "'; known: " + Names);
             }
