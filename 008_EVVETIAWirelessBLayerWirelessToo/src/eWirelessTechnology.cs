@@ -10,6 +10,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
     Saflok,
     // controller types a gateway / router identification reports (uDHSP_GatewayRouterIdentification)
     ZIGBEE_WIRELESS_TECHNOLOGY,
-    PRIVITIX_WIRELESS_TECHNOLOGY
+    PRIVITIX_WIRELESS_TECHNOLOGY,
+    // a message rebuilt from JSON, not tied to a radio (002 HMS_Listener)
+    None
 	}
 }

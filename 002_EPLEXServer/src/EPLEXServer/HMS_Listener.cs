@@ -21,10 +21,9 @@ namespace EPLEXServer
     {
         AsyncCallback onAcceptConnection;
         static EVVETIA.GEN.Tools.LogMessages LogEvent = new EVVETIA.GEN.Tools.LogMessages("Wireless");
-        string bufferString;
         TcpListener listener = null;
         bool processing = false;
-        byte[] ReadBuffer = new byte[1000000];
+        bool disposed = false;
         private 
         PriorityQueueManager<object> _commandsFromHMSQueue = new PriorityQueueManager<object>();
         public HMS_Listener()
@@ -33,9 +32,17 @@ namespace EPLEXServer
             IPAddress ip = IPAddress.Parse(EPLEXService.hmsListenIP);
             listener = new TcpListener(ip, port);
             onAcceptConnection = new AsyncCallback(OnAcceptConnection);
-            StartListener();
-
             _commandsFromHMSQueue.newObjectQueued += StartProcessing;
+
+            StartListener();
+        }
+
+        // One per HMS connection, so that connections never share a read buffer or a partial message
+        class HMSConnection
+        {
+            public SslStream ssl;
+            public byte[] ReadBuffer = new byte[1000000];
+            public string bufferString;
         }
 
 
@@ -69,9 +76,11 @@ namespace EPLEXServer
                 // Load cert
                 string ip = EPLEXService.hmsListenIP;
                 var certificate = new X509Certificate2();
-                X509Store store = new X509Store(StoreLocation.LocalMachine);
+                X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                 store.Open(OpenFlags.ReadOnly);
-                var certs = store.Certificates.Find(X509FindType.FindBySubjectName, ip, true);
+                var certs = store.Certificates.Find(X509FindType.FindBySubjectName, ip, !IsMono);
+                if (IsMono)
+                    certs = ValidOffline(certs);
                 store.Close();
                 if (certs.Count > 0)
                 {
@@ -88,7 +97,8 @@ namespace EPLEXServer
                 }
                 S.AuthenticateAsServer(certificate, true, SslProtocols.Tls12, false);
                 if (!S.IsAuthenticated) return;
-                S.BeginRead(ReadBuffer, 0, ReadBuffer.Length, ReadCallbackHMS, S);
+                HMSConnection conn = new HMSConnection() { ssl = S };
+                S.BeginRead(conn.ReadBuffer, 0, conn.ReadBuffer.Length, ReadCallbackHMS, conn);
             }
 
             catch (System.Exception e)
@@ -99,8 +109,31 @@ namespace EPLEXServer
             }
             finally
             {
-                L.BeginAcceptTcpClient(onAcceptConnection, L);
+                if (!disposed)
+                    L.BeginAcceptTcpClient(onAcceptConnection, L);
             }
+        }
+
+        static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+
+        // Mono's Find(validOnly: true) finds nothing, because its Verify() fails offline: the same chain
+        // check here, without the revocation lists that cannot be fetched offline. Mono cannot check
+        // EC certificates (NotSupportedException): they count as not valid.
+        static X509Certificate2Collection ValidOffline(X509Certificate2Collection certs)
+        {
+            X509Certificate2Collection valid = new X509Certificate2Collection();
+            foreach (X509Certificate2 cert in certs)
+            {
+                X509Chain chain = new X509Chain();
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                try
+                {
+                    if (chain.Build(cert))
+                        valid.Add(cert);
+                }
+                catch (NotSupportedException) { }
+            }
+            return valid;
         }
         private bool CertificateValidation(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
@@ -120,7 +153,8 @@ namespace EPLEXServer
         }
         void ReadCallbackHMS(IAsyncResult ar)
         {
-            SslStream ssl = (SslStream)ar.AsyncState;
+            HMSConnection conn = (HMSConnection)ar.AsyncState;
+            SslStream ssl = conn.ssl;
             ssl.ReadTimeout = 5000;
             string[] terminators = new string[] { "\\N" };
             bool exit = false;
@@ -132,11 +166,11 @@ namespace EPLEXServer
                 {
                     try
                     {
-                        bufferString += Encoding.ASCII.GetString(ReadBuffer, 0, bytes);
-                        string[] tokens = System.Text.RegularExpressions.Regex.Split(bufferString, @"(?<=\\N)|\n").Where(p => p.Contains(@"\N")).ToArray();
+                        conn.bufferString += Encoding.ASCII.GetString(conn.ReadBuffer, 0, bytes);
+                        string[] tokens = System.Text.RegularExpressions.Regex.Split(conn.bufferString, @"(?<=\\N)|\n").Where(p => p.Contains(@"\N")).ToArray();
                         foreach (string Message in tokens)
                         {
-                            bufferString = bufferString.Replace(Message, string.Empty);
+                            conn.bufferString = conn.bufferString.Replace(Message, string.Empty);
                             if(Message.Contains("\"IsLegacy\":true"))
                             {
                                 LegacyCommand cmd = LegacyCommand.Deserialize(Message.Replace(@"\N", string.Empty));
@@ -178,7 +212,7 @@ namespace EPLEXServer
             {
                 //reading done   
                 if (!exit)
-                    ssl.BeginRead(ReadBuffer, 0, ReadBuffer.Length, ReadCallbackHMS, ssl);
+                    ssl.BeginRead(conn.ReadBuffer, 0, conn.ReadBuffer.Length, ReadCallbackHMS, conn);
                 else
                 {
                     ssl.Close();
@@ -266,6 +300,7 @@ namespace EPLEXServer
                                     //Message Class: uDHSP_LockStatus              ID : 61477
                                     case MessageID.LockStatus:
                                     case MessageID.LockRFState:
+                                    case MessageID.Lock_Status_Update: // a lock status with audits (M_uDHSP.SerializeToJson)
                                             ProcessLockStatus(messageCmd);
                                             break;
                                     case MessageID.DeviceSecureFirmwareUpdateInformation:
@@ -285,62 +320,62 @@ namespace EPLEXServer
                                 switch (legacyCmd.Message_ID)
                                 {
                                     case LegacyMessageID.GatewayRouterIdentification:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Gateway_Router_Identification);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.GatewayRouterIdentification);
                                         XDHSP_GatewayRouterIdentification xDHSP_GatewayRouterIdentification = XDHSP_GatewayRouterIdentification.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_GatewayRouterIdentification);
                                         break;
                                     case LegacyMessageID.GatewayRouterStatus:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Gateway_Router_Status);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.GatewayRouterStatus);
                                         XDHSP_GatewayRouterStatus xDHSP_GatewayRouterStatus = XDHSP_GatewayRouterStatus.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_GatewayRouterStatus);
                                         break;
                                     case LegacyMessageID.LockEvent:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Lock_Event);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.LockEvent);
                                         XDHSP_LockEvent xDHSP_LockEvent = XDHSP_LockEvent.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_LockEvent);
                                         break;
                                     case LegacyMessageID.LockAudit:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Lock_Audit);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.LockAudit);
                                         XDHSP_LockAudit xDHSP_LockAudit = XDHSP_LockAudit.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_LockAudit);
                                         break;
                                     case LegacyMessageID.LockIdentification:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Lock_Identification);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.LockIdentification);
                                         XDHSP_LockIdentification xDHSP_LockIdentification = XDHSP_LockIdentification.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_LockIdentification);
                                         break;
                                     case LegacyMessageID.LockRFState:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Lock_RF_State);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.RFState);
                                         XDHSP_LockRFState xDHSP_LockRFState = XDHSP_LockRFState.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_LockRFState);
                                         break;
                                     case LegacyMessageID.LockStatus:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Lock_Status);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.LockStatus);
                                         XDHSP_LockStatus xDHSP_LockStatus = XDHSP_LockStatus.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_LockStatus);
                                         break;
                                     case LegacyMessageID.LockUpdateProgress:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Lock_Update_Progress);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.LockUpdateProgress);
                                         XDHSP_LockUpdateProgress xDHSP_LockUpdateProgress = XDHSP_LockUpdateProgress.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_LockUpdateProgress);
                                         break;
                                     case LegacyMessageID.MiscellaneousRequest:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Miscellaneous_Request);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.MiscellaneousRequest);
                                         XDHSP_MiscellaneousRequest xDHSP_MiscellaneousRequest = XDHSP_MiscellaneousRequest.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_MiscellaneousRequest);
                                         break;
                                     case LegacyMessageID.TransactionResponse:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Transaction_Response);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.TransactionResponse);
                                         XDHSP_TransactionResponse xDHSP_TransactionResponse = XDHSP_TransactionResponse.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_TransactionResponse);
                                         break;
                                     case LegacyMessageID.ZACRequest:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.ZAC_Request);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.ZacRequest);
                                         XDHSP_ZACRequest xDHSP_ZACRequest = XDHSP_ZACRequest.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_ZACRequest);
                                         break;
                                     case LegacyMessageID.ZigbeeNetworkTopology:
-                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.Zigbee_Network_Topology);
+                                        eventRouter_msg = new M_XDHSP(eLegacyMessageClass.ZigbeeNetworkTopology);
                                         XDHSP_ZigbeeNetworkTopology xDHSP_ZigbeeNetworkTopology = XDHSP_ZigbeeNetworkTopology.JsonDeserialization(legacyCmd.Serialize());
                                         eventRouter_msg.SetMessage(xDHSP_ZigbeeNetworkTopology);
                                         break;
@@ -366,7 +401,9 @@ namespace EPLEXServer
                     }
                 }
                 processing = false;
-        
+                // a message queued after the last Count check would otherwise wait for the next one
+                if (!disposed && _commandsFromHMSQueue.Count > 0)
+                    StartProcessing();
             }
         
         }
@@ -381,97 +418,100 @@ void ProcessChannelScanReport(Command cmd)
         }
         void ProcessDeviceStatus(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.DeviceStatus, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Device_Status, eWirelessTechnology.None);
             uDHSP_DeviceStatus uDHSP_DeviceStatus = uDHSP_DeviceStatus.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_DeviceStatus);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessGatewayEventLog(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.GatewayEventLog, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Event_Log, eWirelessTechnology.None);
             uDHSP_GatewayEventLog uDHSP_GatewayEventLog = uDHSP_GatewayEventLog.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_GatewayEventLog);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessGatewayFirmwareStoreStatus(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.GatewayFirmwareStoreStatus, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Firmware_Store_Status, eWirelessTechnology.None);
             uDHSP_GatewayFirmwareStoreStatus uDHSP_GatewayFirmwareStoreStatus = uDHSP_GatewayFirmwareStoreStatus.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_GatewayFirmwareStoreStatus);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessGatewayRequest(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.GatewayRequest, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Request, eWirelessTechnology.None);
             uDHSP_GatewayRequest uDHSP_GatewayRequest = uDHSP_GatewayRequest.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_GatewayRequest);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessGatewayStatus(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.GatewayStatus, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Status, eWirelessTechnology.None);
             uDHSP_GatewayRouterStatus uDHSP_GatewayRouterStatus = uDHSP_GatewayRouterStatus.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_GatewayRouterStatus);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessGatewayGateway_Identification(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.GatewayIdentification, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Identification, eWirelessTechnology.None);
             uDHSP_GatewayRouterIdentification uDHSP_GatewayRouterIdentification = uDHSP_GatewayRouterIdentification.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_GatewayRouterIdentification);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessOTAFileTransferStatus(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.OTAFileTransferStatus, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.OTA_File_Transfer_Status, eWirelessTechnology.None);
             uDHSP_OTAFileTransferStatus uDHSP_OTAFileTransferStatus = uDHSP_OTAFileTransferStatus.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_OTAFileTransferStatus);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessTransactionStatus(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.TransactionStatus, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Transaction_Status, eWirelessTechnology.None);
             uDHSP_TransactionStatus uDHSP_TransactionStatus = uDHSP_TransactionStatus.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_TransactionStatus);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessZigBeeNetworkTopology(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.ZigbeeNetworkTopology, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.ZigBee_Network_Topology, eWirelessTechnology.None);
             uDHSP_ZigbeeNetworkTopology uDHSP_ZigbeeNetworkTopology = uDHSP_ZigbeeNetworkTopology.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_ZigbeeNetworkTopology);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessMessageReceived(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.GatewayMessageReceived, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Message_Received, eWirelessTechnology.None);
             uDHSP_MessageReveived uDHSP_ZigbeeNetworkTopology = uDHSP_MessageReveived.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_ZigbeeNetworkTopology);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessLockIdentification(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.LockIdentification, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Lock_Identification, eWirelessTechnology.None);
             uDHSP_LockIdentification uDHSP_LockIdentification = uDHSP_LockIdentification.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_LockIdentification);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessLockStatus(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.LockStatus, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Lock_Status, eWirelessTechnology.None);
+            // SetMessage takes only a Lock_Status, whichever ID brought it (LockRFState, Lock_Status_Update)
+            cmd.Message_ID = MessageID.LockStatus;
             uDHSP_LockStatus uDHSP_LockStatus = uDHSP_LockStatus.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_LockStatus);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         void ProcessDeviceSecureFirmwareUpdateInformation(Command cmd)
         {
-            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.DeviceSecureFirmwareUpdateInformation, eWirelessTechnology.None);
+            M_uDHSP eventRouter_msg = new M_uDHSP(eMultiSegmentMessageClass.Device_Secure_Firmware_Update_Information, eWirelessTechnology.None);
             uDHSP_DeviceSecureFirmwareUpdateInformation uDHSP_DeviceSecureFirmwareUpdateInformation = uDHSP_DeviceSecureFirmwareUpdateInformation.JsonDeserialization(cmd.Serialize());
             eventRouter_msg.SetMessage(uDHSP_DeviceSecureFirmwareUpdateInformation);
             EPLEXService.CMesgEventsRouterObj.ProcessGatewayMessage(eventRouter_msg);
         }
         public void Dispose()
         {
+            disposed = true;
             processing = false;
             if (listener != null)
                 listener.Stop();

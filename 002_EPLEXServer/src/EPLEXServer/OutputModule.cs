@@ -15,10 +15,6 @@ using System.Net.Sockets;
 using System.Text;
 using EVVETIA.Wireless.BLayer.ServerImplementators;
 using Eplex = EVVETIA.Eplex.PCMU.BLayer;
-using KComm = EVVETIA.Comm.v1x0.GCProtocols.v1x1.RLAM.Commands.Comm;
-using KHW = EVVETIA.Comm.v1x0.GCProtocols.v1x1.RLAM.Commands.Hardware;
-using EplexPanel = EVVETIA.Eplex.PCMU.BLayer.Panel;
-using DTOs = EVVETIA.Data.BLayer.Server.Panel.DTOs;
 using KTools = EVVETIA.GEN.Tools;
 using System.Data;
 
@@ -103,10 +99,10 @@ namespace EPLEXServer
             {
                 List<string> outputStuff = new List<string>();
 
-                // OrderBy is stable, so columns with equal Position keep their load order. A type
-                // with no case below adds no field, and a null string becomes an empty field in
-                // string.Join.
-                foreach (OutputModuleColumn column in Columns.OrderBy(o => o.Position))
+                // Only the columns marked Used. OrderBy is stable, so columns with equal Position keep
+                // their load order. A type with no case below adds no field, and a null string becomes
+                // an empty field in string.Join.
+                foreach (OutputModuleColumn column in Columns.Where(o => o.Used).OrderBy(o => o.Position))
                 {
                     switch (column.OutputModuleType)
                     {
@@ -255,14 +251,14 @@ namespace EPLEXServer
 
             // The port is converted only when the value is not blank and passes IsNumeric;
             // otherwise it keeps -1.
-            if (!string.IsNullOrWhiteSpace(strLocalValue) && KTools.StringUtils.IsNumeric(strLocalValue))
+            if (!string.IsNullOrWhiteSpace(strLocalValue) && KTools.EVVETIATools.IsNumeric(strLocalValue))
                 _udpLocalPort = Convert.ToInt32(strLocalValue);
 
             _udpRemoteHost = tools.GetKeyValueFromConfigFile(strFilePath, "UDPRemoteHost");
 
             string strValue = tools.GetKeyValueFromConfigFile(strFilePath, "UDPRemotePort");
 
-            if (!string.IsNullOrWhiteSpace(strValue) && KTools.StringUtils.IsNumeric(strValue))
+            if (!string.IsNullOrWhiteSpace(strValue) && KTools.EVVETIATools.IsNumeric(strValue))
                 _udpRemotePort = Convert.ToInt32(strValue);
         }
     }
