@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using EVVETIA.Wireless.BLayer.WirelessTools;
+using Xunit;
+
+namespace Tests.Server
+{
+    // What HMS forwards reaches the EPLEX Server's router over TLS, built by 008 as HMS builds it
+    [Collection("EPLEX Server")]
+    public class EPLEXServerTests : IClassFixture<EPLEXServerRun>
+    {
+        readonly EPLEXServerRun run;
+        public EPLEXServerTests(EPLEXServerRun run) { this.run = run; }
+
+        // the router's log entry of one message: its wrapper type, then M_DHSP.ToString()
+        static string RouterEntry(string type, string messageClass, int deviceID) =>
+            "Gateway message " + type + ":\nMessage Type =" + messageClass + "\n(?:.*\n){3}Device ID =" + deviceID + "\n";
+
+        [Fact]
+        public void MultiSegmentMessage_ReachesTheRouterAsMUDHSP()
+        {
+            var msg = new M_uDHSP(eMultiSegmentMessageClass.Device_Status, eWirelessTechnology.EPlex);
+            msg.GetMessage().DeviceID = 4711;
+            using (var ssl = run.Connect())
+                EPLEXServerRun.Send(ssl, msg.SerializeToJson());
+
+            string log = EPLEXServerRun.WaitFor(run.LogFile, "Device ID =4711");
+            Assert.Matches(RouterEntry("M_uDHSP", "Device_Status", 4711), log);
+        }
+
+        [Fact]
+        public void LegacyMessage_ReachesTheRouterAsMXDHSP()
+        {
+            var msg = new M_XDHSP(eLegacyMessageClass.LockStatus);
+            msg.GetMessage().DeviceID = 4712;
+            using (var ssl = run.Connect())
+                EPLEXServerRun.Send(ssl, msg.SerializeToJson());
+
+            string log = EPLEXServerRun.WaitFor(run.LogFile, "Device ID =4712");
+            Assert.Matches(RouterEntry("M_XDHSP", "LockStatus", 4712), log);
+        }
+
+        [Fact]
+        public void LockAudit_EndsAsOneCsvLineWithTheConfiguredColumns()
+        {
+            var msg = new M_XDHSP(eLegacyMessageClass.LockAudit);
+            var time = new DateTime(2024, 5, 6, 7, 8, 9, 10);
+            ((XDHSP_LockAudit)msg.GetMessage()).AddToList(new XDHSP_LockAudit.LockEventInfo
+            { m_LockID = 31, m_Event = AuditEvents5700.DEADBOLT_PROJECTED, m_EventTime = time, m_UserID = 815 });
+            // multi-segment: a lock status that carries audits
+            var status = new M_uDHSP(eMultiSegmentMessageClass.Lock_Status, eWirelessTechnology.EPlex);
+            var lockStatus = (uDHSP_LockStatus)status.GetMessage();
+            lockStatus.MessageTime = time;
+            lockStatus.LockID = 32;
+            lockStatus.LockEventCode = (uint)AuditEvents5700.DEADBOLT_REMOVED;
+            lockStatus.LockEvent = new byte[] { 1, 2, 3 };
+            using (var ssl = run.Connect())
+            {
+                EPLEXServerRun.Send(ssl, msg.SerializeToJson());
+                EPLEXServerRun.Send(ssl, status.SerializeToJson());
+            }
+
+            // OutputModuleSettings.csv: TransactionType, TimeStamp, DeviceNumber, CredentialNumber used
+            foreach (string expected in new[] { "4,2024-05-06 07:08:09:010,31,815", "5,2024-05-06 07:08:09:010,32," })
+            {
+                string csv = EPLEXServerRun.WaitFor(run.OutputFile, expected);
+                Assert.Single(csv.Split('\n'), l => l.TrimEnd('\r') == expected);
+            }
+        }
+
+        [Fact]
+        public void BrokenJson_IsLogged_AndTheNextMessageGetsThrough()
+        {
+            var msg = new M_uDHSP(eMultiSegmentMessageClass.Device_Status, eWirelessTechnology.EPlex);
+            msg.GetMessage().DeviceID = 4713;
+            using (var ssl = run.Connect())
+            {
+                EPLEXServerRun.Send(ssl, "{\"Message_ID\":21,\"DeviceID\":");
+                EPLEXServerRun.Send(ssl, msg.SerializeToJson());
+            }
+
+            string log = EPLEXServerRun.WaitFor(run.LogFile, "Device ID =4713");
+            Assert.Contains("Deserialize failed", log);
+            Assert.Matches(RouterEntry("M_uDHSP", "Device_Status", 4713), log);
+        }
+    }
+
+    [Collection("EPLEX Server")]
+    public class EPLEXServerStopTests
+    {
+        [Fact]
+        public void Stop_EndsTheServiceCleanly()
+        {
+            using (var run = new EPLEXServerRun())
+            {
+                run.Connect().Dispose();
+                Assert.Equal(0, run.Stop());
+            }
+        }
+    }
+}
