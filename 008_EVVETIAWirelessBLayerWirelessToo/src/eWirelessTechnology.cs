@@ -11,6 +11,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
     // controller types a gateway / router identification reports (uDHSP_GatewayRouterIdentification)
     ZIGBEE_WIRELESS_TECHNOLOGY,
     PRIVITIX_WIRELESS_TECHNOLOGY,
-    EPLEX_IP
+    EPLEX_IP,
+    // a message rebuilt from JSON, not tied to a radio (002 HMS_Listener)
+    None
 	}
 }
