@@ -20,7 +20,7 @@ namespace Tests.Hms
         private const string MonoService = "/usr/lib/mono/4.5/mono-service.exe";
         private static readonly string BinDir = Path.GetDirectoryName(typeof(lorraNo.HMS).Assembly.Location);
 
-        private static bool Listens(int port)
+        internal static bool Listens(int port)
         {
             try
             {

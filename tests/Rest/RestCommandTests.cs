@@ -74,7 +74,7 @@ namespace Tests.Rest
                 domain = AppDomain.CreateDomain("HMS", null, new AppDomainSetup { ApplicationBase = BinDir, ConfigurationFile = Path.Combine(BinDir, "lorraNo.exe.config") });
                 Host = (HmsInDomain)domain.CreateInstanceAndUnwrap(typeof(HmsInDomain).Assembly.FullName, typeof(HmsInDomain).FullName);
                 Host.Start();
-                for (int i = 0; i < 60 && !Listens(28080); i++)
+                for (int i = 0; i < 60 && !Tests.Hms.HmsServiceTests.Listens(28080); i++)
                     Thread.Sleep(500);
             }
 
@@ -82,22 +82,6 @@ namespace Tests.Rest
             {
                 Host.Stop();
                 try { AppDomain.Unload(domain); } catch (CannotUnloadAppDomainException) { }
-            }
-
-            private static bool Listens(int port)
-            {
-                try
-                {
-                    using (TcpClient client = new TcpClient())
-                    {
-                        client.Connect(IPAddress.Loopback, port);
-                        return true;
-                    }
-                }
-                catch (SocketException)
-                {
-                    return false;
-                }
             }
         }
 
