@@ -279,11 +279,11 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         {
             //Get the Command to tell on which one the Gateway should operate
             byte[] bData = (byte[])oData;
-            byte bySelectedCommand = 0;
+            ushort bySelectedCommand = 0;
             object[] oET = new object[1];
             oET[0] = (object)bySelectedCommand;
-            uDHSP.DeSerialize(ref bData, 1, oET[0].GetType(), ref oET[0]);
-            bySelectedCommand = Convert.ToByte(oET[0]);
+            uDHSP.DeSerialize(ref bData, 2, oET[0].GetType(), ref oET[0]);
+            bySelectedCommand = Convert.ToUInt16(oET[0]);
             SelectedCommand = (eCommandTypeMasks)bySelectedCommand;
         }
 
@@ -310,6 +310,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                             lbRetVal = true;
                             break;
                         }//TransactionID
+                    case (ushort)eGatewayControlAttributes.ESGIP_CONTROL_GATEWAY_CONTROL:
+                        MapOnWhichCommand(oData);
+                        break;
                 }
             }
             catch (Exception ex)

@@ -302,6 +302,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                     case eLockControlAttributes.ESGIP_LOCK_CONTROL_REMOTE_REQUEST:
                         {
                             this.RemoteRequest = (Byte[])oData;
+                            DecryptRemoteCommand(this.RemoteRequest);
                         }
                         break;
                     case eLockControlAttributes.ESGIP_LOCK_CONTROL_REQUEST_AUDIT:

@@ -220,12 +220,16 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                             break;
                         }//TransactionID
                     case (ushort)eZigBeeNetworkControlAttributes.ESGIP_ZB_NETWORK_ZIGBEE_NETWORK_CONTROL:
+                        ZigBeeNetworkControl = (eControlTypeMasks)((byte[])oData)[0];
                         break;
                     case (ushort)eZigBeeNetworkControlAttributes.ESGIP_ZB_NETWORK_JOIN_ON_DURATION:
+                        JoinOnDuration = ((byte[])oData)[0];
                         break;
                     case (ushort)eZigBeeNetworkControlAttributes.ESGIP_ZB_NETWORK_DEVICE_NODE_ID:
+                        DeviceNodeID = (ushort)(((byte[])oData)[0] | ((byte[])oData)[1] << 8);
                         break;
                     case (ushort)eZigBeeNetworkControlAttributes.ESGIP_ZB_NETWORK_ZIGBEE_CHANNEL:
+                        ZigbeeChannel = ((byte[])oData)[0];
                         break;
                 }
             }

@@ -138,5 +138,31 @@ namespace Tests.Wire
             Array.Copy(b, t, t.Length);
             return t;
         }
+
+        static T RoundTrip<T>(M_uDHSP msg) where T : uDHSP
+        {
+            M_uDHSP rx = new M_uDHSP();
+            Assert.True(rx.DeSerialize(msg.Serialize(), eWirelessTechnology.EPlex));
+            return Assert.IsType<T>(rx.GetMessage());
+        }
+
+        // commands HMS sends to a gateway, set as MultiSegmentCommand sets them, keep their values on the wire
+        [Fact]
+        public void CommandsKeepTheirValuesOnTheWire()
+        {
+            M_uDHSP lc = new M_uDHSP(eMultiSegmentMessageClass.Lock_Control, eWirelessTechnology.EPlex);
+            ((uDHSP_LockControl)lc.GetMessage()).RemoteCommand(uDHSP_LockControl.eRemoteLockCommand.ESGIP_REMOTE_UNLOCK);
+            Assert.Equal(uDHSP_LockControl.eRemoteLockCommand.ESGIP_REMOTE_UNLOCK, RoundTrip<uDHSP_LockControl>(lc).SelectedRemoteCommand);
+
+            M_uDHSP gc = new M_uDHSP(eMultiSegmentMessageClass.Gateway_Control, eWirelessTechnology.EPlex);
+            ((uDHSP_GatewayControl)gc.GetMessage()).SelectedCommand = uDHSP_GatewayControl.eCommandTypeMasks.Reset_To_Factory;
+            Assert.Equal(uDHSP_GatewayControl.eCommandTypeMasks.Reset_To_Factory, RoundTrip<uDHSP_GatewayControl>(gc).SelectedCommand);
+
+            M_uDHSP zc = new M_uDHSP(eMultiSegmentMessageClass.ZigBee_Network_Control, eWirelessTechnology.EPlex);
+            uDHSP_ZigBeeNetworkControl z = (uDHSP_ZigBeeNetworkControl)zc.GetMessage();
+            z.ZigBeeNetworkControl = uDHSP_ZigBeeNetworkControl.eControlTypeMasks.Join_Control; z.JoinOnDuration = 9;
+            uDHSP_ZigBeeNetworkControl got = RoundTrip<uDHSP_ZigBeeNetworkControl>(zc);
+            Assert.Equal(new object[] { uDHSP_ZigBeeNetworkControl.eControlTypeMasks.Join_Control, (byte)9 }, new object[] { got.ZigBeeNetworkControl, got.JoinOnDuration });
+        }
     }
 }
