@@ -12,7 +12,7 @@ namespace Multi_Segment_Gateway_Commmands
     /// A multi-segment command / message as JSON: the data members of the uDHSP message it stands for
     /// </summary>
     [DataContract(Name = "Command")]
-    public class Command
+    public class Command : MessageHeader
     {
         [DataMember(Name = "Message_ID")]
         public MessageID Message_ID { get; set; }
@@ -21,35 +21,7 @@ namespace Multi_Segment_Gateway_Commmands
         [DataMember(Name = "Audit", EmitDefaultValue = false)]
         public string Audit { get; set; }
 
-        // header (DHSP / uDHSP)
-        [DataMember(Name = "GatewayID", EmitDefaultValue = false)]
-        public ushort GatewayID { get; set; }
-        [DataMember(Name = "GatewayUniqueID", EmitDefaultValue = false)]
-        public byte[] GatewayUniqueID { get; set; }
-        [DataMember(Name = "NodeID", EmitDefaultValue = false)]
-        public ushort NodeID { get; set; }
-        [DataMember(Name = "TransactionID", EmitDefaultValue = false)]
-        public uint TransactionID { get; set; }
-        [DataMember(Name = "Priority", EmitDefaultValue = false)]
-        public byte Priority { get; set; }
-        [DataMember(Name = "MessageTime", EmitDefaultValue = false)]
-        public DateTime MessageTime { get; set; }
-        [DataMember(Name = "DeviceType", EmitDefaultValue = false)]
-        public eDeviceTypes DeviceType { get; set; }
-        [DataMember(Name = "DeviceID", EmitDefaultValue = false)]
-        public uint DeviceID { get; set; }
-        [DataMember(Name = "OperatorName", EmitDefaultValue = false)]
-        public string OperatorName { get; set; }
-        [DataMember(Name = "ClientTransactionID", EmitDefaultValue = false)]
-        public uint ClientTransactionID { get; set; }
-        [DataMember(Name = "ClientTransactionStatus", EmitDefaultValue = false)]
-        public eTransactionStatus ClientTransactionStatus { get; set; }
-        [DataMember(Name = "TransactionStatus", EmitDefaultValue = false)]
-        public eTransactionStatus TransactionStatus { get; set; }
-        [DataMember(Name = "MessageTransactionStatus", EmitDefaultValue = false)]
-        public eTransactionStatus MessageTransactionStatus { get; set; }
-        [DataMember(Name = "DetailEventID", EmitDefaultValue = false)]
-        public eWirelessCommandType DetailEventID { get; set; }
+        // header (DHSP / uDHSP): the members of MessageHeader, and
         [DataMember(Name = "MessageExpiry", EmitDefaultValue = false)]
         public ushort MessageExpiry { get; set; }
         [DataMember(Name = "MessageSequence", EmitDefaultValue = false)]
