@@ -31,9 +31,9 @@ namespace Multi_SegmentRESTLibrary
             // Return an invalid token response if the token validation fails
             if (token == null)
             {
-                // The message is placed inside a quoted header value as it stands, so any quote
-                // characters in it end up in the header.
-                context.OutgoingResponse.Headers.Add("WWW-Authenticate", string.Format(@"Bearer error=""invalid token"", error_description=""{0}""", message));
+                // The message (e.g. a parser's exception message) may hold line breaks and quotes, which a
+                // quoted header value cannot carry: they become spaces and single quotes.
+                context.OutgoingResponse.Headers.Add("WWW-Authenticate", string.Format(@"Bearer error=""invalid token"", error_description=""{0}""", message.Replace('\r', ' ').Replace('\n', ' ').Replace('"', '\'')));
                 context.OutgoingResponse.StatusCode = HttpStatusCode.Unauthorized;
                 context.OutgoingResponse.SuppressEntityBody = true;
                 return false;

@@ -143,16 +143,17 @@ namespace Tests.Rest
             Assert.Contains("M_XDHSP XDHSP_StatusRequest 00-11-22-33-44-66 9 None", hms.Host.HandedOn());
         }
 
-        // wrong role, expired (beyond the validator's 5 minutes of clock skew), no token: 401 with
-        // WWW-Authenticate, and nothing reaches HMS
+        // wrong role, expired (beyond the validator's 5 minutes of clock skew), no token, a token that is not a JWT:
+        // 401 with WWW-Authenticate, and nothing reaches HMS
         [Theory]
         [InlineData("Lock_Request", 3600)]
         [InlineData("Lock_Control", -3600)]
         [InlineData(null, 0)]
-        public void RefusedCommandGets401AndReachesNothing(string role, int lifetime)
+        [InlineData(null, 0, "garbage")]
+        public void RefusedCommandGets401AndReachesNothing(string role, int lifetime, string malformed = null)
         {
             string json = "{\"Message_ID\":61478,\"GatewayID\":8,\"GatewayUniqueID\":[0,17,34,51,68,119],\"LockControlType\":4}";
-            using (HttpWebResponse response = Post("AddCommandToQueue", json, role == null ? null : Token(role, lifetime)))
+            using (HttpWebResponse response = Post("AddCommandToQueue", json, role == null ? malformed : Token(role, lifetime)))
             {
                 Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
                 Assert.StartsWith("Bearer error=\"invalid token\"", response.Headers["WWW-Authenticate"]);
