@@ -158,6 +158,8 @@ namespace lorraNo
 
                     if (m_SSLStream != null)
                     {
+                        if (Type.GetType("Mono.Runtime") != null)   // Mono's SslStream applies ReadTimeout to BeginRead too: wait for the gateway as on Windows
+                            m_SSLStream.ReadTimeout = Timeout.Infinite;
                         m_SSLStream.BeginRead(ReadBuffer, 0, ReadBuffer.Length, new AsyncCallback(ReadCallbackMultiSegment), m_SSLStream);
                     }
                     else
@@ -1165,6 +1167,8 @@ namespace lorraNo
                     {
                         if (bAbortingConnection == false)
                         {
+                            if (Type.GetType("Mono.Runtime") != null)   // as in StartRouting: the synchronous reads above set their own timeout
+                                NWStream.ReadTimeout = Timeout.Infinite;
                             NWStream.BeginRead(ReadBuffer, 0, ReadBuffer.Length, new AsyncCallback(ReadCallbackMultiSegment), NWStream);
                         }
                         else

@@ -83,6 +83,22 @@ namespace Tests.Server
             Assert.Contains("Deserialize failed", log);
             Assert.Matches(RouterEntry("M_uDHSP", "Device_Status", 4713), log);
         }
+
+        [Fact]
+        public void MessageAfterMoreThanFiveSecondsOfSilence_StillReachesTheRouter()
+        {
+            var msg = new M_uDHSP(eMultiSegmentMessageClass.Device_Status, eWirelessTechnology.EPlex);
+            using (var ssl = run.Connect())
+            {
+                msg.GetMessage().DeviceID = 4714;
+                EPLEXServerRun.Send(ssl, msg.SerializeToJson());
+                EPLEXServerRun.WaitFor(run.LogFile, "Device ID =4714");
+                System.Threading.Thread.Sleep(6000);
+                msg.GetMessage().DeviceID = 4715;
+                EPLEXServerRun.Send(ssl, msg.SerializeToJson());
+                Assert.Matches(RouterEntry("M_uDHSP", "Device_Status", 4715), EPLEXServerRun.WaitFor(run.LogFile, "Device ID =4715"));
+            }
+        }
     }
 
     [Collection("EPLEX Server")]

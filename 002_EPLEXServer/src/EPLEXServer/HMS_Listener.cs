@@ -155,7 +155,8 @@ namespace EPLEXServer
         {
             HMSConnection conn = (HMSConnection)ar.AsyncState;
             SslStream ssl = conn.ssl;
-            ssl.ReadTimeout = 5000;
+            if (!IsMono)   // Mono's SslStream applies ReadTimeout to BeginRead too, and would drop HMS after 5 s of silence
+                ssl.ReadTimeout = 5000;
             string[] terminators = new string[] { "\\N" };
             bool exit = false;
             try
