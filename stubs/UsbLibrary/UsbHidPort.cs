@@ -2,9 +2,13 @@
 // DataRecievedEventHandler) that 001's CUSBInterface calls; no package serves it. Only the members
 // CUSBInterface calls are here. It finds the HID device by vendor and product id through Linux hidraw
 // (/sys/class/hidraw, /dev/hidrawN); where none is attached (this machine has no USB gateway) it reports
-// no device, as the library does when the gateway is unplugged.
+// no device, as the library does when the gateway is unplugged, unless the environment variable
+// USB_GATEWAY_STANDIN names host:port of a stand-in device (stubs/Gateway --kind usb): then it connects to it
+// over TCP and uses it as the device as hidraw is used: output reports are written as they are (report id
+// first), input reports are read as 32 data bytes each, without the report id.
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace UsbLibrary
@@ -25,9 +29,9 @@ namespace UsbLibrary
     public class SpecifiedDevice : IDisposable
     {
         public string sSerialNumber;
-        private readonly FileStream hid;
+        private readonly Stream hid;
 
-        internal SpecifiedDevice(FileStream hid, string serialNumber)
+        internal SpecifiedDevice(Stream hid, string serialNumber)
         {
             this.hid = hid;
             sSerialNumber = serialNumber;
@@ -50,7 +54,13 @@ namespace UsbLibrary
 
         internal int Read(byte[] buffer)
         {
-            return hid.Read(buffer, 0, buffer.Length);
+            if (hid is FileStream)
+                return hid.Read(buffer, 0, buffer.Length);
+            // the stand-in device: input reports of 32 bytes, back to back on the stream
+            int n = 0, got;
+            while (n < 32 && (got = hid.Read(buffer, n, 32 - n)) > 0)
+                n += got;
+            return n < 32 ? 0 : n;
         }
 
         public void Dispose()
@@ -83,10 +93,8 @@ namespace UsbLibrary
                 return;
             }
             const string sysHidraw = "/sys/class/hidraw";
-            if (!Directory.Exists(sysHidraw))
-                return;
             string wantedId = string.Format(":{0:X8}:{1:X8}", VendorId, ProductId);
-            foreach (string dir in Directory.GetDirectories(sysHidraw))
+            foreach (string dir in Directory.Exists(sysHidraw) ? Directory.GetDirectories(sysHidraw) : new string[0])
             {
                 string uevent = Path.Combine(dir, "device", "uevent");
                 if (!File.Exists(uevent))
@@ -101,13 +109,34 @@ namespace UsbLibrary
                 }
                 if (id == null || !id.EndsWith(wantedId))
                     continue;
-                FileStream hid = new FileStream("/dev/" + Path.GetFileName(dir), FileMode.Open, FileAccess.ReadWrite);
-                SpecifiedDevice = new SpecifiedDevice(hid, serial.Length > 0 ? serial : Path.GetFileName(dir));
-                readThread = new Thread(ReadReports) { IsBackground = true };
-                readThread.Start();
+                Open(new FileStream("/dev/" + Path.GetFileName(dir), FileMode.Open, FileAccess.ReadWrite),
+                    serial.Length > 0 ? serial : Path.GetFileName(dir));
                 sn = SpecifiedDevice.sSerialNumber;
                 return;
             }
+            // no such hidraw device: the stand-in device, where one is named
+            string standIn = Environment.GetEnvironmentVariable("USB_GATEWAY_STANDIN");
+            if (string.IsNullOrEmpty(standIn))
+                return;
+            TcpClient client = new TcpClient();
+            try
+            {
+                client.Connect(standIn.Split(':')[0], int.Parse(standIn.Split(':')[1]));
+            }
+            catch (SocketException)
+            {
+                client.Close();
+                return;
+            }
+            Open(client.GetStream(), standIn);
+            sn = standIn;
+        }
+
+        private void Open(Stream hid, string serialNumber)
+        {
+            SpecifiedDevice = new SpecifiedDevice(hid, serialNumber);
+            readThread = new Thread(ReadReports) { IsBackground = true };
+            readThread.Start();
         }
 
         private void ReadReports()
