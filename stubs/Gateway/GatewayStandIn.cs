@@ -1,10 +1,12 @@
-// Stand-in for a lock gateway (a device these machines lack): it plays a multi-segment gateway (TLS, uDHSP) or a
-// legacy gateway (plain TCP, ENQ/ACK, XDHSP) against HMS (001) with the project's own 008 message classes,
-// as 001's SecureTcpServer, TcpServer and CSSLStreamIF expect them. It registers, sends messages, prints every
-// message it receives and answers it.
+// Stand-in for a lock gateway (a device these machines lack): it plays a multi-segment gateway (TLS, uDHSP), a
+// legacy gateway (plain TCP, ENQ/ACK, XDHSP) or a USB gateway (XDHSP with ENQ/ACK in HID reports, served to
+// UsbLibrary's stand-in device over TCP) against HMS (001) with the project's own 008 message classes,
+// as 001's SecureTcpServer, TcpServer, CSSLStreamIF and CUSBInterface expect them. It registers, sends messages,
+// prints every message it receives and answers it.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
@@ -13,7 +15,7 @@ using EVVETIA.Wireless.BLayer.WirelessTools;
 
 namespace GatewayStandIn
 {
-    public enum GatewayKind { MultiSegment, Legacy }
+    public enum GatewayKind { MultiSegment, Legacy, Usb }
 
     public class Gateway : IDisposable
     {
@@ -21,6 +23,8 @@ namespace GatewayStandIn
         // legacy 4-byte confirmation of a message: FE F0 30 00 (ACK) or FE F0 30 01 (NAK), as TcpServer and
         // ReadCallbackLegacy send it and StreamMessageToGatewayLegacy waits for it
         static readonly byte[] LegacyConfirmFromGateway = { 0xFE, 0xF0, 0x30, 0x00 };
+        // USB: the confirmation both ways is F0 FE 30 00/01 (CUSBInterface.ReceiveMessageFromUSBGateway, SendMessageToUSBGateway)
+        static readonly byte[] UsbConfirm = { 0xF0, 0xFE, 0x30, 0x00 };
 
         public GatewayKind Kind { get; }
         public byte[] Mac { get; }
@@ -35,7 +39,7 @@ namespace GatewayStandIn
         TcpClient client;
         Stream stream;
         Thread reader;
-        readonly object writeLock = new object();
+        readonly object writeLock = new object(), sendLock = new object();
         // answers HMS gives to what we send (ACK byte, 4-byte confirmation, uDHSP MessageReceived/MessageError)
         readonly BlockingCollection<object> replies = new BlockingCollection<object>();
         volatile bool closing;
@@ -51,6 +55,11 @@ namespace GatewayStandIn
         /// <summary>Connects to HMS and sends the first message; true when HMS acknowledges it (registered).</summary>
         public bool Connect(string host, int port, M_DHSP first, int timeoutMs = 10000)
         {
+            if (Kind == GatewayKind.Usb)
+            {
+                Listen(host, port, first);
+                return Identified.Wait(timeoutMs);
+            }
             client = new TcpClient(host, port);
             stream = client.GetStream();
             if (Kind == GatewayKind.MultiSegment)
@@ -72,13 +81,47 @@ namespace GatewayStandIn
             return Send(first, timeoutMs);
         }
 
+        /// <summary>
+        /// USB: waits on host:port for HMS to open the device (UsbLibrary's stand-in device, USB_GATEWAY_STANDIN=host:port),
+        /// takes that one connection and answers each identify request of HMS with identification.
+        /// </summary>
+        public void Listen(string host, int port, M_DHSP identification)
+        {
+            this.identification = identification;
+            var listener = new TcpListener(IPAddress.Parse(host), port);
+            listener.Start();
+            reader = new Thread(() =>
+            {
+                client = listener.AcceptTcpClient();
+                listener.Stop();
+                stream = client.GetStream();
+                ReadLoop();
+            }) { IsBackground = true, Name = "gateway reader" };
+            reader.Start();
+        }
+
+        /// <summary>USB: set when HMS has confirmed our identification (it registers the gateway by it).</summary>
+        public ManualResetEventSlim Identified { get; } = new ManualResetEventSlim();
+
+        M_DHSP identification;
+        DateTime lastHeard;
+
         /// <summary>Sends one message as the gateway would and waits for HMS's answer; true on acknowledgement.</summary>
         public bool Send(M_DHSP msg, int timeoutMs = 10000)
         {
+            lock (sendLock)   // one exchange at a time (USB: identify requests are answered from another thread)
+                return Exchange(msg, timeoutMs);
+        }
+
+        bool Exchange(M_DHSP msg, int timeoutMs)
+        {
+            // USB: HMS takes our ENQ for the answer to its own when both send at once; wait until it has been quiet
+            while (Kind == GatewayKind.Usb && DateTime.Now - lastHeard < TimeSpan.FromSeconds(1))
+                Thread.Sleep(100);
             Log.WriteLine("-> {0}", Describe(msg));
             object reply;
             while (replies.TryTake(out reply)) { }   // HMS also answers our answers (a Message_Received to its command)
-            if (Kind == GatewayKind.Legacy)
+            if (Kind != GatewayKind.MultiSegment)
             {
                 Write(new[] { ENQ });
                 if (!replies.TryTake(out reply, timeoutMs) || !(reply is byte b && b == ACK))
@@ -110,6 +153,8 @@ namespace GatewayStandIn
         {
             lock (writeLock)
             {
+                if (Kind == GatewayKind.Usb)   // input reports of 32 bytes, the last one padded with zeros
+                    Array.Resize(ref bytes, (bytes.Length + 31) / 32 * 32);
                 stream.Write(bytes, 0, bytes.Length);
                 stream.Flush();
             }
@@ -123,6 +168,8 @@ namespace GatewayStandIn
                 {
                     if (Kind == GatewayKind.Legacy)
                         ReadLegacy();
+                    else if (Kind == GatewayKind.Usb)
+                        ReadUsb();
                     else
                         ReadMultiSegment();
                 }
@@ -231,15 +278,58 @@ namespace GatewayStandIn
             byte[] msg = new byte[total];
             Array.Copy(head, msg, 28);
             ReadExactly(msg, 28, total - 28);
+            TakeLegacyMessage(msg);
+        }
 
+        // USB: HMS writes output reports of 34 bytes (SendUSB: report id, 32 data bytes, a zero); ENQ, ACK and the
+        // confirmation each take one report, a message as many as its length (header offset 24) asks
+        void ReadUsb()
+        {
+            byte[] report = ReadReport();
+            if (report[1] == ACK)
+                replies.Add(ACK);
+            else if (report[1] == UsbConfirm[0])
+                replies.Add(new[] { report[1], report[2], report[3], report[4] });
+            else if (report[1] != ENQ)
+                Log.WriteLine("<- stray report {0}", BitConverter.ToString(report));
+            else
+            {
+                Write(new[] { ACK });
+                report = ReadReport();
+                byte[] msg = new byte[BitConverter.ToInt32(report, 25)];
+                for (int at = 0; ; report = ReadReport())
+                {
+                    Array.Copy(report, 1, msg, at, Math.Min(32, msg.Length - at));
+                    if ((at += 32) >= msg.Length)
+                        break;
+                }
+                TakeLegacyMessage(msg);
+            }
+        }
+
+        byte[] ReadReport()
+        {
+            byte[] report = ReadExactly(34);
+            lastHeard = DateTime.Now;
+            return report;
+        }
+
+        void TakeLegacyMessage(byte[] msg)
+        {
             var parsed = new M_XDHSP();
             bool ok = parsed.DeSerialize(msg, HmsLegacyEncryption, Technology);
-            Log.WriteLine("<- {0}", ok ? Describe(parsed) : "undecodable message of " + total + " bytes");
-            var conf = (byte[])LegacyConfirmFromGateway.Clone();
-            conf[3] = (byte)(ok ? 0 : 1);
+            // USB: until the gateway has identified itself HMS sends the bare 32-byte header of its message
+            bool headerOnly = msg.Length == 32;
+            var cls = (eLegacyMessageClass)BitConverter.ToUInt16(msg, 0);
+            Log.WriteLine("<- {0}", ok ? Describe(parsed) : headerOnly ? cls + " (header only)" : "undecodable message of " + msg.Length + " bytes");
+            var conf = (byte[])(Kind == GatewayKind.Usb ? UsbConfirm : LegacyConfirmFromGateway).Clone();
+            conf[3] = (byte)(ok || headerOnly ? 0 : 1);
             Write(conf);
             if (ok)
                 Received.Add(parsed);
+            if (Kind == GatewayKind.Usb && cls == eLegacyMessageClass.StatusRequest && (headerOnly ||
+                ((XDHSP_StatusRequest)parsed.GetMessage()).SelectedRequest == XDHSP_StatusRequest.eStatusRequestAttributes.ESGIP_REQUEST_IDENTIFY))
+                ThreadPool.QueueUserWorkItem(_ => { if (Send(identification)) Identified.Set(); });
         }
 
         /// <summary>HMS encrypts legacy messages (HMS.m_bEnableEncryptionLegacy); the stand-in does the same.</summary>

@@ -7,7 +7,7 @@ namespace GatewayStandIn
 {
     public class MessageFactory
     {
-        public const string Names = "ident, status, lockid, lockstatus (multi: with audits), audit (legacy), request (multi: HMS answers with a Gateway_Control command), ota (lock identification inside a ZigBee frame, multi)";
+        public const string Names = "ident, status, lockid, lockstatus (multi: with audits), audit (legacy, usb), request (multi: HMS answers with a Gateway_Control command), ota (lock identification inside a ZigBee frame, multi)";
         public const ushort LockNode = 0x1234;
 
         readonly GatewayKind kind;
@@ -22,17 +22,17 @@ namespace GatewayStandIn
 
         public eWirelessTechnology Technology { get; set; } = eWirelessTechnology.EPlex;
 
-        /// <summary>The first message: the gateway's status, which HMS registers the gateway by.</summary>
-        public M_DHSP Registration() => Build("status");
+        /// <summary>The first message: the gateway's status (USB: its identification, which HMS asks for), which HMS registers the gateway by.</summary>
+        public M_DHSP Registration() => Build(kind == GatewayKind.Usb ? "ident" : "status");
 
         public M_DHSP Build(string name)
         {
             switch (name)
             {
-                case "ident": return kind == GatewayKind.Legacy ? Legacy(eLegacyMessageClass.GatewayRouterIdentification) : Multi(eMultiSegmentMessageClass.Gateway_Identification);
-                case "status": return kind == GatewayKind.Legacy ? LegacyStatus() : MultiStatus();
-                case "lockid": return kind == GatewayKind.Legacy ? LegacyLockId() : MultiLockId();
-                case "lockstatus": return kind == GatewayKind.Legacy ? LegacyLockStatus() : MultiLockStatus();
+                case "ident": return kind != GatewayKind.MultiSegment ? Legacy(eLegacyMessageClass.GatewayRouterIdentification) : Multi(eMultiSegmentMessageClass.Gateway_Identification);
+                case "status": return kind != GatewayKind.MultiSegment ? LegacyStatus() : MultiStatus();
+                case "lockid": return kind != GatewayKind.MultiSegment ? LegacyLockId() : MultiLockId();
+                case "lockstatus": return kind != GatewayKind.MultiSegment ? LegacyLockStatus() : MultiLockStatus();
                 case "audit": return LegacyAudit();
                 case "request": return Multi(eMultiSegmentMessageClass.Gateway_Request);
                 case "ota": return Ota(ClusterID.LOCK_ID, MultiLockId("L1", false));

@@ -10,10 +10,11 @@ namespace GatewayStandIn
     {
         const string Usage =
 @"usage: mono GatewayStandIn.exe [options]
-  --kind multi|legacy     multi-segment gateway over TLS (default) or legacy gateway over TCP
+  --kind multi|legacy|usb multi-segment gateway over TLS (default), legacy gateway over TCP, or USB gateway:
+                          waits on --host:--port for HMS to open it (HMS run with USB_GATEWAY_STANDIN=host:port)
   --mac 0A1B2C3D4E5F      the gateway's unique ID (6 bytes, hex)
   --host 127.0.0.1        HMS's address
-  --port N                MultiSegmentGatewayPort (default 28002) or LegacyGatewayPort (default 27702)
+  --port N                MultiSegmentGatewayPort (default 28002), LegacyGatewayPort (default 27702) or usb: 27703
   --cert file.pfx         client certificate for TLS (--password for its password)
   --send a,b,...          what to send after registering, in order: " + MessageFactory.Names + @"
   --seconds N             stay connected N seconds, printing and answering what HMS sends (default: until Enter)";
@@ -29,21 +30,23 @@ namespace GatewayStandIn
                 return 2;
             }
 
-            var kind = Get(opt, "kind", "multi") == "legacy" ? GatewayKind.Legacy : GatewayKind.MultiSegment;
+            string kindName = Get(opt, "kind", "multi");
+            var kind = kindName == "legacy" ? GatewayKind.Legacy : kindName == "usb" ? GatewayKind.Usb : GatewayKind.MultiSegment;
             byte[] mac = ParseMac(Get(opt, "mac", "0A1B2C3D4E5F"));
             string host = Get(opt, "host", "127.0.0.1");
-            int port = int.Parse(Get(opt, "port", kind == GatewayKind.Legacy ? "27702" : "28002"));
+            int port = int.Parse(Get(opt, "port", kind == GatewayKind.Legacy ? "27702" : kind == GatewayKind.Usb ? "27703" : "28002"));
             var factory = new MessageFactory(kind, mac);
 
             using (var gw = new Gateway(kind, mac))
             {
                 if (opt.ContainsKey("cert"))
                     gw.ClientCertificate = new X509Certificate2(opt["cert"], Get(opt, "password", ""));
-                Console.WriteLine("{0} gateway {1} connecting to {2}:{3}", kind, BitConverter.ToString(mac), host, port);
+                Console.WriteLine("{0} gateway {1} {2} {3}:{4}", kind, BitConverter.ToString(mac),
+                    kind == GatewayKind.Usb ? "waiting for HMS on" : "connecting to", host, port);
                 bool registered;
                 try
                 {
-                    registered = gw.Connect(host, port, factory.Registration());
+                    registered = gw.Connect(host, port, factory.Registration(), kind == GatewayKind.Usb ? Timeout.Infinite : 10000);
                 }
                 catch (Exception ex)
                 {
