@@ -1096,6 +1096,7 @@ namespace lorraNo
                 {
                     return false;
                 }
+                Logging.WriteEventLog(String.Format("Registering Gateway: {0} - USB ", sGWYMAC), EventLogEntryType.Information);
                 bool bGatewayPrevRegistered = false;
                 GWYEngine ExistGWY = null;
 

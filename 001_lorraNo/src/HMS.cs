@@ -115,6 +115,11 @@ namespace lorraNo
                     _externalServiceCommunicationPort = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["ExternalServiceCommunicationPort"]);
                 }
 
+                // Mono has no WMI device-arrival events: the USB gateway is looked for only in Initialize, which asks it to
+                // identify itself only with the server connection, so see whether the server runs before
+                if (Type.GetType("Mono.Runtime") != null)
+                    m_bServerConnectionEnabled = System.IO.File.Exists(EPLEXServerLockFile);
+
                 // Start the Gateway new classes
                 m_GatewayConnectionEnabled = eComManagerObj.Initialize();
 
