@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Threading;
 using EVVETIA.Wireless.BLayer.WirelessTools;
 using GatewayStandIn;
@@ -105,6 +106,22 @@ namespace Tests.Gateways
                 Assert.True(legacy.Received.TryTake(out received, 15000));
                 Assert.Equal(52u, received.GetMessage().TransactionID);
             }
+        }
+
+        [Fact]
+        public void UsbGatewayIsCommissionedItsAuditReachesTheServerAndCommandsReachIt()
+        {
+            byte[] mac = HmsInProcess.UsbMac;
+            // CUSBInterface asked the stand-in, its USB device, to identify itself and registered it by its answer
+            Assert.True(hms.Usb.Identified.Wait(15000));
+            Assert.Same(IPAddress.None, Engine(mac)?.GWYIP);
+            Assert.True(hms.Usb.Send(new MessageFactory(GatewayKind.Usb, mac).Build("audit")));
+            Assert.NotNull(hms.ToServer(Json(mac), "\"Message_ID\":" + (int)eLegacyMessageClass.LockAudit));
+
+            M_DHSP received;
+            HMS.eComManagerObj.ConsumerOfMessageFromServer(Command(new M_XDHSP(eLegacyMessageClass.LockControl), mac, 55));
+            while (hms.Usb.Received.TryTake(out received, 15000) && received.GetMessage().TransactionID != 55) { }
+            Assert.Equal(55u, received?.GetMessage().TransactionID);
         }
 
         [Fact]

@@ -20,11 +20,14 @@ namespace Tests.Gateways
     /// <summary>
     /// HMS started in this process as HMSServiceStart starts it (ComManager.Initialize), on ports of its own, with
     /// the server connection enabled; a TLS listener plays the EPLEX Server's side and collects the JSON messages
-    /// HMS sends, split on \N.
+    /// HMS sends, split on \N. The USB gateway stand-in waits as HMS's USB device, which CUSBInterface (a Form: run
+    /// under Xvfb) opens when Initialize creates it.
     /// </summary>
     public class HmsInProcess : IDisposable
     {
-        public const int TlsPort = 38002, LegacyPort = 37702, ServerPort = 36000;
+        public const int TlsPort = 38002, LegacyPort = 37702, ServerPort = 36000, UsbPort = 37703;
+        public static readonly byte[] UsbMac = { 0x0A, 0x1B, 0x2C, 0x3D, 0x4E, 0x0C };
+        public readonly Gateway Usb = new Gateway(GatewayKind.Usb, UsbMac) { Log = TextWriter.Null };
         public readonly X509Certificate2 Certificate;
         readonly BlockingCollection<string> toServer = new BlockingCollection<string>();
         readonly TcpListener server;
@@ -47,7 +50,11 @@ namespace Tests.Gateways
             HMS._legacyGatewayPort = LegacyPort;
             HMS._externalServiceCommunicationPort = ServerPort;
             HMS.m_bServerConnectionEnabled = true;
+            // HMS looks for the USB device only while it creates CUSBInterface; HMS processes of other tests must not see it
+            Usb.Listen("127.0.0.1", UsbPort, new MessageFactory(GatewayKind.Usb, UsbMac).Registration());
+            Environment.SetEnvironmentVariable("USB_GATEWAY_STANDIN", "127.0.0.1:" + UsbPort);
             Assert.True(HMS.eComManagerObj.Initialize());
+            Environment.SetEnvironmentVariable("USB_GATEWAY_STANDIN", null);
         }
 
         void AcceptServerConnections()
