@@ -121,7 +121,8 @@ int ZB_extractPayload(ZB_CONTEXT *ctx, const uint8_t *OTAMsg, int msgLen, uint8_
 {
     int payloadLen = checkFrame(OTAMsg, msgLen);
     if (payloadLen < 0) return payloadLen;
-    if (payload == NULL && payloadLen > 0) return BUFFER_TOO_SMALL;
+    /* the caller's buffer (ApplicationPayload.Message) holds ZB_MAX_PAYLOAD bytes; a longer payload is refused */
+    if ((payload == NULL && payloadLen > 0) || payloadLen > ZB_MAX_PAYLOAD) return BUFFER_TOO_SMALL;
     const uint8_t *aps = OTAMsg + ZB_SERIAL_HDR_LEN;
     *srcNodeID = get16(OTAMsg + 4);
     *clusterID = get16(aps + 2);

@@ -50,6 +50,15 @@ namespace Tests.Zigbee
             Assert.Equal("INVALID_FRAME", Assert.Throws<InvalidOperationException>(() => Received(cut).GetPayload()).Message);
 
             Assert.Equal("PAYLOAD_EXCEED_MAX", Assert.Throws<InvalidOperationException>(() => Built(new byte[ApplicationPayload.MaxSize + 1], 7, ClusterID.LOCK_ID)).Message);
+
+            // a received frame may announce more payload than ApplicationPayload.MaxSize: one more (zero) byte, len + 1, LRC - 1
+            byte[] full = Built(new byte[ApplicationPayload.MaxSize], 7, ClusterID.LOCK_ID).OTAMsg;
+            byte[] longer = new byte[full.Length + 1];
+            Array.Copy(full, longer, full.Length - 2);
+            longer[2]++;
+            longer[longer.Length - 2] = (byte)(full[full.Length - 2] - 1);
+            longer[longer.Length - 1] = 0x03;
+            Assert.Equal("BUFFER_TOO_SMALL", Assert.Throws<InvalidOperationException>(() => Received(longer).GetPayload()).Message);
         }
     }
 }
