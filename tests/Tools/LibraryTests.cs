@@ -53,6 +53,16 @@ namespace Tests.Tools
         };
 
         [Fact]
+        public void LogMessages_ReachesItsFileLog()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            var log = new LogMessages("EVVETIATests");
+            log.EnableFileLoggingWithPath(file, false);
+            log.LogWarning("warned by the tests");
+            Assert.Contains("WARNING: warned by the tests", System.IO.File.ReadAllText(file));
+        }
+
+        [Fact]
         public void SaltedHash_DependsOnSaltAndPassword()
         {
             string salt = Hashing.GenerateSalt(16);

@@ -79,7 +79,8 @@ namespace EVVETIA.GEN.Tools
                     RegistryKey rkLogNew;
                     try
                     {
-                        rkLogKey = rkLogKey.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\", true);
+                        rkLogKey = rkLogKey.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\", true)
+                            ?? Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\");  // Mono's registry lacks the key every Windows has
                     }
                     catch (Exception ex)
                     {
@@ -129,7 +130,8 @@ namespace EVVETIA.GEN.Tools
                     RegistryKey rkLogNew;
                     try
                     {
-                        rkLogKey = rkLogKey.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\", true);
+                        rkLogKey = rkLogKey.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\", true)
+                            ?? Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\");  // Mono's registry lacks the key every Windows has
                     }
                     catch (Exception ex)
                     {
