@@ -63,6 +63,20 @@ namespace Tests.Tools
         }
 
         [Fact]
+        public void TimeZone_DaylightPeriodOfTheYear()
+        {
+            // Mono's rules end a second before the transition, Windows' at it
+            var ny = new CSymelorTimeZoneInfo(System.TimeZoneInfo.FindSystemTimeZoneById("America/New_York"), 2024);
+            Assert.Equal(new System.DateTime(2024, 3, 10, 2, 0, 0), ny.TransitionStartDateTime);
+            Assert.InRange(ny.TransitionEndtDateTime, new System.DateTime(2024, 11, 3, 1, 59, 59), new System.DateTime(2024, 11, 3, 2, 0, 0));
+            Assert.Equal(System.TimeSpan.FromHours(1), ny.DaylightDelta);
+            var sydney = new CSymelorTimeZoneInfo(System.TimeZoneInfo.FindSystemTimeZoneById("Australia/Sydney"), 2024);
+            Assert.Equal(new System.DateTime(2024, 10, 6, 2, 0, 0), sydney.TransitionStartDateTime);
+            Assert.InRange(sydney.TransitionEndtDateTime, new System.DateTime(2025, 4, 6, 2, 59, 59), new System.DateTime(2025, 4, 6, 3, 0, 0));
+            Assert.False(new CSymelorTimeZoneInfo(System.TimeZoneInfo.FindSystemTimeZoneById("Asia/Tokyo"), 2024).SupportsDaylightSavingTimeForYearLoaded);
+        }
+
+        [Fact]
         public void SaltedHash_DependsOnSaltAndPassword()
         {
             string salt = Hashing.GenerateSalt(16);

@@ -29,6 +29,8 @@ namespace EVVETIA.GEN.Tools
         private int m_DSTOffsetSeconds = 0;
         private DateTimeFormatInfo m_dateFormat = CultureInfo.CurrentCulture.DateTimeFormat;
         private TimeSpan m_tsOneHour = new TimeSpan(1, 0, 0);
+        // Mono's rules are one per period, alternately with and without daylight delta; Windows' rule covers whole years
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
 
 
         #region "Build and de-initialise"
@@ -642,7 +644,7 @@ namespace EVVETIA.GEN.Tools
                             LogToFile(string.Format("  - *** Found that the endTransition.Month is smaller than the startTransition.Month.  Gotta re-adjust the real endtransition. ***\r\n"));
 
                             //This means that endtransitionmonth is next year...
-                            TimeZoneInfo.AdjustmentRule adjn = GetAdjustment(m_year + 1);
+                            TimeZoneInfo.AdjustmentRule adjn = IsMono ? adj : GetAdjustment(m_year + 1);  // Mono's rule holds the whole period
                             if (adjn != null)
                             {
                                 endTransition = adjn.DaylightTransitionEnd;
@@ -714,7 +716,9 @@ namespace EVVETIA.GEN.Tools
                         LogToFile(string.Format("        - adjustment.DateStart.Year: {0} - adjustment.DateEnd.Year: {1}", adjustment.DateStart.Year, adjustment.DateEnd.Year));
                     }
 
-                    if (adjustment.DateStart.Year <= year && (!(adjustment.DateEnd.Year < year)))
+                    // under Mono: the daylight period that starts in the year
+                    if (IsMono ? adjustment.DateStart.Year == year && adjustment.DaylightDelta != TimeSpan.Zero
+                               : adjustment.DateStart.Year <= year && (!(adjustment.DateEnd.Year < year)))
                     {
                         LogToFile(string.Format("         ** - Returning found Adjustment.DateEnd: {0}\r\n", adjustment.DateEnd.ToString(CultureInfo.InvariantCulture)));
 
@@ -980,7 +984,7 @@ namespace EVVETIA.GEN.Tools
                     if (endTransition.Month < startTransition.Month)
                     {
                         //This means that endtransitionmonth is next year...
-                        endTransition = GetAdjustment(m_year + 1).DaylightTransitionEnd;
+                        endTransition = (IsMono ? adj : GetAdjustment(m_year + 1)).DaylightTransitionEnd;  // Mono's rule holds the whole period
                         endYear += 1;
                     }
 
