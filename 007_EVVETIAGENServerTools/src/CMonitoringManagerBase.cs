@@ -287,7 +287,7 @@ namespace EVVETIA.GEN.Server.Tools
 
         /// <summary>
         /// Ticket for the record about to be added. Login draws a new value only for OPERATOR_GUI,
-        /// ADMIN and OPR clients, and GetNext also overwrites it.
+        /// ADMIN and OPR clients and stages 0 for PMS and encoder clients, and GetNext also overwrites it.
         /// </summary>
         private static ulong SessionTicket = 0;
         private static DateTime SessionTicketLastValidation = DateTime.MinValue;
@@ -2271,9 +2271,11 @@ namespace EVVETIA.GEN.Server.Tools
                     case EVVETIA.GEN.Tools.EVVETIATools.eClientType.PICClient:
                         return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                     // PMS and encoder logins draw no ticket and leave ulSessionTicket unchanged;
-                    // their heartbeats are accepted without one.
+                    // their heartbeats are accepted without one. Their record gets ticket 0 (refused),
+                    // not the staged ticket of the previous login.
                     case EVVETIA.GEN.Tools.EVVETIATools.eClientType.PMSClient:
                     case EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient:
+                        SessionTicket = 0;
                         if (oData == null)
                         {
                             LastLoginDateTime = System.DateTime.Now;

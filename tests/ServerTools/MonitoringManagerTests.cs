@@ -21,6 +21,9 @@ namespace Tests.ServerTools
             Assert.Equal(eMonRetCodes.Success, mm.Login(101, "ws1", eClientType.WebClient, eWinAppType.none, "alice", "sess-1", ref ticket));
             Assert.NotEqual(0UL, ticket);
             Assert.True(mm.ValidateSessionTicket(ticket));
+            // an encoder logging in next must not carry this ticket, which would outlive the logout below
+            ulong none = 0;
+            Assert.Equal(eMonRetCodes.Success, mm.Login(102, "enc0", eClientType.EncoderClient, ref none));
 
             Assert.Equal(eMonRetCodes.Success, mm.ClientSignalHeartbeat(101, eClientType.WebClient, eWinAppType.none, "sess-1", ticket));
             // another browser session of the same operator is not this client
