@@ -1478,10 +1478,10 @@ namespace EVVETIA.GEN.Server.Tools
         {
             try
             {
+                TakeResource();  // before the ticket check: finally releases it on every path
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
                     int iRetVal = 0;
-                    TakeResource();
                     foreach (CMonObjDesc SearchData in ListOfMonObj)
                     {
                         // Counts every record that is not LOGGED_OUT, so clients and encoders in
@@ -1518,6 +1518,7 @@ namespace EVVETIA.GEN.Server.Tools
 
             try
             {
+                TakeResource();  // before the ticket check: finally releases it on every path
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
                     // Builds a table of four Int32 columns with one row per record, in list order,
@@ -1550,7 +1551,6 @@ namespace EVVETIA.GEN.Server.Tools
                     objColumn.Unique = false;
                     retVal.Columns.Add(objColumn);
 
-                    TakeResource();
                     foreach (CMonObjDesc SearchData in ListOfMonObj)
                     {
                         // The four message strings capture the row being built, so if a conversion
