@@ -287,7 +287,7 @@ namespace EVVETIA.GEN.Server.Tools
 
         /// <summary>
         /// Ticket for the record about to be added. Login draws a new value only for OPERATOR_GUI,
-        /// ADMIN and OPR clients, and GetNext also overwrites it.
+        /// ADMIN and OPR clients and stages 0 for PMS and encoder clients, and GetNext also overwrites it.
         /// </summary>
         private static ulong SessionTicket = 0;
         private static DateTime SessionTicketLastValidation = DateTime.MinValue;
@@ -1478,10 +1478,10 @@ namespace EVVETIA.GEN.Server.Tools
         {
             try
             {
+                TakeResource();  // before the ticket check: finally releases it on every path
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
                     int iRetVal = 0;
-                    TakeResource();
                     foreach (CMonObjDesc SearchData in ListOfMonObj)
                     {
                         // Counts every record that is not LOGGED_OUT, so clients and encoders in
@@ -1518,6 +1518,7 @@ namespace EVVETIA.GEN.Server.Tools
 
             try
             {
+                TakeResource();  // before the ticket check: finally releases it on every path
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
                     // Builds a table of four Int32 columns with one row per record, in list order,
@@ -1550,7 +1551,6 @@ namespace EVVETIA.GEN.Server.Tools
                     objColumn.Unique = false;
                     retVal.Columns.Add(objColumn);
 
-                    TakeResource();
                     foreach (CMonObjDesc SearchData in ListOfMonObj)
                     {
                         // The four message strings capture the row being built, so if a conversion
@@ -2271,9 +2271,11 @@ namespace EVVETIA.GEN.Server.Tools
                     case EVVETIA.GEN.Tools.EVVETIATools.eClientType.PICClient:
                         return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
                     // PMS and encoder logins draw no ticket and leave ulSessionTicket unchanged;
-                    // their heartbeats are accepted without one.
+                    // their heartbeats are accepted without one. Their record gets ticket 0 (refused),
+                    // not the staged ticket of the previous login.
                     case EVVETIA.GEN.Tools.EVVETIATools.eClientType.PMSClient:
                     case EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient:
+                        SessionTicket = 0;
                         if (oData == null)
                         {
                             LastLoginDateTime = System.DateTime.Now;
