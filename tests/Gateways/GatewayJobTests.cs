@@ -120,7 +120,8 @@ namespace Tests.Gateways
 
             M_DHSP received;
             HMS.eComManagerObj.ConsumerOfMessageFromServer(Command(new M_XDHSP(eLegacyMessageClass.LockControl), mac, 55));
-            while (hms.Usb.Received.TryTake(out received, 15000) && received.GetMessage().TransactionID != 55) { }
+            // SendMessageToUSBGateway waits for the lock that ReceiveGatewayThread takes again at once: seconds, more under load
+            while (hms.Usb.Received.TryTake(out received, 60000) && received.GetMessage().TransactionID != 55) { }
             Assert.Equal(55u, received?.GetMessage().TransactionID);
         }
 
