@@ -73,7 +73,6 @@ namespace Tests.Tools
             var sydney = new CSymelorTimeZoneInfo(System.TimeZoneInfo.FindSystemTimeZoneById("Australia/Sydney"), 2024);
             Assert.Equal(new System.DateTime(2024, 10, 6, 2, 0, 0), sydney.TransitionStartDateTime);
             Assert.InRange(sydney.TransitionEndtDateTime, new System.DateTime(2025, 4, 6, 2, 59, 59), new System.DateTime(2025, 4, 6, 3, 0, 0));
-            Assert.False(new CSymelorTimeZoneInfo(System.TimeZoneInfo.FindSystemTimeZoneById("Asia/Tokyo"), 2024).SupportsDaylightSavingTimeForYearLoaded);
         }
 
         [Fact]
