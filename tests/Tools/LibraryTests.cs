@@ -63,6 +63,72 @@ namespace Tests.Tools
         }
 
         [Fact]
+        public void LogError_WithTheBeep_ReachesTheFileLog()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            var log = new LogMessages("EVVETIATests");
+            log.EnableFileLoggingWithPath(file, false);
+            log.SetActivateBeepOnError(true);
+            try { log.LogError("failed with a beep"); }
+            finally { log.SetActivateBeepOnError(false); }
+            Assert.Contains("failed with a beep", System.IO.File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void FileWrite_WritesIntoAnExistingFileOnly()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            var fw = new FileWrite(file);
+            Assert.True(fw.WriteUInt(0x01020304));
+            Assert.True(fw.WriteByteBuffer(new byte[] { 0xAA, 0xBB }));
+            Assert.Equal(6u, fw.GetSize());
+            fw.CloseFile();
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 0xAA, 0xBB }, System.IO.File.ReadAllBytes(file));
+
+            string missing = file + ".missing";
+            Assert.False(new FileWrite(missing).WriteByte(1));
+            Assert.False(System.IO.File.Exists(missing));
+        }
+
+        [Fact]
+        public void FileDelete_RemovesTheFile()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            new FileDelete(file);
+            Assert.False(System.IO.File.Exists(file));
+        }
+
+        [Fact]
+        public void AudioFeedback_SpeaksWhatPlayGets_NothingWhenSilent()
+        {
+            var said = new System.IO.StringWriter();
+            var stderr = System.Console.Error;
+            System.Console.SetError(System.IO.TextWriter.Synchronized(said));
+            var audio = new CAudioFeedback();
+            try
+            {
+                audio.Play("room 101 open");
+                audio.Play("room 102 open");
+                var sw = System.Diagnostics.Stopwatch.StartNew();
+                while (!said.ToString().Contains("room 102 open") && sw.Elapsed.TotalSeconds < 10)
+                    System.Threading.Thread.Sleep(50);
+                Assert.Contains("room 101 open", said.ToString());
+                Assert.Contains("room 102 open", said.ToString());
+
+                audio.SetSilent(true);
+                audio.Play("room 103 open");
+                System.Threading.Thread.Sleep(500);
+                Assert.DoesNotContain("room 103 open", said.ToString());
+            }
+            finally
+            {
+                audio.SetSilent(false);
+                audio.Dispose();
+                System.Console.SetError(stderr);
+            }
+        }
+
+        [Fact]
         public void TimeZone_DaylightPeriodOfTheYear()
         {
             // Mono's rules end a second before the transition, Windows' at it
