@@ -150,8 +150,8 @@ namespace EVVETIA.GEN.Server.Tools
                     oConfigSection.SectionInformation.ForceSave = true;
                     // ForceSave makes Save write the section out even if the configuration system
                     // does not count the protection change as a modification, so the new form
-                    // reaches the file.
-                    oConfig.Save();
+                    // reaches the file. Mono's Save ignores ForceSave and drops the section: it saves in full there.
+                    oConfig.Save(Type.GetType("Mono.Runtime") != null ? ConfigurationSaveMode.Full : ConfigurationSaveMode.Modified);
                 }
             }
             catch (Exception excep)

@@ -159,8 +159,8 @@ namespace EVVETIA.GEN.Tools
                         // Indicate that the section should be saved during config.Save() call.
                         oSection.SectionInformation.ForceSave = true;
 
-                        // Save the configuration file.
-                        config.Save();
+                        // Save the configuration file (in full under Mono, whose Save ignores ForceSave and drops the section).
+                        config.Save(Type.GetType("Mono.Runtime") != null ? ConfigurationSaveMode.Full : ConfigurationSaveMode.Modified);
                     }
 
                 }

@@ -176,7 +176,7 @@ namespace Symelor.Lodging.Encryption.Settings
 
 			try
 			{
-                int count = configSection.CurrentConfiguration.AppSettings.Settings.Count;
+                int count = config.AppSettings.Settings.Count;
 
                 #region ProtectSection
                 //DPAPI 방식
@@ -221,6 +221,8 @@ namespace Symelor.Lodging.Encryption.Settings
 		/// <see cref="http://stackoverflow.com/questions/3313494/chnaging-config-file-at-runtime"/>
 		private static void ResetConfigMechanism()
 		{
+			if (Type.GetType("Mono.Runtime") != null)
+				return; // Mono has none of these fields; its cached settings hold the same (plain) values
 			typeof(ConfigurationManager).GetField("s_initState",
 									 BindingFlags.NonPublic |
 									 BindingFlags.Static)
@@ -255,7 +257,7 @@ namespace Symelor.Lodging.Encryption.Settings
 
 			Configuration config = GetConfigurationWithEncryptedSection(sectionName, configFilePath, false);
 			string outFile = configFilePath.Replace(Path.GetFileName(configFilePath), "temp.config");
-			config.SaveAs(outFile, ConfigurationSaveMode.Modified);
+			config.SaveAs(outFile, Type.GetType("Mono.Runtime") != null ? ConfigurationSaveMode.Full : ConfigurationSaveMode.Modified); // Mono ignores ForceSave, would leave the section out
 
 			XmlDocument doc = new XmlDocument();
 			doc.Load(outFile);
