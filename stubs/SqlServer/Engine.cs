@@ -101,6 +101,7 @@ namespace SqlServerStandIn
         const string Id = @"(\[(?:[^\]]|\]\])*\]|[\w@#$]+)";
         const string Str = @"N?'((?:[^']|'')*)'";
         static readonly Regex UseRx = new Regex(@"\GUSE\s+" + Id, I), KillRx = new Regex(@"\GKILL\s+(\d+)", I),
+            IfRx = new Regex(@"\GIF\s*\((SELECT\b.*?)\)\s*([<>=]+)\s*(-?\d+)\s*BEGIN\b(.*?)\bEND\b", I),
             Boundary = new Regex(@"\G(?:USE|EXEC|EXECUTE|DBCC|BACKUP|RESTORE|KILL|ALTER\s+DATABASE)\b", I);
 
         static string Name(string id) => id.StartsWith("[") ? id.Substring(1, id.Length - 2).Replace("]]", "]") : id;
@@ -135,6 +136,16 @@ namespace SqlServerStandIn
                 Match m;
                 try
                 {
+                    if ((m = IfRx.Match(sql, pos)).Success)
+                    {
+                        pos += m.Length;
+                        long left = Convert.ToInt64(Sql(m.Groups[1].Value, args).Table.Rows[0][0]), right = long.Parse(m.Groups[3].Value);
+                        int cmp = left.CompareTo(right);
+                        string op = m.Groups[2].Value;
+                        if (op.Contains("<") && cmp < 0 || op.Contains(">") && cmp > 0 || op.Contains("=") && cmp == 0 || op == "<>" && cmp != 0)
+                            outs.AddRange(Run(m.Groups[4].Value, args));
+                        continue;
+                    }
                     if ((m = UseRx.Match(sql, pos)).Success) { pos += m.Length; outs.Add(Use(Name(m.Groups[1].Value))); continue; }
                     if ((m = KillRx.Match(sql, pos)).Success) { pos += m.Length; outs.Add(Kill(short.Parse(m.Groups[1].Value))); continue; }
                     int end = End(sql, pos);
@@ -316,12 +327,21 @@ namespace SqlServerStandIn
             string sql = Regex.Replace(stmt, @"\bN'", "'");
             sql = Regex.Replace(sql, @"\bsys\.(databases|database_files)\b", "sys_$1", I);
             sql = Regex.Replace(sql, @"\bmaster\.dbo\.", "", I);
+            sql = Regex.Replace(sql, @"\bmsdb\.dbo\.", "msdb.", I);
+            bool parameters = Regex.IsMatch(sql, @"\bINFORMATION_SCHEMA\.PARAMETERS\b", I);
+            sql = Regex.Replace(sql, @"\bINFORMATION_SCHEMA\.PARAMETERS\b", "information_schema_parameters", I);
             sql = Regex.Replace(sql, @"(\[dbo\]|\bdbo)\.", "", I);
             Match top = Regex.Match(sql, @"^SELECT\s+TOP\s*\(?\s*(\d+)\s*\)?\s", I);
             if (top.Success) sql = "SELECT " + sql.Substring(top.Length) + " LIMIT " + top.Groups[1].Value;
             using (var c = Catalog.OpenDb(Existing(Db)))
             using (var cmd = c.CreateCommand())
             {
+                if (parameters)
+                {
+                    Catalog.Exec(c, "CREATE TEMP TABLE information_schema_parameters (SPECIFIC_NAME TEXT COLLATE NOCASE, ORDINAL_POSITION INTEGER, PARAMETER_MODE TEXT, " +
+                        "IS_RESULT TEXT, PARAMETER_NAME TEXT, DATA_TYPE TEXT, CHARACTER_MAXIMUM_LENGTH INTEGER, NUMERIC_PRECISION INTEGER, DATETIME_PRECISION INTEGER)");
+                    foreach (object[] row in Parameters()) Catalog.Exec(c, "INSERT INTO information_schema_parameters VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)", row);
+                }
                 cmd.CommandText = sql;
                 if (args != null)
                     foreach (var a in args) if (sql.IndexOf(a.Key, StringComparison.OrdinalIgnoreCase) >= 0) cmd.Parameters.AddWithValue(a.Key, a.Value);

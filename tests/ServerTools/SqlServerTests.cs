@@ -1,6 +1,9 @@
+using System;
+using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using EVVETIA.GEN.Server.Tools;
 using Xunit;
@@ -116,7 +119,88 @@ namespace Tests.ServerTools
             Assert.Empty(master.GetDataSet("USE Nope SELECT 1").Tables);
             Assert.True(sw.Elapsed.TotalSeconds < 5);
             var utilities = new CSqlDbUtilities(sql.Server, "master", SqlServerStandIn.User, "wrong");
-            Assert.ThrowsAny<System.Exception>(() => utilities.DatabaseExists("master"));
+            Assert.ThrowsAny<Exception>(() => utilities.DatabaseExists("master"));
+        }
+
+        // 22: stored procedures, through CSqlDbManager with a ticket from CMonitoringManager's Login
+
+        CSqlDbManager Manager(string db, ulong client, out ulong ticket)
+        {
+            ticket = 0;
+            Assert.Equal(eMonRetCodes.Success, new CMonitoringManager().Login(client, "ws" + client, eClientType.WebClient, eWinAppType.none, "op", "sess", ref ticket));
+            return new CSqlDbManager { SqlServices = Created(db) };
+        }
+
+        string Transactions(params int[] daysAgo)
+        {
+            string script = sql.File("transactions.sql");
+            File.WriteAllText(script, "CREATE TABLE TRANSACTIONS (ID INT, TRANSACTDATE DATETIME, OPERATIONID INT, TRANSSTATUSID INT, MOREINFO NVARCHAR(100))\nGO\n");
+            foreach (int d in daysAgo)
+                File.AppendAllText(script, $"INSERT INTO TRANSACTIONS VALUES ({d}, '{DateTime.Now.AddDays(-d):yyyy-MM-dd HH:mm:ss}', 141, 0, '{d} days ago');\n");
+            return script;
+        }
+
+        [Fact]
+        public void UpdateDatabase_RunsTheScript_AFailingOneGivesFalse()
+        {
+            ulong ticket;
+            CSqlDbManager manager = Manager("Updated", 402, out ticket);
+            string error = null;
+            Assert.True(manager.UpdateDatabase("Updated", Transactions(1, 2), sql.File("out.txt"), ticket, ref error));
+            Assert.Equal("2", manager.SqlServices.GetScalar("SELECT COUNT(*) FROM TRANSACTIONS"));
+            Assert.Contains("(1 rows affected)", File.ReadAllText(sql.File("out.txt")));
+            File.WriteAllText(sql.File("bad.sql"), "INSERT INTO NOTABLE VALUES (1)");
+            Assert.False(manager.UpdateDatabase("Updated", sql.File("bad.sql"), sql.File("bad.txt"), ticket, ref error));
+            Assert.Contains("not properly executed", error);
+            Assert.Contains("Invalid object name 'NOTABLE'", File.ReadAllText(sql.File("bad.txt")));
+        }
+
+        [Fact]
+        public void ProceduresByRpc_ResultsAndOutputValues_UnknownOneFails()
+        {
+            CSqlDbServices db = Created("Rpc");
+            Assert.Contains(db.GetDataSet("sp_who", null).Tables[0].Rows.Cast<DataRow>(), r => (string)r["dbname"] == "Rpc");
+            File.WriteAllText(sql.File("select.sql"), "SELECT 'one' AS a");
+            var args = new Hashtable { ["@sqlServerName"] = sql.Server, ["@dbName"] = "Rpc", ["@inFile"] = sql.File("select.sql"), ["@outFile"] = sql.File("select.txt"), ["@outError"] = "none" };
+            DataSet ds = db.QueryByStoredProc("spUpdateDatabase", "Rpc", ref args);
+            Assert.Equal("one", ds.Tables[0].Rows[0]["a"]);
+            Assert.Equal("", args["@outError"]);
+            Assert.Equal(-1, db.ExecuteStoredProc("spNope", null));
+        }
+
+        [Fact]
+        public void PurgeByDays_RemovesOlderRowsOnly()
+        {
+            ulong ticket;
+            CSqlDbManager manager = Manager("Purged", 403, out ticket);
+            string error = null;
+            Assert.True(manager.UpdateDatabase("Purged", Transactions(40, 10), sql.File("purge.txt"), ticket, ref error));
+            Assert.True(manager.ExecutePurgeByDayOrMonth(30, 1, ticket, 60));
+            Assert.Equal("10", manager.SqlServices.GetScalar("SELECT ID FROM TRANSACTIONS"));
+            Assert.EndsWith(" - 10 days ago", manager.GetLastScheduleInfo(ticket));
+        }
+
+        [Fact]
+        public void BackupByProcedure_CanBeRestored()
+        {
+            ulong ticket;
+            CSqlDbManager manager = Manager("Weekly", 404, out ticket);
+            Assert.True(manager.ExecuteBackupKeepLastWeek(sql.File("Weekly.bak"), ticket));
+            Assert.True(File.Exists(sql.File("Weekly.bak")));
+            Assert.True(master.RestoreDatabase("Weekly", sql.File("Weekly.bak"), SQLServerType.SQLServer2005));
+        }
+
+        [Fact]
+        public void PurgeJob_CreatedThenDeleted_ABadActiveTimeRefused()
+        {
+            ulong ticket;
+            CSqlDbManager manager = Manager("Jobs", 405, out ticket);
+            Func<string> jobs = () => manager.SqlServices.GetScalar("SELECT COUNT(*) FROM msdb.dbo.sysjobs WHERE name = 'PurgeTransactions'");
+            Assert.True(manager.CreateJobPurgeTransactions(true, 30, ticket));
+            Assert.Equal("1", jobs());
+            Assert.True(manager.CreateJobPurgeTransactions(false, 30, ticket));
+            Assert.Equal("0", jobs());
+            Assert.False(manager.CreateJobBackupKeepLastWeek(SQLServerType.SQLServer2005, "abc", ticket));
         }
     }
 }
