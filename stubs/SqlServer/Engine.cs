@@ -107,7 +107,8 @@ namespace SqlServerStandIn
         static string Name(string id) => id.StartsWith("[") ? id.Substring(1, id.Length - 2).Replace("]]", "]") : id;
         static string Text(string literal) => literal.Replace("''", "'");
         /// <summary>SQL Server takes Windows paths: 007 joins its folders with '\'.</summary>
-        static string FilePath(string literal) => Text(literal).Replace('\\', '/');
+        static string Local(string path) => path?.Replace('\\', '/');
+        static string FilePath(string literal) => Local(Text(literal));
 
         /// <summary>The reply to a batch, or to the statements of a procedure (DONEINPROC).</summary>
         void Write(List<Outcome> outs, TdsWriter w, byte kind, bool last)

@@ -30,11 +30,11 @@ namespace SqlServerStandIn
                 Params = new[] { "@dbname nvarchar(128)", "@filename1 nvarchar(260)", "@filename2 nvarchar(260) = NULL" },
                 Body = (s, p, outs) =>
                 {
-                    string name = (string)p["@dbname"].Value, file = ((string)p["@filename1"].Value).Replace('\\', '/');
+                    string name = (string)p["@dbname"].Value, file = Local((string)p["@filename1"].Value);
                     if (Catalog.Find(name) != null) throw new SqlError(1801, "Database '" + name + "' already exists. Choose a different database name.");
                     if (!File.Exists(file)) throw new SqlError(5120, "Unable to open the physical file \"" + file + "\". Operating system error 2: \"2(The system cannot find the file specified.)\".");
                     // the log is rebuilt beside the data file where none is named
-                    Catalog.Add(name, file, ((string)p["@filename2"].Value)?.Replace('\\', '/') ?? Path.Combine(Path.GetDirectoryName(file), name + "_log.ldf"));
+                    Catalog.Add(name, file, Local((string)p["@filename2"].Value) ?? Path.Combine(Path.GetDirectoryName(file), name + "_log.ldf"));
                     return 0;
                 }
             },
@@ -71,7 +71,7 @@ namespace SqlServerStandIn
                     var text = new StringBuilder();
                     try
                     {
-                        foreach (string batch in Regex.Split(File.ReadAllText(((string)p["@inFile"].Value).Replace('\\', '/')), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                        foreach (string batch in Regex.Split(File.ReadAllText(Local((string)p["@inFile"].Value)), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
                             foreach (Outcome o in s.Run(batch, null))
                             {
                                 if (o.Error != null)
@@ -92,7 +92,7 @@ namespace SqlServerStandIn
                         p["@outError"].Value = "";
                         return 0;
                     }
-                    finally { File.WriteAllText(((string)p["@outFile"].Value).Replace('\\', '/'), text.ToString()); }
+                    finally { File.WriteAllText(Local((string)p["@outFile"].Value), text.ToString()); }
                 }
             },
             ["spExecuteBackupKeepLastWeek"] = new Proc
@@ -100,7 +100,7 @@ namespace SqlServerStandIn
                 Params = new[] { "@file nvarchar(260)", "@dbname nvarchar(128) = NULL" },
                 Body = (s, p, outs) =>
                 {
-                    Copy(Existing((string)p["@dbname"].Value ?? s.Db).File, ((string)p["@file"].Value).Replace('\\', '/'), "BACKUP");
+                    Copy(Existing((string)p["@dbname"].Value ?? s.Db).File, Local((string)p["@file"].Value), "BACKUP");
                     return 0;
                 }
             },

@@ -82,7 +82,7 @@ namespace SqlServerStandIn
                         if ((status & 8) != 0) Db = LoginDb;   // reset connection: a pooled connection taken again
                         switch (type)
                         {
-                            case 0x12: Send(PreLogin()); continue;
+                            case 0x12: w.Raw(PreLogin()); break;
                             case 0x10: end = !Login7(new TdsReader(data), w); break;
                             case 0x01:
                                 var r = new TdsReader(data);
@@ -132,14 +132,6 @@ namespace SqlServerStandIn
             for (int got = 0, k; got < n; got += k)
                 if ((k = stream.Read(b, got, n - got)) <= 0) return false;
             return true;
-        }
-
-        void Send(byte[] payload)
-        {
-            var p = new byte[8 + payload.Length];
-            p[0] = 4; p[1] = 1; p[2] = (byte)(p.Length >> 8); p[3] = (byte)p.Length; p[6] = 1;
-            Array.Copy(payload, 0, p, 8, payload.Length);
-            stream.Write(p, 0, p.Length);
         }
 
         /// <summary>PRELOGIN answer: version 11.0, encryption not supported, no instance name check, no MARS.</summary>

@@ -100,8 +100,12 @@ namespace SqlServerStandIn
         public const ushort More = 1, Error = 2, Count = 0x10, Attention = 0x20;
         readonly MemoryStream ms = new MemoryStream();
         readonly BinaryWriter w;
+        /// <summary>SQL_Latin1_General_CP1_CI_AS, the collation of every string.</summary>
+        static readonly byte[] Latin1 = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         public TdsWriter() { w = new BinaryWriter(ms, Encoding.Unicode); }
-        public bool Empty => ms.Length == 0;
+
+        /// <summary>A reply that is not made of tokens (PRELOGIN's).</summary>
+        public void Raw(byte[] payload) { w.Write(payload); }
 
         void BVarChar(string s) { s = s ?? ""; w.Write((byte)s.Length); w.Write(Encoding.Unicode.GetBytes(s)); }
         void USVarChar(string s) { w.Write((ushort)s.Length); w.Write(Encoding.Unicode.GetBytes(s)); }
@@ -116,7 +120,7 @@ namespace SqlServerStandIn
         public void Collation()
         {
             w.Write((byte)0xE3); w.Write((ushort)8); w.Write((byte)7);
-            w.Write((byte)5); w.Write(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); w.Write((byte)0);
+            w.Write((byte)5); w.Write(Latin1); w.Write((byte)0);
         }
 
         public void LoginAck()
@@ -127,13 +131,14 @@ namespace SqlServerStandIn
             BVarChar(prog); w.Write(new byte[] { 11, 0, 0x0B, 0xB8 });   // 11.0.3000
         }
 
-        public void Message(SqlError e, string proc = "", bool info = false)
+        /// <summary>An ERROR token (no procedure name, line 1).</summary>
+        public void Message(SqlError e)
         {
             string msg = e.Message;
-            w.Write((byte)(info ? 0xAB : 0xAA));
-            w.Write((ushort)(4 + 1 + 1 + 2 + 2 * msg.Length + 1 + 2 * Program.Name.Length + 1 + 2 * proc.Length + 4));
+            w.Write((byte)0xAA);
+            w.Write((ushort)(4 + 1 + 1 + 2 + 2 * msg.Length + 1 + 2 * Program.Name.Length + 1 + 4));
             w.Write(e.Number); w.Write((byte)1); w.Write((byte)e.Class);
-            USVarChar(msg); BVarChar(Program.Name); BVarChar(proc); w.Write(1);
+            USVarChar(msg); BVarChar(Program.Name); BVarChar(""); w.Write(1);
         }
 
         public void Done(ushort status, long count = 0, byte kind = 0xFD, ushort cmd = 0)
@@ -181,7 +186,7 @@ namespace SqlServerStandIn
             {
                 w.Write((byte)(t == typeof(string) ? 0xE7 : 0xA5));
                 w.Write((ushort)(Plp(t, sample) ? 0xFFFF : 8000));
-                if (t == typeof(string)) w.Write(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 });
+                if (t == typeof(string)) w.Write(Latin1);
                 return;
             }
             w.Write((byte)(t == typeof(bool) ? 0x68 : t == typeof(double) ? 0x6D : t == typeof(DateTime) ? 0x6F : 0x26));
