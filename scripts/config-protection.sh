@@ -15,4 +15,7 @@ TYPE="ConfigProtection.DpapiProtectedConfigurationProvider, ConfigProtection, Ve
 sed -i "s/System\.Configuration\.DpapiProtectedConfigurationProvider, System\.Configuration, [^\"]*/$TYPE/" "$CFG"
 grep -q 'name="RenraRaAuthDPAPIProvider"' "$CFG" ||
     sed -i "/<add name=\"DataProtectionConfigurationProvider\"/i\\\\t\\t\\t<add name=\"RenraRaAuthDPAPIProvider\" type=\"$TYPE\" useMachineProtection=\"true\" />" "$CFG"
+# Mono's ProtectedData makes its machine key (/usr/share/.mono/keypairs) on first use, with no lock: make it here once,
+# as Windows always has one, so that every later use, in parallel too, loads the same key
+csharp -r:System.Security -e 'System.Security.Cryptography.ProtectedData.Protect(new byte[1], null, System.Security.Cryptography.DataProtectionScope.LocalMachine);' >/dev/null
 echo "DPAPI configuration provider stand-in registered in $CFG"
