@@ -7,7 +7,9 @@ using static EVVETIA.GEN.Tools.EVVETIATools;
 
 namespace Tests.ServerTools
 {
-    // One class: the monitoring manager's registry, tickets and timers are static (process-wide).
+    // One collection with SqlServerTests, which logs in too: the monitoring manager's registry, tickets and timers are
+    // static (process-wide).
+    [Collection("Monitoring manager")]
     public class MonitoringManagerTests
     {
         [Fact]

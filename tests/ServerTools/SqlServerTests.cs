@@ -12,6 +12,7 @@ using static EVVETIA.GEN.Tools.EVVETIATools;
 namespace Tests.ServerTools
 {
     // 007's SQL helpers against the SQL Server stand-in; each test has a database of its own.
+    [Collection("Monitoring manager")]
     public class SqlServerTests : IClassFixture<SqlServerStandIn>
     {
         readonly SqlServerStandIn sql;
