@@ -343,13 +343,14 @@ namespace lorraNo
                 catch (Exception ex1)
                 {
                     Logging.WriteEventLog("StreamMessageToGatewayMultiSegment Serialize:" + Environment.NewLine + " Gateway MAC: " + m_sGatewayMAC + Environment.NewLine + ex1.ToString(), System.Diagnostics.EventLogEntryType.Error);
+                    return false;
                 }
 
                 if (ReceivingFromGatewayIdle.WaitOne((int)300000))
                 {
                     bSending = true;
 
-                    TimeSpan DelayInQueue = DateTime.Now - ((DHSP)obj).MessageTime;
+                    TimeSpan DelayInQueue = DateTime.Now - PQObj.GetMessage().MessageTime;
 
                     if (DelayInQueue.TotalSeconds > HMS.m_RetryExpirySeconds)
                     {
@@ -448,6 +449,7 @@ namespace lorraNo
                                 catch (Exception ex2)
                                 {
                                     Logging.WriteEventLog("StreamMessageToGatewayMultiSegment Sending Chunks:" + Environment.NewLine + " Gateway MAC: " + m_sGatewayMAC + Environment.NewLine + ex2.ToString(), System.Diagnostics.EventLogEntryType.Error);
+                                    throw;
                                 }
                             } while (iCurrentPosition != iNumBytesTotal);
                         }
@@ -458,7 +460,7 @@ namespace lorraNo
 
                         if (iCurrentPosition == iNumBytesTotal)
                         {
-                            ReadBufferCompletedInSendMessageToGWY.Set();
+                            ReadBufferCompletedInSendMessageToGWY.Reset();
 
                             bool bSignalled = ProceedReadingBufferInSendMessageToGWY.WaitOne((int)60000);    //  1 minute Gateway wait 
 
@@ -599,6 +601,7 @@ namespace lorraNo
                 catch (Exception ex1)
                 {
                     Logging.WriteEventLog("StreamMessageToGatewayLegacy XSerialize:" + Environment.NewLine + ex1.ToString(), System.Diagnostics.EventLogEntryType.Error);
+                    return false;
                 }
 
 
@@ -713,6 +716,7 @@ namespace lorraNo
                                 catch (Exception ex2)
                                 {
                                     Logging.WriteEventLog(String.Format("StreamMessageToGatewayLegacy Write:{0} Gateway MAC: {1}{0}{2}", Environment.NewLine, m_sGatewayMAC, ex2.ToString()), System.Diagnostics.EventLogEntryType.Error);
+                                    throw;
                                 }
                             } while (iCurrentPosition != iNumBytesTotal);
                         }
