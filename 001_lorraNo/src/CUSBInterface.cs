@@ -887,11 +887,15 @@ namespace lorraNo
                     if (usb.SpecifiedDevice != null)
                     {
                         bool bResult = usb.SpecifiedDevice.SendData(temp);
-                        if (bResult == true)
+                        if (bResult == false)
                         {
-                            bIsMessageHandshakedSuccessfully = true;
+                            return 0;
                         }
                         temp = null;
+                    }
+                    else
+                    {
+                        return 0;
                     }
                     iLen = SendBuffer.Length - iPos;
                 }
