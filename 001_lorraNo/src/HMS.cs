@@ -133,6 +133,7 @@ namespace lorraNo
             catch (Exception ex)
             {
                 Logging.WriteEventLog(string.Format("OnStart:{0}{1}", Environment.NewLine, ex.ToString()), EventLogEntryType.Error);
+                Stop();
             }
         }
 
@@ -145,6 +146,19 @@ namespace lorraNo
             if (eComManagerObj != null)
             {
                 eComManagerObj.Dispose();
+            }
+
+            // Close the service host if it was created
+            if (oServiceHost != null)
+            {
+                if (oServiceHost.State == CommunicationState.Faulted)
+                {
+                    oServiceHost.Abort();
+                }
+                else
+                {
+                    oServiceHost.Close();
+                }
             }
 
             // Log the stop of HMS
