@@ -15,7 +15,7 @@ namespace lorraNo
             {
                 using (EventLog objLog = new EventLog(EventLogName, ".", EventSource))
                 {
-                    if (EventLog.SourceExists(EventSource) && objLog.Log != EventLogName)
+                    if (EventLog.SourceExists(EventSource) && EventLog.LogNameFromSourceName(EventSource, ".") != EventLogName)
                     {
                         EventLog.DeleteEventSource(EventSource);
                     }
