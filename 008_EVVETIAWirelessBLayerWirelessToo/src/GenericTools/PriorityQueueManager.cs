@@ -101,7 +101,7 @@ namespace GenericTools
                 T obj;
                 if (list.Count > 0)
                 {
-                    var item = list.First();
+                    var item = list.Last();
                     obj = item.Value.Peek();
                     return obj;
                 }
