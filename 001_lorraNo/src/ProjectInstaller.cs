@@ -29,13 +29,15 @@ namespace lorraNo
             //  Start the service                     
             try
             {
-                ServiceController sc = new ServiceController(serviceInstaller1.ServiceName);
-                sc.Start();
+                using (ServiceController sc = new ServiceController(serviceInstaller1.ServiceName))
+                {
+                    sc.Start();
+                }
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
-                Rollback(savedState);
+                throw new InstallException("The service could not be started.", ex);
             }
         }
 
@@ -193,9 +195,9 @@ namespace lorraNo
                 {
                     string logName = EventLog.LogNameFromSourceName(sEventLogName, Environment.MachineName);
 
-                    EventLog.DeleteEventSource(sEventLogName);
-                    if (!string.IsNullOrWhiteSpace(logName))
+                    if (!string.IsNullOrWhiteSpace(logName) && !string.Equals(logName, "Application", StringComparison.OrdinalIgnoreCase))
                     {
+                        EventLog.DeleteEventSource(sEventLogName);
                         EventLog.Delete(logName);
                     }
                 }
