@@ -60,6 +60,7 @@ namespace lorraNo
       catch(Exception ex)
       {
         Logging.WriteEventLog("TCPStart:" + System.Environment.NewLine + ex.ToString(), EventLogEntryType.Error);
+        throw;
       }
     }
 
@@ -127,6 +128,7 @@ namespace lorraNo
         // --------------------------------------------------
         //1ST READ
         int recBytes = ns.Read(MessageData, 0, MessageData.Length);
+        bool handedOff = false;
 
         if (recBytes == 1 && MessageData[0] == 5)
         {
@@ -164,6 +166,7 @@ namespace lorraNo
             else
             {
               XDHSP xData = legacyTransitMessage.GetMessage();
+              handedOff = true;
 
               //send resp
               byte[] sendbuff = new byte[4];
@@ -193,6 +196,10 @@ namespace lorraNo
               }
             }
           }
+        }
+        if (!handedOff)
+        {
+          client.Close();
         }
       }
       catch (Exception ex)
