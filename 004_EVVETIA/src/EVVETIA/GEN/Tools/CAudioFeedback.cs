@@ -9,6 +9,8 @@ namespace EVVETIA.GEN.Tools
 
         public CAudioFeedback()
         {
+            if (TextToPlayQueue != null) TextToPlayQueue.Dispose();
+            if (voice != null) voice.Dispose();
             TextToPlayQueue = new CQueueManager(PlayTextCallback);
             TextToPlayQueue.PumpMessages(true);
             voice = new SpeechSynthesizer();
