@@ -58,6 +58,9 @@ namespace EVVETIA.GEN.Tools
             if (!filename1.StartsWith(basedir))
                 filename1 = basedir + filename1;
 
+            if (!filename2.StartsWith(basedir))
+                filename2 = basedir + filename2;
+
             if (resetLog == true)
             {
                 
