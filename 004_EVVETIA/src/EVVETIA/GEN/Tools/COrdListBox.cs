@@ -55,7 +55,7 @@ namespace EVVETIA.GEN.Tools
         {
             if (index < 0 || index >= this.Items.Count)
                 return null;
-            return ((ItemData)this.Items[index]).m_ItemText;
+            return ((ItemData)this.Items[index]).m_ItemOrder;
         }
         public void MoveUp(int index)
         {
