@@ -25,10 +25,13 @@ namespace EVVETIA.GEN.Tools
             {
                 if (!string.IsNullOrEmpty(QueueName))
                 {
-                    int ThreadCount = 1;
-                    if (htThreadCnt.Contains(QueueName))
-                        ThreadCount = Convert.ToInt32(htThreadCnt[QueueName]) + 1;
-                    htThreadCnt[QueueName] = ThreadCount;
+                    lock (htThreadCnt.SyncRoot)
+                    {
+                        int ThreadCount = 1;
+                        if (htThreadCnt.Contains(QueueName))
+                            ThreadCount = Convert.ToInt32(htThreadCnt[QueueName]) + 1;
+                        htThreadCnt[QueueName] = ThreadCount;
+                    }
                 }
 
                 // Tell the producer that it's OK to do work
@@ -67,7 +70,16 @@ namespace EVVETIA.GEN.Tools
                        //if message was dequeued calling MsgConsumerCallback here out side the lock
                       if (!object.Equals(MsgData, null) & bDequeOk)
                       {
-                        MsgConsumerCallback(MsgData);
+                        try
+                        {
+                            MsgConsumerCallback(MsgData);
+                        }
+                        catch (Exception cbEx)
+                        {
+                            //log error
+                            if (LogEvent != null)
+                                LogEvent.LogError(cbEx);
+                        }
                         MsgData = null;
                         //We do not have to release the dequeue event here because it was done previously
                       }
@@ -92,10 +104,13 @@ namespace EVVETIA.GEN.Tools
                 bThreadStarted = false;
                 if (!string.IsNullOrEmpty(QueueName))
                 {
-                    if (htThreadCnt.Contains(QueueName))
+                    lock (htThreadCnt.SyncRoot)
                     {
-                        int ThreadCount = Convert.ToInt32(htThreadCnt[QueueName]) - 1;
-                        htThreadCnt[QueueName] = Math.Max(ThreadCount, 0);
+                        if (htThreadCnt.Contains(QueueName))
+                        {
+                            int ThreadCount = Convert.ToInt32(htThreadCnt[QueueName]) - 1;
+                            htThreadCnt[QueueName] = Math.Max(ThreadCount, 0);
+                        }
                     }
                    
                 }
@@ -192,6 +207,7 @@ namespace EVVETIA.GEN.Tools
                     if (LogEvent != null)
                         LogEvent.LogMessage("QUEUE RESUMED");
                     bPumpMsgsToConsumerSuspend = false;
+                    manualDequeueEvent.Set();//wake up the thread
                 }
             }
             catch (Exception ex)
@@ -334,8 +350,8 @@ namespace EVVETIA.GEN.Tools
             //Set enqueue down so all waiting messages (if any)can ge pumped to consumer
             bStopEnqueuing = true;    
             //Now wait 500 ms then set consumer and producer down
-            this.PumpMessages(false);
             System.Threading.Thread.Sleep(500);
+            this.PumpMessages(false);
         }
 
         public bool IsQueueStopped()
