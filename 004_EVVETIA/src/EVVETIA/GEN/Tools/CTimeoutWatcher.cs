@@ -66,6 +66,7 @@ namespace EVVETIA.GEN.Tools
             try
             {
 
+                bStopThread = false;
                 TimeoutMsgsListThreadID = new Thread(new ThreadStart(WatchTimeOuts));
                 TimeoutMsgsListThreadID.IsBackground = true; //thread wont be considered a task
                 TimeoutMsgsListThreadID.Start();
@@ -86,7 +87,7 @@ namespace EVVETIA.GEN.Tools
 
                 do
                 {
-                    lock (Instance.TimeoutMsgsList)
+                    lock (syncRoot)
                     {
                         manualWatchListEvent.WaitOne();
                         manualAddListEvent.WaitOne();
@@ -115,7 +116,11 @@ namespace EVVETIA.GEN.Tools
                                 Instance.TimeoutMsgsList.RemoveAt(idx);
 
                                 //This call notifies the consumer of the time out
+                                manualAddListEvent.Set();
+                                manualWatchListEvent.Set();
                                 Instance.MsgConsumerTOCallback(curTOInfo.RefTransNumber, curTOInfo.UserObj);
+                                manualWatchListEvent.Reset();
+                                manualAddListEvent.Reset();
 
                                 //Lets rebuild the enumerator just in case as, the message enumator got invalidated since we changed
                                 //the message enumerator by droping the msg.
@@ -130,15 +135,22 @@ namespace EVVETIA.GEN.Tools
 
                         manualAddListEvent.Set();
                         manualWatchListEvent.Set();
-                        Thread.Sleep(CheckEvery);
                     }//end lock
+                    Thread.Sleep(CheckEvery);
                 } while (!bStopThread);
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
                 manualAddListEvent.Set();
                 manualWatchListEvent.Set();
+                if (LogEvent != null)
+                    LogEvent.LogError("WatchTimeOuts failed: ", ex);
+                lock (syncRoot)
+                {
+                    if (!bStopThread)
+                        StartWatchingTimeouts();
+                }
             }
 
         }//EOM
@@ -254,6 +266,7 @@ namespace EVVETIA.GEN.Tools
             {
                 Instance.StopWatchingTimeouts();
                 Instance.TimeoutMsgsList.Clear();
+                Instance.MsgConsumerTOCallback = null;
             }
 
         }//end Dispose()
