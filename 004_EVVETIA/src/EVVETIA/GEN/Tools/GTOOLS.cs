@@ -367,8 +367,8 @@ namespace EVVETIA.GEN.Tools
                     serverName = val.Replace(search, SystemInformation.ComputerName.ToUpper());
 
                 search = ".";
-                if (val.Contains(search))
-                    serverName = val.Replace(search, SystemInformation.ComputerName.ToUpper());
+                if (val == search || val.StartsWith(search + "\\"))
+                    serverName = SystemInformation.ComputerName.ToUpper() + val.Substring(search.Length);
             }
             catch (Exception e)
             {
@@ -393,10 +393,12 @@ namespace EVVETIA.GEN.Tools
                     val.ToUpper() == "(local)".ToUpper() || val.ToUpper() == ".")
                     return true;
 
-                Ping ping = new Ping();
-                PingReply reply = ping.Send(val);
-                if (reply.Status == IPStatus.Success)
-                    retCode = true;
+                using (Ping ping = new Ping())
+                {
+                    PingReply reply = ping.Send(val);
+                    if (reply.Status == IPStatus.Success)
+                        retCode = true;
+                }
             }
             catch (Exception e)
             {
@@ -715,7 +717,7 @@ namespace EVVETIA.GEN.Tools
                 XmlNode myNode = xmlDoc.SelectSingleNode("//appSettings");
                 // The key is placed into the XPath text between single quotes, so a key containing
                 // a single quote makes an invalid expression, which the catch turns into false.
-                XmlElement childElem = (XmlElement)myNode.SelectSingleNode(string.Format("//add[@key='{0}']", key));
+                XmlElement childElem = (XmlElement)myNode.SelectSingleNode(string.Format("add[@key='{0}']", key));
 
                 if (childElem != null)
                 {
@@ -732,8 +734,7 @@ namespace EVVETIA.GEN.Tools
                 }
                 // Save rewrites the file in place; if configFile is this process's own config,
                 // ConfigurationManager.AppSettings keeps its cached values, so
-                // IsAppSettingsKeyExists and GetKeyValueFromConfigFile can still return the old
-                // values.
+                // IsAppSettingsKeyExists can still return the old values.
                 xmlDoc.Save(appConfigFilePath);
                 isWritten = true;
             }
@@ -767,7 +768,7 @@ namespace EVVETIA.GEN.Tools
                 // Search for the appSettings node
                 XmlNode myNode = xmlDoc.SelectSingleNode("//appSettings");
                 // Locate the element that needs to be deleted
-                XmlElement childElem = (XmlElement)myNode.SelectSingleNode(string.Format("//add[@key='{0}']", key));
+                XmlElement childElem = (XmlElement)myNode.SelectSingleNode(string.Format("add[@key='{0}']", key));
                 // Check if there is one with the same name, if so delete it
                 if (childElem != null)
                 {
@@ -789,22 +790,22 @@ namespace EVVETIA.GEN.Tools
         /// <returns>string: value of the key</returns>
         public  string GetKeyValueFromConfigFile(string configFile, string key)
         {
-            // The value is read through AppSettingsReader from the current application's
-            // appSettings after IsAppSettingsKeyExists has confirmed that the key has a value
-            // there; a missing key, an empty value or any failure returns string.Empty.
+            // The value is read from the appSettings of the given config file; a missing key, an
+            // empty value or any failure returns string.Empty.
             string keyValue = string.Empty;
             try
             {
-                if (!IsAppSettingsKeyExists(key) || string.IsNullOrEmpty(key))
+                if (string.IsNullOrEmpty(key))
                     return keyValue;
 
                 //If no absolute path is in file
                 configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configFile);
-                AppSettingsReader objAppSetReader = new AppSettingsReader();
-                Object objValue = null;
-                objValue = objAppSetReader.GetValue(key, typeof(string));
-                if (objValue != null)
-                    keyValue = objValue.ToString();
+                ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
+                fileMap.ExeConfigFilename = configFile;
+                Configuration config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
+                KeyValueConfigurationElement objValue = config.AppSettings.Settings[key];
+                if (objValue != null && objValue.Value != null)
+                    keyValue = objValue.Value;
             }
             catch
             {
@@ -906,9 +907,10 @@ namespace EVVETIA.GEN.Tools
                 {
                     try
                     {
-                        // The first value that Convert.ToInt32 rejects, such as DBNull or
-                        // non-numeric text, or a column that does not exist, ends the scan and
-                        // keeps the maximum found so far, e.g. rows 3, 7, DBNull, 9 give 7.
+                        // DBNull values are skipped; the first value that Convert.ToInt32
+                        // rejects, such as non-numeric text, or a column that does not exist,
+                        // ends the scan and keeps the maximum found so far, e.g. rows 3, 7, "x", 9 give 7.
+                        if (currentRow[columnName] == DBNull.Value) continue;
                         currentvalue = Convert.ToInt32(currentRow[columnName]);
                         if (currentvalue > returnValue) returnValue = currentvalue;
                     }
@@ -976,7 +978,7 @@ namespace EVVETIA.GEN.Tools
                     debugFile.AccessMode = CLogTextFile.eOpenMode.Write;
                     debugFile.Open();
 
-                    string dayFormat = "d-M-yyyy h:mm:s.fff";
+                    string dayFormat = "d-M-yyyy H:mm:s.fff";
                     debugFile.WriteLine("Current Date/Time: " + DateTime.Now.ToString(dayFormat));
 
 
@@ -1135,14 +1137,13 @@ namespace EVVETIA.GEN.Tools
                 return string.Empty;
         }
         /// <summary>
-        /// Conversion goes through Convert.ToInt16, so only values from -32768 to 32767 are
-        /// accepted and others throw OverflowException; numeric strings are parsed, and a null
-        /// reference converts to 0.
+        /// Conversion goes through Convert.ToInt32, so values outside the Int32 range throw
+        /// OverflowException; numeric strings are parsed, and a null reference converts to 0.
         /// </summary>
         public static int IsIntDBNull(object obj)
         {
             if (obj != System.DBNull.Value)
-                return Convert.ToInt16(obj);
+                return Convert.ToInt32(obj);
             else
                 return 0;
         }
@@ -1344,7 +1345,7 @@ namespace EVVETIA.GEN.Tools
                         WindowsVersion = eWindowsVersion.Win95;
                         break;
                     case 10:
-                        if (osVersion.Revision.ToString() == "2222A")
+                        if (osVersion.Build == 2222)
                         {
                             operatingSystem = "98SE";
                             WindowsVersion = eWindowsVersion.Win98SE;
