@@ -273,9 +273,8 @@ namespace EVVETIA.GEN.Tools
 				if (File.Exists(m_strFullPath))
 				{
 					FileInfo objFileInfo = new FileInfo(m_strFullPath);
-					if (objFileInfo.Length > m_nMaxSize)
+					if (objFileInfo.Length > m_nMaxSize && CopyPrevLog())
 					{
-						CopyPrevLog();
 						CreateNewLog(ref tw);
 					}
 					else
@@ -322,9 +321,8 @@ namespace EVVETIA.GEN.Tools
 				if (File.Exists(m_strFullPath))
 				{
 					FileInfo objFileInfo = new FileInfo(m_strFullPath);
-					if (objFileInfo.Length > m_nMaxSize)
+					if (objFileInfo.Length > m_nMaxSize && CopyPrevLog())
 					{
-						CopyPrevLog();
 						CreateSingleNewLog(ref tw);
 					}
 					else
@@ -348,7 +346,7 @@ namespace EVVETIA.GEN.Tools
 			}
 		}
 
-		private static void CopyPrevLog()
+		private static bool CopyPrevLog()
 		{
 			try
 			{
@@ -362,10 +360,11 @@ namespace EVVETIA.GEN.Tools
 								DateTime.Now.Second.ToString().PadLeft(2, '0');
 				string copyPath = Path.GetDirectoryName(Application.ExecutablePath) + @"\" + fileName + "_Copy" + suffix + @".log";
 				File.Copy(m_strFullPath, copyPath);
+				return true;
 			}
 			catch (Exception ex)
 			{
-				;
+				return false;
 			}
 		}
 
