@@ -85,13 +85,18 @@ namespace EVVETIA.GEN.Tools
                     catch (Exception ex)
                     {
                         EVVETIATools.WriteToDebugFile("Constructor1 ==> Opening subkey Eventlog exception: " + ex.Message);
+                        rkLogKey = null;
                     }
 
                     //Now open the subkey for writing and change entry, close key.
-                    rkLogNew = rkLogKey.CreateSubKey(logName);
-                    rkLogNew.SetValue("Retention", 0);
-                    rkLogNew.SetValue("MaxSize", 2097152);
-                    rkLogKey.Close();
+                    if (rkLogKey != null)
+                    {
+                        rkLogNew = rkLogKey.CreateSubKey(logName);
+                        rkLogNew.SetValue("Retention", 0);
+                        rkLogNew.SetValue("MaxSize", 2097152);
+                        rkLogNew.Close();
+                        rkLogKey.Close();
+                    }
                 }
 
                 Source = LogSource;  // Sets name of event source
@@ -136,13 +141,18 @@ namespace EVVETIA.GEN.Tools
                     catch (Exception ex)
                     {
                         EVVETIATools.WriteToDebugFile("Constructor2 ==> Opening subkey Eventlog exception: " + ex.Message);
+                        rkLogKey = null;
                     }
 
                     //Now open the subkey for writing and change entry, close key.
-                    rkLogNew = rkLogKey.CreateSubKey(LogName);
-                    rkLogNew.SetValue("Retention", 0);
-                    rkLogNew.SetValue("MaxSize", 2097152);
-                    rkLogKey.Close();
+                    if (rkLogKey != null)
+                    {
+                        rkLogNew = rkLogKey.CreateSubKey(LogName);
+                        rkLogNew.SetValue("Retention", 0);
+                        rkLogNew.SetValue("MaxSize", 2097152);
+                        rkLogNew.Close();
+                        rkLogKey.Close();
+                    }
                 }
 
                 Source = LogSource;  // Sets name of event source
@@ -516,6 +526,7 @@ namespace EVVETIA.GEN.Tools
                         return;
                     if (Convert.ToInt32(sEnableLogFile) == 0)
                         return;
+                    lock (ObjLogFileSyncAccess)
                 
 
                 if (LogFile != string.Empty)
