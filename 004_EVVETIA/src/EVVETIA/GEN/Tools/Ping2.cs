@@ -76,12 +76,16 @@ namespace EVVETIA.GEN.Tools
                 strResponse = msgUnknownHost + msgSpace + msgOpenBracket + strPingHost + msgCloseBracket;
                 return strResponse;
             }
-            // Port 0 because ICMP carries no port numbers; the address is the first one the lookup
-            // returned.
-            IPEndPoint ipServerEndPoint = new IPEndPoint(hpSource.AddressList[0], 0);
+            // Port 0 because ICMP carries no port numbers; the address is the first IPv4 one the
+            // lookup returned.
+            IPEndPoint ipServerEndPoint = null;
+            if (!GetIPEndPoint(hpSource, ref ipServerEndPoint, AddressFamily.InterNetwork))
+                return "No target network protocol found";
             EndPoint epServer = (EndPoint)ipServerEndPoint;
             hpServer = Dns.GetHostEntry(Dns.GetHostName());
-            IPEndPoint ipSourceEndPoint = new IPEndPoint(hpServer.AddressList[0], 0);
+            IPEndPoint ipSourceEndPoint = null;
+            if (!GetIPEndPoint(hpServer, ref ipSourceEndPoint, AddressFamily.InterNetwork))
+                return "No source network protocol found";
             // Only the starting value of the by-reference endpoint that ReceiveFrom overwrites
             // with each reply's sender.
             EndPoint epSource = (EndPoint)ipSourceEndPoint;
@@ -101,7 +105,8 @@ namespace EVVETIA.GEN.Tools
             // 8 header bytes (1 type, 1 code, 2 checksum, 2 identifier, 2 sequence) plus the
             // payload, so 32 payload bytes give 40.
             PacketSize = iPingBytes + 8;
-            byte[] icmp_pkt_buffer = new byte[PacketSize];
+            // One spare zero byte pads an odd length to whole words for the checksum.
+            byte[] icmp_pkt_buffer = new byte[PacketSize + 1];
             Int32 Index = 0;
             Index = Serialize(packet, icmp_pkt_buffer, PacketSize, iPingBytes);
             if (Index == -1)
@@ -149,6 +154,8 @@ namespace EVVETIA.GEN.Tools
                 // this constructor throws SocketException to the caller. A new socket per attempt
                 // starts with an empty receive queue.
                 Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Icmp);
+                try
+                {
                 // Both timeouts are in milliseconds. A value of 0 means no timeout, so a silent
                 // host would block ReceiveFrom indefinitely.
                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, (int)lngPingTimeout);
@@ -165,7 +172,7 @@ namespace EVVETIA.GEN.Tools
                 }
                 iServerResponse = 0;
                 // Every branch that sees data or an error leaves this loop; only a zero-length
-                // receive goes round again.
+                // receive or a packet that is not a reply to this request goes round again.
                 while (!bReceived)
                 {
                     try
@@ -190,14 +197,16 @@ namespace EVVETIA.GEN.Tools
                     }
                     else if (iServerResponse > 0)
                     {
-                        // Set before the reply is classified. The length-56 branch keeps it true,
+                        if (!IsOwnReply(ReceiveBuffer, iServerResponse, epSource, epServer, packet.Identifier))
+                            continue;
+                        // Set before the reply is classified. The unreachable branch keeps it true,
                         // while the late-reply branch clears it.
                         bReceived = true;
                         Finish = Environment.TickCount;
                         TotalTime = (Finish - Start);
-                        // A reply of exactly this length is reported as failure whatever its
+                        // A destination-unreachable reply is reported as failure whatever its
                         // timing.
-                        if (iServerResponse == 56)
+                        if (ReceiveBuffer[(ReceiveBuffer[0] & 0x0F) * 4] == 3)
                         {
                             // Host Unreachable
                             strResponse = strResponse + msgUnableToFindHost + msgSpace + msgOpenBracket + strPingHost + msgCloseBracket;
@@ -252,13 +261,18 @@ namespace EVVETIA.GEN.Tools
                 // open at a time.
                 socket.Shutdown(SocketShutdown.Both);
                 socket.Close();
+                }
+                finally
+                {
+                    socket.Close();
+                }
             } while (bPingForever || (nPingCount < lngPingCount));
             return strResponse;
         }
 
         /// <summary>
-        /// Same steps as PingHostEx, but it takes the first IPv4 address of both the target and the
-        /// local host through GetIPEndPoint, and returns fixed text when either has none. It gives
+        /// Same steps as PingHostEx, also taking the first IPv4 address of both the target and the
+        /// local host through GetIPEndPoint, and returning fixed text when either has none. It gives
         /// no separate result code, so callers can judge success only from the returned text.
         /// </summary>
         public string PingHost(string strPingHost, int iPingBytes, uint lngPingCount, uint lngPingTimeout)
@@ -319,7 +333,8 @@ namespace EVVETIA.GEN.Tools
                 packet.Data[i] = (byte)'#';
             }
             PacketSize = iPingBytes + 8;
-            byte[] icmp_pkt_buffer = new byte[PacketSize];
+            // One spare zero byte pads an odd length to whole words for the checksum.
+            byte[] icmp_pkt_buffer = new byte[PacketSize + 1];
             Int32 Index = 0;
             Index = Serialize(packet, icmp_pkt_buffer, PacketSize, iPingBytes);
             if (Index == -1)
@@ -358,6 +373,8 @@ namespace EVVETIA.GEN.Tools
                 // Assigned to the outer variable; the previous attempt's socket has already been
                 // closed at the end of its pass.
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Icmp);
+                try
+                {
                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, (int)lngPingTimeout);
                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, (int)lngPingTimeout);
                 Byte[] ReceiveBuffer = new Byte[65535];
@@ -391,10 +408,12 @@ namespace EVVETIA.GEN.Tools
                     }
                     else if (iServerResponse > 0)
                     {
+                        if (!IsOwnReply(ReceiveBuffer, iServerResponse, epSource, epTarget, packet.Identifier))
+                            continue;
                         bReceived = true;
                         Finish = Environment.TickCount;
                         TotalTime = (Finish - Start);
-                        if (iServerResponse == 56)
+                        if (ReceiveBuffer[(ReceiveBuffer[0] & 0x0F) * 4] == 3)
                         {
                             // Host Unreachable
                             strResponse = strResponse + msgUnableToFindHost + msgSpace + msgOpenBracket + strPingHost + msgCloseBracket;
@@ -442,6 +461,11 @@ namespace EVVETIA.GEN.Tools
                 }
                 socket.Shutdown(SocketShutdown.Both);
                 socket.Close();
+                }
+                finally
+                {
+                    socket.Close();
+                }
             } while (bPingForever || (nPingCount < lngPingCount));
             return (strResponse);
         }
@@ -504,6 +528,23 @@ namespace EVVETIA.GEN.Tools
             // fold to 0xFFFF would.
             Checksum += (Checksum >> 16);
             return (UInt16)(~Checksum);
+        }
+
+        /// <summary>
+        /// True when a received IPv4 datagram is an echo reply from the target carrying the given
+        /// identifier, or a destination-unreachable message quoting an echo request with it.
+        /// </summary>
+        private static bool IsOwnReply(byte[] Buffer, int Length, EndPoint Sender, EndPoint Target, UInt16 Identifier)
+        {
+            int Header = (Buffer[0] & 0x0F) * 4;
+            if (Length < Header + 8)
+                return false;
+            if (Buffer[Header] == 3)
+            {
+                int Quoted = Header + 8 + (Buffer[Header + 8] & 0x0F) * 4;
+                return Length >= Quoted + 8 && Buffer[Quoted] == ICMP_ECHO && BitConverter.ToUInt16(Buffer, Quoted + 4) == Identifier;
+            }
+            return Buffer[Header] == 0 && Sender.Equals(Target) && BitConverter.ToUInt16(Buffer, Header + 4) == Identifier;
         }
 
         /// <summary>
