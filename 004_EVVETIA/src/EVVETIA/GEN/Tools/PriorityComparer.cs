@@ -24,6 +24,8 @@ namespace EVVETIA.GEN.Tools
             else
                 if (x_obj.iPriority == y_obj.iPriority)
             {
+                if (x_obj.nCount == y_obj.nCount)
+                    return 0;
                 if (x_obj.nCount > y_obj.nCount)
 					return (-1);
             }
