@@ -376,7 +376,7 @@ namespace EVVETIA.GEN.Tools
             {
                 m_StatusMessage = m_ClassNameDot + "ValidateAttributes()" + m_ExceptCaughtMesg + ex.Message;
             }
-            return true;
+            return bValid;
         }
 
         /// <summary>
@@ -441,10 +441,16 @@ namespace EVVETIA.GEN.Tools
                     m_objICryptoTransform.Dispose();
 
                 if (m_objMD5CryptoProvider != null)
+                {
+                    m_objMD5CryptoProvider.Clear();
                     m_objMD5CryptoProvider = null;
+                }
 
                 if (m_obj3DESCryptoProvider != null)
+                {
+                    m_obj3DESCryptoProvider.Clear();
                     m_obj3DESCryptoProvider = null;
+                }
             }
             catch (Exception ex)
             {
@@ -567,7 +573,7 @@ namespace EVVETIA.GEN.Tools
 
             try
             {
-                myInputBytes = m_TestInputToDecrypt;
+                myInputBytes = m_TestInputToDecrypt ?? Convert.FromBase64String(m_IncomingData);
 
                 bKeyVector = new byte[24];
 
