@@ -26,6 +26,7 @@ namespace EVVETIA.GEN.Tools
                     //formats possible: C:\RenraRaSuite\RenraRaAdminAuthService.exe
                     //else C:\RenraRaSuite\RenraRaServerApi\RenraRaAdminAuthService.exe for UL_CLIENT path
                     string folderPath = (string) rk.GetValue("ImagePath");
+                    rk.Close();
 
                     DirectoryInfo directoryInfo = new FileInfo(folderPath).Directory;
                     DirectoryInfo parentDir = directoryInfo == null ? null : directoryInfo.Parent;
