@@ -48,7 +48,13 @@ namespace EVVETIA.GEN.Tools
 
         ~CLogTextFile()
         {
-            bool bCode = this.Close();
+            try
+            {
+                bool bCode = this.Close();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public string FileDirectory
@@ -231,6 +237,7 @@ namespace EVVETIA.GEN.Tools
                 {
                     if (this.iMaxFileSize < iLogFile.Length)
                     {
+                        if (File.Exists(sBackupFile)) File.Delete(sBackupFile);
                         iLogFile.MoveTo(sBackupFile);
                     }
                     else
@@ -240,12 +247,22 @@ namespace EVVETIA.GEN.Tools
                 }
                 else
                 {
+                    if (File.Exists(sBackupFile)) File.Delete(sBackupFile);
                     iLogFile.MoveTo(sBackupFile);
                 }
 
                 if (bRestore)
                 {
-                    bCode = this.Open();
+                    bool bSavedOverwrite = this.bOverwrite;
+                    this.bOverwrite = false;
+                    try
+                    {
+                        bCode = this.Open();
+                    }
+                    finally
+                    {
+                        this.bOverwrite = bSavedOverwrite;
+                    }
                 }
 
                 return bMove;
@@ -290,6 +307,7 @@ namespace EVVETIA.GEN.Tools
                     if (eOpenMode.Read == this.OpenMode)
                     {
                         LogFileRead = File.OpenText(this.sFileDirectory + this.sFileName);
+                        this.bIsLogFileOpen = true;
 
                     }
 
@@ -490,12 +508,14 @@ namespace EVVETIA.GEN.Tools
 
         public bool ReadLine(ref string sInfo)
         {
+            bool bRead = false;
             if (eOpenMode.Read == this.OpenMode)
             {
                 sInfo = string.Empty;
                 try
                 {
                     sInfo = LogFileRead.ReadLine();
+                    bRead = (null != sInfo);
                 }
                 catch (Exception e)
                 {
@@ -503,7 +523,7 @@ namespace EVVETIA.GEN.Tools
                 }
             }
 
-            return true;
+            return bRead;
         }
 
         public void Flush()
