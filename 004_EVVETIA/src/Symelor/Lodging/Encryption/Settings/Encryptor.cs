@@ -77,7 +77,7 @@ namespace Symelor.Lodging.Encryption.Settings
 			{
 				Console.WriteLine("Data was not encrypted. An error occurred.");
 				Console.WriteLine(e.ToString());
-				return null;
+				throw;
 			}
 		}
 
@@ -166,6 +166,9 @@ namespace Symelor.Lodging.Encryption.Settings
 					sectionName, configFilePath), exp);
 			}
 				
+			if (configSection == null)
+				throw new ApplicationException(string.Format("Section ({0}) was not found in the configuration file ({1}).", sectionName, configFilePath));
+
 			//if already encrypted, no need to do anything
 			if (configSection.SectionInformation.IsProtected)
 			{
