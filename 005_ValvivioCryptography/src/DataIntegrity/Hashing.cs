@@ -16,10 +16,12 @@ namespace Valvivio.Cryptography.DataIntegrity
 
         public static string HashString(string clearData)
         {
-            SHA512Cng algorithm = new SHA512Cng();
-            byte[] clearBytes = Encoding.UTF8.GetBytes(clearData);
-            byte[] hashedBytes = algorithm.ComputeHash(clearBytes);
-            return Convert.ToBase64String(hashedBytes);
+            using (SHA512Cng algorithm = new SHA512Cng())
+            {
+                byte[] clearBytes = Encoding.UTF8.GetBytes(clearData);
+                byte[] hashedBytes = algorithm.ComputeHash(clearBytes);
+                return Convert.ToBase64String(hashedBytes);
+            }
         }
 
         public static string HashPassword(string clearData, string salt)
