@@ -27,6 +27,7 @@ namespace Valvivio.Cryptography.DataPrivacy
             catch(Exception ex)
             {
                 Logging.WriteWarning(ex.ToString());
+                throw;
             }
             return array;
         }
@@ -51,6 +52,7 @@ namespace Valvivio.Cryptography.DataPrivacy
             catch(Exception ex)
             {
                 Logging.WriteWarning(ex.ToString());
+                throw;
             }
             return result;
         }
