@@ -36,7 +36,7 @@ namespace Valvivio.Cryptography.KeyEstablishment
                     cngKeyCreationParameters.KeyUsage = new CngKeyUsages?(CngKeyUsages.Signing);
                     break;
                 case KeyUsage.EndEntity:
-                    cngKeyCreationParameters.KeyUsage = new CngKeyUsages?(CngKeyUsages.Decryption | CngKeyUsages.KeyAgreement);
+                    cngKeyCreationParameters.KeyUsage = new CngKeyUsages?(CngKeyUsages.Signing);
                     break;
                 default:
                     cngKeyCreationParameters.KeyUsage = new CngKeyUsages?(CngKeyUsages.AllUsages);
