@@ -91,7 +91,7 @@ namespace Valvivio.Cryptography.KeyEstablishment
 
         public static byte[] DecryptExchangeKey(X509Certificate2 certificate, string data)
         {
-            byte[] array = new byte[32];
+            byte[] array = null;
             try
             {
                 byte[] rgbData = Convert.FromBase64String(data);
