@@ -383,7 +383,7 @@ namespace EVVETIA.GEN.Server.Tools
             catch (Exception ex)
             {
                 LogEvent.LogError(ex);
-                return MonitoringManager.GetTDateTime(ulSessionTicket);
+                return GetTDateTime(ulSessionTicket);
             }
         }
 
@@ -396,7 +396,7 @@ namespace EVVETIA.GEN.Server.Tools
             catch (Exception ex)
             {
                 LogEvent.LogError(ex);
-                return MonitoringManager.GetTDateTime(ulSessionTicket);
+                return GetTDateTime(ulSessionTicket);
             }
         }
 
@@ -409,7 +409,7 @@ namespace EVVETIA.GEN.Server.Tools
             catch (Exception ex)
             {
                 LogEvent.LogError(ex);
-                return MonitoringManager.GetTDateTime(ulSessionTicket);
+                return GetTDateTime(ulSessionTicket);
             }
         }
 
@@ -422,7 +422,7 @@ namespace EVVETIA.GEN.Server.Tools
             catch (Exception ex)
             {
                 LogEvent.LogError(ex);
-                return MonitoringManager.GetTDateTime(ulSessionTicket);
+                return GetTDateTime(ulSessionTicket);
             }
         }
 
@@ -544,7 +544,7 @@ namespace EVVETIA.GEN.Server.Tools
             catch (Exception ex)
             {
                 LogEvent.LogError(ex);
-                return MonitoringManager.GetTDateTime(ulSessionTicket);
+                return DateTime.MinValue;
             }
         }
 
