@@ -55,7 +55,7 @@ namespace EVVETIA.GEN.Server.Tools
 				readCfg = new AppSettingsReader();
 
                 // host aplicatie, preia setarea din fisierul de configurare
-                val = (string)readCfg.GetValue("hostAppName", typeof(String));
+                val = m_tools.IsAppSettingsKeyExists("hostAppName") ? (string)readCfg.GetValue("hostAppName", typeof(String)) : String.Empty;
                 if (val != String.Empty)
                 {
                     appName = val;
@@ -139,7 +139,7 @@ namespace EVVETIA.GEN.Server.Tools
                 readCfg = new AppSettingsReader();
 
                 // host aplicatie, preia setarea din fisierul de configurare
-                val = (string)readCfg.GetValue("hostAppName", typeof(String));
+                val = m_tools.IsAppSettingsKeyExists("hostAppName") ? (string)readCfg.GetValue("hostAppName", typeof(String)) : String.Empty;
                 if (val != String.Empty)
                 {
                     appName = val;
@@ -278,7 +278,8 @@ namespace EVVETIA.GEN.Server.Tools
 		
 			try
 			{
-				ExecuteSqlStatement(cmdStr);
+				SqlCommand cmd = new SqlCommand(cmdStr);
+				ExecuteSqlCommand(ref cmd);
 				bRet = true;
 			}
 			catch(System.Exception sysEx)
@@ -302,18 +303,24 @@ namespace EVVETIA.GEN.Server.Tools
 				iInd = 3;
 				string sqlDir = GetSqlDirectory(SqlServerType);
 				string fullDBFile = sqlDir + @"\Data\" + db;
-				FileInfo fi = new FileInfo(fullDBFile + ".ldf");
-				if (fi.Exists)
-					fi.Delete();
-				FileInfo fi1 = new FileInfo(fullDBFile + "_log.ldf");
-				if (fi1.Exists)
-					fi1.Delete();
-				iInd = 4;
-				AttachDatabase(db, SqlServerType);
-				bRet = true;
+				try
+				{
+					FileInfo fi = new FileInfo(fullDBFile + ".ldf");
+					if (fi.Exists)
+						fi.Delete();
+					FileInfo fi1 = new FileInfo(fullDBFile + "_log.ldf");
+					if (fi1.Exists)
+						fi1.Delete();
+				}
+				finally
+				{
+					// reattach the database even if the log file could not be deleted
+					bRet = AttachDatabase(db, SqlServerType);
+				}
 			}
 			catch(System.Exception sysEx)
 			{
+				bRet = false;
 				switch(iInd)
 				{
 					case 1:
@@ -349,7 +356,8 @@ namespace EVVETIA.GEN.Server.Tools
 					"DBCC SHRINKDATABASE (N'" + SqlLiteral(db) + "') " +
 					"ALTER DATABASE [" + SqlIdentifier(db) + "] " +
 					"SET RECOVERY FULL";
-				ExecuteSqlStatement(cmdStr);
+				SqlCommand cmd = new SqlCommand(cmdStr);
+				ExecuteSqlCommand(ref cmd);
 				bRet = true;
 			}
 			catch(System.Exception sysEx)
@@ -566,7 +574,7 @@ namespace EVVETIA.GEN.Server.Tools
 								}
 
 								int iSize = 0;
-								if(string.Equals(sType, "nvarchar") || string.Equals(sType, "varchar") || string.Equals(sType, "ntext"))
+								if(string.Equals(sType, "nvarchar") || string.Equals(sType, "varchar") || string.Equals(sType, "ntext") || string.Equals(sType, "binary") || string.Equals(sType, "varbinary"))
 									iSize = Convert.ToInt32(row["CHARACTER_MAXIMUM_LENGTH"]);
 								else if(string.Equals(sType, "smalldatetime") || string.Equals(sType, "datetime"))
 									iSize = Convert.ToInt32(row["DATETIME_PRECISION"]);
@@ -700,7 +708,7 @@ namespace EVVETIA.GEN.Server.Tools
 
 			try
 			{
-				ExecuteSqlStatement(cmdStr);
+				ExecuteSqlCommand(ref cmd);
 				bRet = true;
 			}
 			catch(System.Exception sysEx)
@@ -786,6 +794,10 @@ namespace EVVETIA.GEN.Server.Tools
 			SqlCommand cmd = new SqlCommand(sqlCom.CommandText, conn);
 			cmd.CommandType = sqlCom.CommandType;
 			cmd.CommandTimeout = sqlTimeout;
+			for (int k = 0; k < sqlCom.Parameters.Count; k++)
+			{
+				cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter(sqlCom.Parameters[k].ParameterName, sqlCom.Parameters[k].SqlDbType, sqlCom.Parameters[k].Size, sqlCom.Parameters[k].Direction, false, sqlCom.Parameters[k].Precision, sqlCom.Parameters[k].Scale, "", System.Data.DataRowVersion.Default, sqlCom.Parameters[k].Value));
+			}
 
 			try
 			{
@@ -1471,7 +1483,7 @@ namespace EVVETIA.GEN.Server.Tools
 			System.Data.DataTable rtnTable;
 
 			DataSet ds = null;
-			System.Data.DataTable result= new System.Data.DataTable();
+			System.Data.DataTable result= null;
 
 			string strSql = @"SELECT ORDINAL_POSITION,
 										PARAMETER_MODE,
@@ -1632,6 +1644,7 @@ namespace EVVETIA.GEN.Server.Tools
         {
             bool bRet = false;
             string cmdStr = "";
+            int iPrevTimeout = this.sqlTimeout;
             try
             {
                 // discover the connections via the connection pooling
@@ -1658,6 +1671,10 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 LogEvent.LogError("Restore database failed: " + cmdStr.ToString() + " " + sysEx.Message);
             }
+            finally
+            {
+                this.sqlTimeout = iPrevTimeout;
+            }
             return bRet;
         }
       
@@ -1669,7 +1686,8 @@ namespace EVVETIA.GEN.Server.Tools
 		
 			try
 			{
-				ExecuteSqlStatement(cmdStr);
+				SqlCommand cmd = new SqlCommand(cmdStr);
+				ExecuteSqlCommand(ref cmd);
 
 				bRet = true;
 			}
@@ -1782,6 +1800,7 @@ namespace EVVETIA.GEN.Server.Tools
 				cmd.Parameters.Add(new SqlParameter("@inFile", inFile));
 				cmd.Parameters.Add(new SqlParameter("@outFile", outFile));
 				cmd.Parameters.Add(new SqlParameter("@outError", outError));
+				cmd.Parameters["@outError"].Size = -1;
 				cmd.Parameters["@outError"].Direction = ParameterDirection.Output; 
 				cmd.CommandType = CommandType.StoredProcedure;
 
