@@ -777,9 +777,11 @@ namespace EVVETIA.GEN.Server.Tools
                                 int iSize = 0;
                                 if (string.Equals(pdt, "nvarchar") ||
                                     string.Equals(pdt, "varchar") ||
-                                    string.Equals(pdt, "ntext"))
+                                    string.Equals(pdt, "ntext") ||
+                                    string.Equals(pdt, "binary") ||
+                                    string.Equals(pdt, "varbinary"))
                                 {
-                                    // For character types the size is the declared length, for
+                                    // For character and binary types the size is the declared length, for
                                     // example 50 for nvarchar(50). For nvarchar(max)
                                     // INFORMATION_SCHEMA reports -1.
                                     iSize = Convert.ToInt32(row["CHARACTER_MAXIMUM_LENGTH"]);
@@ -796,9 +798,8 @@ namespace EVVETIA.GEN.Server.Tools
                                 }
                                 else
                                 {
-                                    // For the remaining numeric and binary types the size comes
-                                    // from NUMERIC_PRECISION, for example 10 for int. Binary types
-                                    // report NULL there, which Convert.ToInt32 turns into 0.
+                                    // For the remaining numeric types the size comes
+                                    // from NUMERIC_PRECISION, for example 10 for int.
                                     iSize = Convert.ToInt32(row["NUMERIC_PRECISION"]);
                                 }
 
@@ -1105,10 +1106,20 @@ namespace EVVETIA.GEN.Server.Tools
             bool bRetVal = true;
             string sErr = string.Empty;
             SqlConnection myCon = this.ConnectToSqlDb();
-            // Only the text and the command type are copied. Parameters on sqlCom are not carried
-            // over.
+            // The text, the command type and the parameters of sqlCom are copied onto a new
+            // command.
             SqlCommand myCom = new SqlCommand(sqlCom.CommandText, myCon);
             myCom.CommandType = sqlCom.CommandType;
+            for (int i = 0; i < sqlCom.Parameters.Count; i++)
+            {
+                myCom.Parameters.Add(new System.Data.SqlClient.SqlParameter(
+                    sqlCom.Parameters[i].ParameterName,
+                    sqlCom.Parameters[i].SqlDbType,
+                    sqlCom.Parameters[i].Size,
+                    sqlCom.Parameters[i].Direction,
+                    false, ((System.Byte)(0)), ((System.Byte)(0)),
+                    string.Empty, DataRowVersion.Default, sqlCom.Parameters[i].Value));
+            }
 
             // set timeout
             myCom.CommandTimeout = sqlTimeout;
@@ -2268,12 +2279,20 @@ namespace EVVETIA.GEN.Server.Tools
 				sSql += "ALTER DATABASE [" + EscapeSqlIdentifier(db) + "] SET MULTI_USER;";
 
                 // set timeout
+                int iOldTimeout = sqlTimeout;
                 if (iCmdTimeOut > sqlTimeout)
                 {
                     sqlTimeout = iCmdTimeOut;
                 }
 
-                bRes = (this.ExecuteSqlStatement(sSql) != 0);
+                try
+                {
+                    bRes = (this.ExecuteSqlStatement(sSql) != 0);
+                }
+                finally
+                {
+                    sqlTimeout = iOldTimeout;
+                }
             }
             catch (Exception ex)
             {
@@ -2441,6 +2460,7 @@ namespace EVVETIA.GEN.Server.Tools
                 // when the call failed.
                 sqlCom.Parameters.Add(new System.Data.SqlClient.SqlParameter("@outError", outError));
                 sqlCom.Parameters["@outError"].Direction = System.Data.ParameterDirection.Output;
+                sqlCom.Parameters["@outError"].Size = -1;
                 sqlCom.CommandType = System.Data.CommandType.StoredProcedure;
                 sqlCom.CommandText = "[spUpdateDatabase]";
 
@@ -2549,9 +2569,9 @@ namespace EVVETIA.GEN.Server.Tools
                 // silently, so a startup polling loop logs the problem once.
                 if (!bErrorLogged)
                 {
+                    bErrorLogged = true;
                     ThrowError = "Cannot connect to SQL Server:" + this.serverName + "; database:" +
                         this.dbName + "; user:" + this.userName + ". " + ex.Message;
-                    bErrorLogged = true;
                 }
             }
             finally
