@@ -120,10 +120,10 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             switch ((eFWARE_UPDATE_TYPE)m_FirmwareUpdate)
             {
                 case eFWARE_UPDATE_TYPE.MHAL_FW_TYPE_DOWNLOAD_COMPLETED:
-                    eFirmwareUpgradeAttributes eDownloadCompletedEnum = eFirmwareUpgradeAttributes.ESGIP_FIRMWARE_UPGRADE_FIRMWARE_UPDATE;
+                    eDownloadCompetedAttributes eDownloadCompletedEnum = eDownloadCompetedAttributes.ESGIP_FIRMWARE_UPGRADE_FIRMWARE_UPDATE;
                     iItemValues = Enum.GetValues(eDownloadCompletedEnum.GetType());
-                    iItemValues.SetValue(eFirmwareUpgradeAttributes.ESGIP_FIRMWARE_UPGRADE_FIRMWARE_UPDATE, 0);
-                    iItemValues.SetValue(eFirmwareUpgradeAttributes.ESGIP_FIRMWARE_UPGRADE_TRANS_ID, 1);
+                    iItemValues.SetValue(eDownloadCompetedAttributes.ESGIP_FIRMWARE_UPGRADE_FIRMWARE_UPDATE, 0);
+                    iItemValues.SetValue(eDownloadCompetedAttributes.ESGIP_FIRMWARE_UPGRADE_TRANS_ID, 1);
                     break;
                 case eFWARE_UPDATE_TYPE.MHAL_FW_TYPE_RF_EMBER:
                     eFirmwareUpgradeEmber eFirmwareUpgradeEmberEnum = eFirmwareUpgradeEmber.ESGIP_FIRMWARE_UPGRADE_FIRMWARE_UPDATE;
@@ -504,7 +504,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     System.Runtime.Serialization.Json.DataContractJsonSerializer ser = new System.Runtime.Serialization.Json.DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(stream1, this);
-                    sJsonString = Encoding.Default.GetString(stream1.ToArray());
+                    sJsonString = Encoding.UTF8.GetString(stream1.ToArray());
                 }
             }
             catch (Exception exception)
@@ -520,8 +520,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
             try
             {
-                byte[] jsonBytes = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, jsonBytes, 0);
+                byte[] jsonBytes = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, jsonBytes, 0);
 
                 using (System.IO.MemoryStream stream1 = new System.IO.MemoryStream(jsonBytes))
                 {
