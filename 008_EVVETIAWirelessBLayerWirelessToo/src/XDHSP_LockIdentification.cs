@@ -194,7 +194,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     System.Runtime.Serialization.Json.DataContractJsonSerializer serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(this.GetType());
                     serializer.WriteObject(stream, this);
-                    sSerialized = UTF8Encoding.Default.GetString(stream.ToArray());
+                    sSerialized = System.Text.Encoding.UTF8.GetString(stream.ToArray());
                 }
             }
             catch (Exception ex)
@@ -211,8 +211,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             XDHSP_LockIdentification obSer = null;
             try
             {
-                byte[] _bData = new byte[jsonString.Length];
-                System.Text.Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, _bData, 0);
+                byte[] _bData = new byte[System.Text.Encoding.UTF8.GetByteCount(jsonString)];
+                System.Text.Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, _bData, 0);
 
                 using (MemoryStream stream = new MemoryStream(_bData))
                 {
