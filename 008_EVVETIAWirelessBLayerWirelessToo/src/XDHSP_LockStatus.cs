@@ -182,7 +182,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 var ms = new MemoryStream();
                 var ser = new DataContractJsonSerializer(GetType());
                 ser.WriteObject(ms, this);
-                Message = System.Text.Encoding.Default.GetString(ms.ToArray());
+                Message = System.Text.Encoding.UTF8.GetString(ms.ToArray());
                 ms.Close();
             }
             catch (Exception ex)
@@ -197,8 +197,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             XDHSP_LockStatus obj = null;
             try
             {
-                byte[] data = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, data, 0);
+                byte[] data = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, data, 0);
                 MemoryStream ms = new MemoryStream(data);
                 DataContractJsonSerializer deSerializer = new DataContractJsonSerializer(typeof(XDHSP_LockStatus));
                 obj = (XDHSP_LockStatus)deSerializer.ReadObject(ms);
@@ -357,7 +357,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                         LastKeyPress = ListItem.m_LastKeyPress;
                         LockFunction = ListItem.m_LockFunction;
                         LockHWFlags = ListItem.m_LockHWFlags;
-                        LockModel = ListItem.m_LockModel;
+                        LockModel = ListItem.m_LockModel ?? new byte[0];
                         LockState = ListItem.m_LockState;
                         Odometer = ListItem.m_Odometer;
                         Openings = ListItem.m_Openings;
