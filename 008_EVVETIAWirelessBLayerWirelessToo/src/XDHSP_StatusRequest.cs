@@ -149,7 +149,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(stream1, this);
-                    jsonString = Encoding.Default.GetString(stream1.ToArray());
+                    jsonString = Encoding.UTF8.GetString(stream1.ToArray());
                 }
             }
             catch (Exception e)
@@ -166,8 +166,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             XDHSP_StatusRequest pidPackage = null;
             try
             {
-                byte[] bytes = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(
+                byte[] bytes = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(
                 jsonString, 0, jsonString.Length, bytes, 0);
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream(bytes))
                 {
