@@ -19,6 +19,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 case eAttributeTypes.ZCL_ENUM8_ATTRIBUTE_TYPE:
                     length = 1;
                     break;
+                case eAttributeTypes.ZCL_DATA16_ATTRIBUTE_TYPE:
+                case eAttributeTypes.ZCL_ENUM16_ATTRIBUTE_TYPE:
                 case eAttributeTypes.ZCL_BITMAP16_ATTRIBUTE_TYPE:
                 case eAttributeTypes.ZCL_INT16U_ATTRIBUTE_TYPE:
                 case eAttributeTypes.ZCL_INT16S_ATTRIBUTE_TYPE:

@@ -102,7 +102,7 @@ namespace Tests.Wire
             byte[] truncated = new byte[good.Length - 4];
             Array.Copy(good, truncated, truncated.Length);
             byte[] badType = (byte[])good.Clone();
-            badType[uDHSP.HEADER_LENGTH + 2] = 0x09;            // first record: a type with no defined length
+            badType[uDHSP.HEADER_LENGTH + 2] = 0x0A;            // first record: a type with no defined length (DATA24)
             byte[] noEnd = (byte[])good.Clone();
             noEnd[good.Length - 3] = 0;                          // EOS record damaged
 
