@@ -267,10 +267,10 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         public void CopyToBase(uDHSP OtherBase)
         {
             // Copies only properties that both types expose and that this type can write. The
-            // PropertyInfo used is taken from OtherBase's type.
+            // PropertyInfo used for writing is taken from this type.
             foreach (PropertyInfo oProp in OtherBase.GetType().GetProperties())
             {
-                PropertyInfo oMyProperty = OtherBase.GetType().GetProperty(oProp.Name);
+                PropertyInfo oMyProperty = GetType().GetProperty(oProp.Name);
                 if (GetType().GetProperty(oProp.Name) != null)
                 {
                     if (GetType().GetProperty(oProp.Name).CanWrite == true)
@@ -289,9 +289,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer oObj = new DataContractJsonSerializer(this.GetType());
                     oObj.WriteObject(oMemStream, this);
-                    // Encoding.Default is the system ANSI code page, so JsonDeserialization must
-                    // use the same encoding to round-trip.
-                    RetVal = Encoding.Default.GetString(oMemStream.ToArray());
+                    // The serializer writes UTF-8, and JsonDeserialization reads it back as UTF-8.
+                    RetVal = Encoding.UTF8.GetString(oMemStream.ToArray());
                 }
             }
             catch (Exception ex)
@@ -305,10 +304,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             uDHSP_DeviceSecureFirmwareUpdateInformation RetVal = null;
             try
             {
-                // The buffer is sized in characters. This only matches the byte count while every
-                // character encodes to one byte in Encoding.Default.
-                byte[] oData = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, oData, 0);
+                // The buffer is sized to the UTF-8 byte count of the text.
+                byte[] oData = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, oData, 0);
                 using (MemoryStream oMemStream = new MemoryStream(oData))
                 {
                     DataContractJsonSerializer oObj = new DataContractJsonSerializer(typeof(uDHSP_DeviceSecureFirmwareUpdateInformation));
