@@ -224,7 +224,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 				{
 					var serializer = new DataContractJsonSerializer(this.GetType());
 					serializer.WriteObject(stream, this);
-					json = Encoding.Default.GetString(stream.ToArray());
+					json = Encoding.UTF8.GetString(stream.ToArray());
 				}
 			}
 			catch (Exception e)
@@ -241,8 +241,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
 			try
 			{
-				byte[] buffer = new byte[jsonString.Length];
-				Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, buffer, 0);
+				byte[] buffer = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+				Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, buffer, 0);
 				using (var stream = new MemoryStream(buffer))
 				{
 					dhsp = (uDHSP_GatewayConfiguration)(new DataContractJsonSerializer(typeof(uDHSP_GatewayConfiguration))).ReadObject(stream);
