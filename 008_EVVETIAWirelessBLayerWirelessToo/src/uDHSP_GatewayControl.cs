@@ -71,14 +71,14 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             DateTime currentDate = TimeZone.CurrentTimeZone.ToLocalTime(localTime);
             TimeSpan currentOffset = TimeZone.CurrentTimeZone.GetUtcOffset(currentDate);
             DaylightTime daylight = TimeZone.CurrentTimeZone.GetDaylightChanges(currentDate.Year);
-            m_UTCOffset = (uint)TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds;
+            m_UTCOffset = (uint)(int)TimeZoneInfo.Local.BaseUtcOffset.TotalSeconds;
             m_TimeZoneAbbreviation = new string(TimeZone.CurrentTimeZone.StandardName.Where(c => (c >= 'A' && c <= 'Z')).ToArray());
             if (TimeZoneInfo.Local.SupportsDaylightSavingTime)
             {
                 m_DSTYear = (ushort)DateTime.Now.Year;
                 m_DSTStartTime = DHSP.ConvertDateTimeToZCL(daylight.Start);
                 m_DSTEndTime = DHSP.ConvertDateTimeToZCL(daylight.End);
-                m_DTSOffset = (ushort)((TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now) - TimeZoneInfo.Local.BaseUtcOffset).TotalSeconds);
+                m_DTSOffset = (ushort)(daylight.Delta.TotalSeconds);
             }
             else
             {
@@ -91,7 +91,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             //set time command
             this.SelectedCommand = eCommandTypeMasks.Sync_Clock;
             m_SetGatewayClock = DHSP.ConvertDateTimeToZCL(DateTime.UtcNow);
-            m_UTCOffset = (uint)timeZoneInfo.BaseUtcOffset.TotalSeconds;
+            m_UTCOffset = (uint)(int)timeZoneInfo.BaseUtcOffset.TotalSeconds;
             m_TimeZoneAbbreviation = new string(timeZoneInfo.StandardName.Where(c => (c >= 'A' && c <= 'Z')).ToArray());
             var targetYear = TimeZoneInfo.ConvertTime(DateTime.Now, timeZoneInfo).Year;
             var currentAdjRule = timeZoneInfo.GetAdjustmentRules().FirstOrDefault(r => r.DateStart.Year <= targetYear && r.DateEnd.Year >= targetYear);
@@ -241,7 +241,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(stream1, this);
-                    jsonString = Encoding.Default.GetString(stream1.ToArray());
+                    jsonString = Encoding.UTF8.GetString(stream1.ToArray());
                 }
            }
             catch (Exception ex)
@@ -257,8 +257,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
             try
             {
-                byte[] bytes = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, bytes, 0);
+                byte[] bytes = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, bytes, 0);
                 using (MemoryStream stream1 = new MemoryStream(bytes))
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(uDHSP_GatewayControl));
@@ -449,7 +449,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         public static DateTime GetAdjustmentDate(TimeZoneInfo.TransitionTime transitionTime, int year)
         {
             if (transitionTime.IsFixedDateRule)
-                return new DateTime(year, transitionTime.Month, transitionTime.Day);
+                return new DateTime(year, transitionTime.Month, transitionTime.Day,
+                  transitionTime.TimeOfDay.Hour, transitionTime.TimeOfDay.Minute, transitionTime.TimeOfDay.Second);
             {
                 // floating rule
                 var calendar = CultureInfo.CurrentCulture.Calendar;
