@@ -56,8 +56,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         }
 
         /// <summary>
-        /// The serializer emits UTF-8, which is decoded here with Encoding.Default. The two agree
-        /// only on ASCII text, so non-ASCII log characters may not round-trip unchanged.
+        /// The serializer emits UTF-8, which is decoded here with the same encoding.
         /// </summary>
         public string JsonSerialization()
         {
@@ -69,7 +68,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(ms, this);
-                    jsonString = Encoding.Default.GetString(ms.ToArray());
+                    jsonString = Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception e)
@@ -89,10 +88,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
             try
             {
-                // One byte per character. A log character wider than that in Encoding.Default
-                // makes GetBytes throw, and the exception is wrapped below.
-                byte[] ea = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, ea, 0);
+                // The buffer is sized to the UTF-8 byte count of the text.
+                byte[] ea = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, ea, 0);
 
                 using (MemoryStream ms = new MemoryStream(ea))
                 {
