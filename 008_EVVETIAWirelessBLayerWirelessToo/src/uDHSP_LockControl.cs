@@ -232,7 +232,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
                     var serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(this.GetType());
                     serializer.WriteObject(stream, this);
-                    sJSonString = System.Text.Encoding.Default.GetString(stream.ToArray());
+                    sJSonString = System.Text.Encoding.UTF8.GetString(stream.ToArray());
                 }
 
 
@@ -251,9 +251,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             try
             {
                 // we create a byte array because the serializer requires it
-                byte[] byteArray = new byte[jsonString.Length];
+                byte[] byteArray = new byte[System.Text.Encoding.UTF8.GetByteCount(jsonString)];
 
-                System.Text.Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, byteArray, 0);
+                System.Text.Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, byteArray, 0);
                 // we create the serializer and we call to read object
 
                 using (var stream = new System.IO.MemoryStream(byteArray))
