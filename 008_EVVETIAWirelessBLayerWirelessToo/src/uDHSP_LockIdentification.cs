@@ -410,13 +410,12 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
         public void CopyToBase(uDHSP OtherBase)
         {
-            // Properties are taken from the other object's runtime type. If that type is not this
-            // class or a base of it, SetValue throws, because the PropertyInfo belongs to the
-            // other type.
+            // Properties are taken from the other object's runtime type and written through this
+            // object's property of the same name.
             var properties = OtherBase.GetType().GetProperties();
             foreach (var otherproperty in properties)
             {
-                var property = OtherBase.GetType().GetProperty(otherproperty.Name);
+                var property = this.GetType().GetProperty(otherproperty.Name);
                 if (this.GetType().GetProperty(otherproperty.Name) != null &&
                     (this.GetType().GetProperty(otherproperty.Name).CanWrite))
                 {
@@ -433,10 +432,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this .GetType ());
                     ser.WriteObject(stream1, this );
-                    // Encoding.Default depends on the machine's code page. JsonDeserialization
-                    // uses the same encoding, so a round trip on one machine is consistent, but
-                    // text that is not ASCII may not carry across machines.
-                    jsonString = Encoding.Default.GetString(stream1.ToArray());
+                    // The serializer writes UTF-8, and JsonDeserialization reads it back as UTF-8.
+                    jsonString = Encoding.UTF8.GetString(stream1.ToArray());
                 }
             }
             catch (Exception ex)
@@ -452,11 +449,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
             try
             {
-                // The buffer is sized by character count. That is only correct when each character
-                // encodes to exactly one byte; a multi-byte code page overflows the buffer and
-                // GetBytes throws.
-                byte[] Buffer = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, Buffer, 0);
+                // The buffer is sized to the UTF-8 byte count of the text.
+                byte[] Buffer = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, Buffer, 0);
                 using(MemoryStream stream1 = new MemoryStream(Buffer))
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(uDHSP_LockIdentification));
