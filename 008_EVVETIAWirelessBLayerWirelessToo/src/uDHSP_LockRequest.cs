@@ -67,7 +67,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
                     var serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(this.GetType());
                     serializer.WriteObject(stream, this);
-                    sJSonString = System.Text.Encoding.Default.GetString(stream.ToArray());
+                    sJSonString = System.Text.Encoding.UTF8.GetString(stream.ToArray());
                 }
 
 
@@ -86,9 +86,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             try
             {
                 // we create a byte array because the serializer requires it
-                byte[] byteArray = new byte[jsonString.Length];
-
-                System.Text.Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, byteArray, 0);
+                byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(jsonString);
                 // we create the serializer and we call to read object
                 using (var stream = new System.IO.MemoryStream(byteArray))
                 {
