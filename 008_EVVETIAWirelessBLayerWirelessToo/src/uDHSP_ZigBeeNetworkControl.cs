@@ -166,7 +166,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(stream1, this);
-                    jsonString = Encoding.Default.GetString(stream1.ToArray());
+                    jsonString = Encoding.UTF8.GetString(stream1.ToArray());
                 }
             }
             catch (Exception ex)
@@ -182,8 +182,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
             try
             {
-                byte[] bytes = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, bytes, 0);
+                byte[] bytes = Encoding.UTF8.GetBytes(jsonString);
                 using (MemoryStream stream1 = new MemoryStream(bytes))
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(uDHSP_ZigBeeNetworkControl));
