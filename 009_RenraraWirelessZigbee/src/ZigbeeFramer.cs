@@ -138,7 +138,8 @@ namespace Renrara.Wireless.Zigbee
             ushort dstEndpointTmp = 0;
             ushort profileIDTmp = 0;
             ushort srcNodeIDTmp = 0;
-            result = ZB_extractPayload(ref Context, OTAMsg, OTAMsg.Length, Payload.Message, ref srcNodeIDTmp, ref dstEndpointTmp, ref profileIDTmp);
+            byte[] payloadTmp = new byte[ApplicationPayload.MaxSize];
+            result = ZB_extractPayload(ref Context, OTAMsg, OTAMsg.Length, payloadTmp, ref srcNodeIDTmp, ref dstEndpointTmp, ref profileIDTmp);
             SourceNodeId = srcNodeIDTmp;
             Cluster = (ClusterID)(profileIDTmp);
             switch (result)
@@ -150,7 +151,7 @@ namespace Renrara.Wireless.Zigbee
             }
 
             byte[] tmpPayload = new byte[result];
-            Array.Copy(Payload.Message, 0, tmpPayload, 0, result);
+            Array.Copy(payloadTmp, 0, tmpPayload, 0, result);
             Payload.Message = tmpPayload;
 
             Payload.MessageLength = result;
