@@ -86,6 +86,7 @@ namespace lorraNo
             catch (Exception e)
             {
                 Logging.WriteEventLog("SSLStart:" + Environment.NewLine + e.ToString(), System.Diagnostics.EventLogEntryType.Error);
+                throw;
             }
         }
 
@@ -152,6 +153,7 @@ namespace lorraNo
                     DisplaySecurityServices(stream);
                     DisplayCertificateInformation(stream);
                     DisplayStreamProperties(stream);
+                    bool handedOff = false;
                     try
                     {
                         byte[] buffer = new byte[1000];
@@ -211,6 +213,7 @@ namespace lorraNo
                                         (uDhsp.GetMessageClass() == EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.Gateway_Identification))
                                     {
                                         m_uDhsp = uDhsp.GetMessage();
+                                        handedOff = true;
                                         EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP uDhspmsp = new EVVETIA.Wireless.BLayer.WirelessTools.M_uDHSP(EVVETIA.Wireless.BLayer.WirelessTools.eMultiSegmentMessageClass.Message_Received, HMS._serviceType);
                                         EVVETIA.Wireless.BLayer.WirelessTools.uDHSP_MessageReveived udhspAck = (EVVETIA.Wireless.BLayer.WirelessTools.uDHSP_MessageReveived)uDhspmsp.GetMessage();
                                         byte[] bAckViaGateway = uDhspmsp.Serialize();
@@ -250,6 +253,11 @@ namespace lorraNo
                                     stream.Flush();
                                 }
                             }
+                        }
+                        if (!handedOff)
+                        {
+                            stream.Close();
+                            client.Close();
                         }
                     }
                     catch(Exception exception)
