@@ -269,7 +269,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(stream1, this);
-                    sOut = System.Text.Encoding.Default.GetString(stream1.ToArray());
+                    sOut = System.Text.Encoding.UTF8.GetString(stream1.ToArray());
                 }
             }
             catch (System.Exception e)

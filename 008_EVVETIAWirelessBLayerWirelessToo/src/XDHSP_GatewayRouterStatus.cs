@@ -89,7 +89,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(GetType());
                     ser.WriteObject(ms, this);
-                    Message = Encoding.Default.GetString(ms.ToArray());
+                    Message = Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception ex)
@@ -104,7 +104,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             XDHSP_GatewayRouterStatus obj = null;
             try
             {
-                using (MemoryStream ms = new MemoryStream(Encoding.Default.GetBytes(jsonString)))
+                using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonString)))
                 {
                     DataContractJsonSerializer deSerializer = new DataContractJsonSerializer(typeof(XDHSP_GatewayRouterStatus));
                     obj = (XDHSP_GatewayRouterStatus)deSerializer.ReadObject(ms);

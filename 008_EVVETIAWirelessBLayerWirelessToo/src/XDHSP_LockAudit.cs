@@ -76,7 +76,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(GetType());
                     ser.WriteObject(ms, this);
-                    Message = Encoding.Default.GetString(ms.ToArray());
+                    Message = Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception ex)
@@ -91,7 +91,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             XDHSP_LockAudit obj = null;
             try
             {
-                using (MemoryStream ms = new MemoryStream(Encoding.Default.GetBytes(jsonString)))
+                using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonString)))
                 {
                     DataContractJsonSerializer deSerializer = new DataContractJsonSerializer(typeof(XDHSP_LockAudit));
                     obj = (XDHSP_LockAudit)deSerializer.ReadObject(ms);

@@ -52,7 +52,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 var ms = new MemoryStream();
                 var ser = new DataContractJsonSerializer(GetType());
                 ser.WriteObject(ms, this);
-                Message = System.Text.Encoding.Default.GetString(ms.ToArray());
+                Message = System.Text.Encoding.UTF8.GetString(ms.ToArray());
                 ms.Close();
             }
             catch (Exception ex)
@@ -67,8 +67,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             XDHSP_LockRFState obj = null;
             try
             {
-                byte[] data = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, data, 0);
+                byte[] data = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, data, 0);
                 MemoryStream ms = new MemoryStream(data);
                 DataContractJsonSerializer deSerializer = new DataContractJsonSerializer(typeof(XDHSP_LockRFState));
                 obj = (XDHSP_LockRFState)deSerializer.ReadObject(ms);

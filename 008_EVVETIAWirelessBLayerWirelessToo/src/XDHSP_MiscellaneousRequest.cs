@@ -99,7 +99,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(stream1, this);
-                    strRsp = Encoding.Default.GetString(stream1.ToArray());
+                    strRsp = Encoding.UTF8.GetString(stream1.ToArray());
                 }
             }
             catch (System.Exception ex)
@@ -121,8 +121,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             XDHSP_MiscellaneousRequest eClass = null;
             try
             {
-                byte[] bytes = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString,
+                byte[] bytes = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString,
                                           0,
                                           jsonString.Length,
                                           bytes,

@@ -215,7 +215,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(GetType());
                     ser.WriteObject(stream1, this);
-                    sJson = Encoding.Default.GetString(stream1.ToArray());
+                    sJson = Encoding.UTF8.GetString(stream1.ToArray());
                 }
             }
             catch (Exception ex) { throw new Exception("XDHSP_ZigBeeNetworkControl:JsonSerialization failed: ", ex); }
@@ -233,8 +233,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             XDHSP_ZigBeeNetworkControl login = null;
             try
             {
-                Byte[] bytes = new Byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, bytes, 0);
+                Byte[] bytes = new Byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, bytes, 0);
                 using (MemoryStream stream1 = new MemoryStream(bytes))
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(XDHSP_ZigBeeNetworkControl));

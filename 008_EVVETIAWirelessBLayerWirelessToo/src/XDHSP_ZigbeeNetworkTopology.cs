@@ -279,7 +279,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     var ser = new DataContractJsonSerializer(GetType());
                     ser.WriteObject(memoryStream, this);
-                    sRetVal = Encoding.Default.GetString(memoryStream.ToArray());
+                    sRetVal = Encoding.UTF8.GetString(memoryStream.ToArray());
                 }
             }
             catch (Exception e)
@@ -302,9 +302,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             XDHSP_ZigbeeNetworkTopology obj = null;
             try
             {
-                byte[] target = new byte[jsonString.Length];
+                byte[] target = new byte[Encoding.UTF8.GetByteCount(jsonString)];
 
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, target, 0);
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, target, 0);
                 using (MemoryStream ms = new MemoryStream(target))
                 {
                     var ser =

@@ -77,7 +77,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         }
 
         /// <summary>
-        /// Uses the runtime type's contract. The UTF-8 output is decoded with Encoding.Default, and
+        /// Uses the runtime type's contract. The UTF-8 output is decoded as UTF-8, and
         /// failures are wrapped with a class-prefixed message.
         /// </summary>
         public string JsonSerialization()
@@ -90,7 +90,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(ms, this);
-                    jsonString = Encoding.Default.GetString(ms.ToArray());
+                    jsonString = Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception e)
@@ -110,10 +110,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
             try
             {
-                // One byte per character. A wider character makes GetBytes throw, and the
-                // exception is wrapped below.
-                byte[] ea = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, ea, 0);
+                // The buffer is sized to the UTF-8 byte count of the text.
+                byte[] ea = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, ea, 0);
 
                 using (MemoryStream ms = new MemoryStream(ea))
                 {

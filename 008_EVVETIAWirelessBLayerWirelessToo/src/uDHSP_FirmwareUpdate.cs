@@ -133,7 +133,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer serializer = new DataContractJsonSerializer(this.GetType());
                     serializer.WriteObject(stream, this);
-                    stringJsonSer = System.Text.Encoding.Default.GetString(stream.ToArray());
+                    stringJsonSer = System.Text.Encoding.UTF8.GetString(stream.ToArray());
                 }
             }
             catch (Exception ex)
@@ -153,8 +153,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             uDHSP_FirmwareUpdate obj_ret = null;
             try
             {
-                byte[] array = new byte[jsonString.Length];
-                System.Text.Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, array, 0);
+                byte[] array = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                System.Text.Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, array, 0);
                 using (MemoryStream ms = new MemoryStream(array))
                 {
                     DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(uDHSP_FirmwareUpdate));

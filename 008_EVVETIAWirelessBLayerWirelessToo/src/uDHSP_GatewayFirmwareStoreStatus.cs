@@ -130,7 +130,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         }
 
         /// <summary>
-        /// The serializer writes UTF-8, which is decoded with Encoding.Default. Any failure is
+        /// The serializer writes UTF-8, which is decoded with the same encoding. Any failure is
         /// wrapped with a class-prefixed message.
         /// </summary>
         public string JsonSerialization()
@@ -143,7 +143,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(ms, this);
-                    jsonString = Encoding.Default.GetString(ms.ToArray());
+                    jsonString = Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception e)
@@ -164,10 +164,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
             try
             {
-                // One byte per character. A character wider than that in Encoding.Default makes
-                // GetBytes throw, and the exception is wrapped below.
-                byte[] ea = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, ea, 0);
+                // The buffer is sized to the UTF-8 byte count of the text.
+                byte[] ea = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, ea, 0);
 
                 using (MemoryStream ms = new MemoryStream(ea))
                 {

@@ -109,7 +109,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         {
           DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
           ser.WriteObject(stream, this);
-          jsonMessage = System.Text.Encoding.Default.GetString(stream.ToArray());
+          jsonMessage = System.Text.Encoding.UTF8.GetString(stream.ToArray());
         }
       }
       catch (Exception E)
@@ -130,8 +130,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
       try
       {
         // Convert data string to data object
-        byte[] byteArray = new byte[jsonString.Length];
-        System.Text.Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, byteArray, 0);
+        byte[] byteArray = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+        System.Text.Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, byteArray, 0);
         using (MemoryStream ms = new MemoryStream(byteArray))
         {
           DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(uDHSP_GatewayRequest));

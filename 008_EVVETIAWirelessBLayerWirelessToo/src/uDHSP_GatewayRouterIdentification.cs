@@ -360,7 +360,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(stream1, this);
-                    jsonString = Encoding.Default.GetString(stream1.ToArray());
+                    jsonString = Encoding.UTF8.GetString(stream1.ToArray());
                 }
             }
             catch (Exception ExSave)
@@ -380,8 +380,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
             try
             {
-                var byteArray = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, byteArray, 0);
+                var byteArray = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, byteArray, 0);
                 using (MemoryStream stream1 = new MemoryStream(byteArray))
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(uDHSP_GatewayRouterIdentification));

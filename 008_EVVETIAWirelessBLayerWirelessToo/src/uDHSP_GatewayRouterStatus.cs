@@ -228,7 +228,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(GetType());
                     ser.WriteObject(stream, this);
-                    jsonString = Encoding.Default.GetString(stream.ToArray());
+                    jsonString = Encoding.UTF8.GetString(stream.ToArray());
                 }
             }
             catch (Exception e)
@@ -249,8 +249,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             uDHSP_GatewayRouterStatus mytemp = null;
             try
             {
-                var requestBytes = new byte[(int)jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, requestBytes, 0);
+                var requestBytes = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, requestBytes, 0);
 
                 using (MemoryStream stream = new MemoryStream(requestBytes))
                 {

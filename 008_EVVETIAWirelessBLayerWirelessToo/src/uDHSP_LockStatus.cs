@@ -174,7 +174,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(stream1, this);
-                    jsonString = Encoding.Default.GetString(stream1.ToArray());
+                    jsonString = Encoding.UTF8.GetString(stream1.ToArray());
                 }
             }
             catch (Exception ex)
@@ -189,7 +189,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             uDHSP_LockStatus obj = null;
             try
             {
-                byte[] data = Encoding.Default.GetBytes(jsonString);
+                byte[] data = Encoding.UTF8.GetBytes(jsonString);
                 using (MemoryStream ms = new MemoryStream(data))
                 {
                     DataContractJsonSerializer deSerializer = new DataContractJsonSerializer(typeof(uDHSP_LockStatus));

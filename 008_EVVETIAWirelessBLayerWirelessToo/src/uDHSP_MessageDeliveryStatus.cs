@@ -104,7 +104,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ojsSerializer = new DataContractJsonSerializer(this.GetType());
                     ojsSerializer.WriteObject(ms, this);
-                    sJsonString = Encoding.Default.GetString(ms.ToArray());
+                    sJsonString = Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch(Exception ex)
@@ -129,8 +129,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
             uDHSP_MessageDeliveryStatus oMessageDeliveryStatus = null;
             try
             {
-                Byte[] btJson = new Byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, btJson, 0);
+                Byte[] btJson = new Byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, btJson, 0);
 
                 using (MemoryStream ms = new MemoryStream(btJson))
                 {

@@ -61,8 +61,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
         /// <summary>
         /// Serializes for the runtime type, so a derived instance would use its own contract. The
-        /// serializer writes UTF-8 bytes, and these are turned into a string with Encoding.Default.
-        /// The two encodings agree on ASCII-only output such as field names and numbers.
+        /// serializer writes UTF-8 bytes, and these are turned into a string with the same encoding.
         /// </summary>
         public string JsonSerialization()
         {
@@ -74,7 +73,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(this.GetType());
                     ser.WriteObject(ms, this);
-                    jsonString = Encoding.Default.GetString(ms.ToArray());
+                    jsonString = Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception e)
@@ -95,11 +94,9 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
 
             try
             {
-                // The buffer holds one byte per character. A character that takes more bytes in
-                // Encoding.Default makes GetBytes throw, and that arrives as the wrapped exception
-                // below.
-                byte[] ea = new byte[jsonString.Length];
-                Encoding.Default.GetBytes(jsonString, 0, jsonString.Length, ea, 0);
+                // The buffer is sized to the UTF-8 byte count of the text.
+                byte[] ea = new byte[Encoding.UTF8.GetByteCount(jsonString)];
+                Encoding.UTF8.GetBytes(jsonString, 0, jsonString.Length, ea, 0);
 
                 using (MemoryStream ms = new MemoryStream(ea))
                 {

@@ -253,7 +253,7 @@ namespace Multi_Segment_Gateway_Commmands
 
         public static Command Deserialize(string json)
         {
-            using (MemoryStream ms = new MemoryStream(Encoding.Default.GetBytes(json)))
+            using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
                 DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(Command));
                 return (Command)ser.ReadObject(ms);
@@ -266,7 +266,7 @@ namespace Multi_Segment_Gateway_Commmands
             {
                 DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(Command));
                 ser.WriteObject(ms, this);
-                return Encoding.Default.GetString(ms.ToArray());
+                return Encoding.UTF8.GetString(ms.ToArray());
             }
         }
     }
