@@ -24,7 +24,7 @@ namespace EVVETIA.GEN.Server.Tools
 			m_tools = new EVVETIA.GEN.Tools.EVVETIATools(); 
 
 			AppSettingsReader GetValue = new AppSettingsReader(); 
-			val = (string)GetValue.GetValue("hostAppName", typeof(string));
+			val = m_tools.IsAppSettingsKeyExists("hostAppName") ? (string)GetValue.GetValue("hostAppName", typeof(string)) : string.Empty;
 			if (val != string.Empty)
 			{
 				m_sHostAppName = val; 
@@ -39,7 +39,7 @@ namespace EVVETIA.GEN.Server.Tools
 			m_tools = new EVVETIA.GEN.Tools.EVVETIATools(); 
 
 			AppSettingsReader GetValue = new AppSettingsReader(); 
-			val = (string)GetValue.GetValue("hostAppName", typeof(string));
+			val = m_tools.IsAppSettingsKeyExists("hostAppName") ? (string)GetValue.GetValue("hostAppName", typeof(string)) : string.Empty;
 			if (val != string.Empty)
 			{
 				m_sHostAppName = val; 

@@ -386,7 +386,7 @@ namespace EVVETIA.GEN.Server.Tools
 
                 AppSettingsReader configurationAppSettings = new AppSettingsReader();
 
-                sApp = (String)(configurationAppSettings.GetValue("hostAppName", typeof(System.String)));
+                sApp = ConfigurationManager.AppSettings["hostAppName"] == null ? null : (String)(configurationAppSettings.GetValue("hostAppName", typeof(System.String)));
                 // A null or empty setting keeps the default appName.
                 if (sApp != null && sApp != String.Empty)
                 {
