@@ -102,5 +102,12 @@ namespace Tests.Commands
             for (int i = 0; i < commands.Length; i++)
                 AssertKept(((LegacyMessage)Fill(commands[i], 0)).Serialize(), classes[i]);
         }
+
+        [Fact]
+        public void NonAsciiTextSurvivesTheMessageJson()
+        {
+            var lockControl = new uDHSP_LockControl(eMultiSegmentMessageClass.Lock_Control, eWirelessTechnology.EPlex) { OperatorName = "Zoë" };
+            Assert.Equal("Zoë", uDHSP_LockControl.JsonDeserialization(lockControl.JsonSerialization()).OperatorName);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using EVVETIA.Wireless.BLayer.WirelessTools;
 using GatewayStandIn;
@@ -182,6 +183,41 @@ namespace Tests.Gateways
             byte[] mac = Mac(11);
             HMS.eComManagerObj.ConsumerOfMessageFromServer(Command(new M_uDHSP(eMultiSegmentMessageClass.Gateway_Control, eWirelessTechnology.EPlex), mac, 54));
             Assert.DoesNotContain(CThreadPoolManager.ThreadPoolList, w => w.m_NodeUniqueID == "0A1B2C3D4E0B");
+        }
+
+        [Fact]
+        public void WrappedLockMessageOlderThanTheExpiryWindowIsNotSent()
+        {
+            byte[] mac = Mac(13);
+            eWirelessTechnology before = HMS._serviceType;
+            HMS._serviceType = eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY;
+            try
+            {
+                using (Gateway gateway = Registered(GatewayKind.MultiSegment, mac))
+                {
+                    M_uDHSP command = Command(new M_uDHSP(eMultiSegmentMessageClass.Lock_Configuration, eWirelessTechnology.EPlex), mac, 57);
+                    command.GetMessage().MessageTime = DateTime.Now.AddSeconds(-(HMS.m_RetryExpirySeconds + 60.0));
+                    HMS.eComManagerObj.ConsumerOfMessageFromServer(command);
+                    M_DHSP received;
+                    Assert.False(gateway.Received.TryTake(out received, 5000));
+                }
+            }
+            finally
+            {
+                HMS._serviceType = before;
+            }
+        }
+
+        [Fact]
+        public void LegacyConnectionNotOpenedWithEnqIsClosed()
+        {
+            using (TcpClient client = new TcpClient("127.0.0.1", HmsInProcess.LegacyPort))
+            {
+                NetworkStream stream = client.GetStream();
+                stream.ReadTimeout = 10000;
+                stream.WriteByte(0x06);
+                Assert.Equal(0, stream.Read(new byte[1], 0, 1));
+            }
         }
     }
 }

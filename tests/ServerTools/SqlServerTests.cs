@@ -56,6 +56,7 @@ namespace Tests.ServerTools
             Assert.True(File.Exists(sql.File("Saved.bak")));
             Assert.True(master.DeleteDatabase("Saved"));
             Assert.False(master.DatabaseExists("Saved"));
+            Assert.False(master.DeleteDatabase("Saved"));
             Assert.True(master.RestoreDatabase("Saved", sql.File("Saved.bak"), SQLServerType.SQLServer2005));
             Assert.Equal("7", db.GetScalar("SELECT a FROM T"));
             Assert.False(master.RestoreDatabase("Saved", sql.File("Missing.bak"), SQLServerType.SQLServer2005));

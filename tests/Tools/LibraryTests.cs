@@ -39,9 +39,16 @@ namespace Tests.Tools
 
             var dec = NewCrypto();
             dec.IncomingData = enc.OutgoingDataString;
-            dec.TestInputToDecrypt = enc.OutgoingDataArray;
             Assert.True(dec.Decrypt());
             Assert.Equal("room 101, 2026-12-18", dec.OutgoingDataString);
+        }
+
+        [Fact]
+        public void ConfigFile_KeyIsReadFromTheNamedFile()
+        {
+            string name = "LibraryTests.config";
+            System.IO.File.WriteAllText(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, name), "<configuration><appSettings><add key=\"PurgeFrequency\" value=\"6\" /></appSettings></configuration>");
+            Assert.Equal("6", new EVVETIATools().GetKeyValueFromConfigFile(name, "PurgeFrequency"));
         }
 
         static SYMELOR_NETCryptoServices NewCrypto() => new SYMELOR_NETCryptoServices

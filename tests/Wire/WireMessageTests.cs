@@ -164,5 +164,14 @@ namespace Tests.Wire
             uDHSP_ZigBeeNetworkControl got = RoundTrip<uDHSP_ZigBeeNetworkControl>(zc);
             Assert.Equal(new object[] { uDHSP_ZigBeeNetworkControl.eControlTypeMasks.Join_Control, (byte)9 }, new object[] { got.ZigBeeNetworkControl, got.JoinOnDuration });
         }
+
+        [Fact]
+        public void DownloadCompletedSendsOnlyItsTwoAttributes()
+        {
+            var upgrade = new XDHSP_FirmwareUpgrade(eLegacyMessageClass.ZigbeeFirmwareMiscControl) { FirmwareUpdate = (byte)eFWARE_UPDATE_TYPE.MHAL_FW_TYPE_DOWNLOAD_COMPLETED };
+            ushort n = 0;
+            upgrade.XSerializeAttributes(ref n);
+            Assert.Equal(3, n);   // firmware update, transaction id, end of message
+        }
     }
 }
