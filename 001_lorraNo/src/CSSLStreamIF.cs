@@ -346,7 +346,7 @@ namespace lorraNo
                     return false;
                 }
 
-                if (ReceivingFromGatewayIdle.WaitOne((int)300000))
+                if (ReceivingFromGatewayIdle.WaitOne(300000))
                 {
                     bSending = true;
 
@@ -462,7 +462,7 @@ namespace lorraNo
                         {
                             ReadBufferCompletedInSendMessageToGWY.Reset();
 
-                            bool bSignalled = ProceedReadingBufferInSendMessageToGWY.WaitOne((int)60000);    //  1 minute Gateway wait 
+                            bool bSignalled = ProceedReadingBufferInSendMessageToGWY.WaitOne(60000);    //  1 minute Gateway wait 
 
                             if (bSignalled)
                             {
@@ -605,7 +605,7 @@ namespace lorraNo
                 }
 
 
-                if (ReceivingFromGatewayIdle.WaitOne((int)300000))
+                if (ReceivingFromGatewayIdle.WaitOne(300000))
                 {
                     bSending = true;
 
@@ -635,7 +635,7 @@ namespace lorraNo
                         m_slimObjLock.ExitWriteLock();
                     }
 
-                    bool bSignalled = ProceedReadingBufferInSendMessageToGWY.WaitOne((int)60000);
+                    bool bSignalled = ProceedReadingBufferInSendMessageToGWY.WaitOne(60000);
                     ProceedReadingBufferInSendMessageToGWY.Reset();
 
                     if (bCollision == true)
@@ -729,7 +729,7 @@ namespace lorraNo
                         {
                             ReadBufferCompletedInSendMessageToGWY.Set();
 
-                            bSignalled = ProceedReadingBufferInSendMessageToGWY.WaitOne((int)60000);
+                            bSignalled = ProceedReadingBufferInSendMessageToGWY.WaitOne(60000);
 
                             if (bSignalled)
                             {
@@ -838,14 +838,14 @@ namespace lorraNo
 
                             ProceedReadingBufferInSendMessageToGWY.Set();
 
-                            bResult = CollisionMessageReenqueued.WaitOne((int)60000);
+                            bResult = CollisionMessageReenqueued.WaitOne(60000);
                         }
                     }
                     else
                     {
                         ProceedReadingBufferInSendMessageToGWY.Set();
                        
-                        bool bSignalled = ReadBufferCompletedInSendMessageToGWY.WaitOne((int)120000);
+                        bool bSignalled = ReadBufferCompletedInSendMessageToGWY.WaitOne(120000);
 
                         ProceedReadingBufferInSendMessageToGWY.Reset();
                         ReadBufferCompletedInSendMessageToGWY.Reset();
@@ -1226,13 +1226,13 @@ namespace lorraNo
 
                         ProceedReadingBufferInSendMessageToGWY.Set();
 
-                        bool bResult = CollisionMessageReenqueued.WaitOne((int)60000);
+                        bool bResult = CollisionMessageReenqueued.WaitOne(60000);
                     }
                     else
                     {
                         ProceedReadingBufferInSendMessageToGWY.Set();
 
-                        bool bSignalled = ReadBufferCompletedInSendMessageToGWY.WaitOne((int)120000);
+                        bool bSignalled = ReadBufferCompletedInSendMessageToGWY.WaitOne(120000);
 
                         ProceedReadingBufferInSendMessageToGWY.Reset();
                         ReadBufferCompletedInSendMessageToGWY.Reset();

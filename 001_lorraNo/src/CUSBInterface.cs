@@ -531,7 +531,7 @@ namespace lorraNo
                                 {
                                     byte[] sendArry = new byte[32];
                                     System.Array.Copy(byteMessage, 0, sendArry, 0, 32);
-                                    sendArry[24] = (byte)32;
+                                    sendArry[24] = 32;
                                     sendArry[25] = 0x00;
                                     sendArry[26] = 0x00;
                                     sendArry[27] = 0x00;

@@ -449,7 +449,7 @@ namespace Multi_SegmentRESTLibrary
                 {
                     buf[6] = Convert.ToByte(dltime.Start.Year % 100); //Starting Year
                     buf[7] = Convert.ToByte(dltime.Start.Month); //Month
-                    buf[8] = (byte)0; //x.StartDay;
+                    buf[8] = 0; //x.StartDay;
                     buf[9] = Convert.ToByte(dltime.Start.Hour); //Hour
                     buf[10] = Convert.ToByte(dltime.Start.Minute); //Minute
                     buf[11] = Convert.ToByte(dltime.Delta.TotalMinutes); //BiasMins
@@ -461,7 +461,7 @@ namespace Multi_SegmentRESTLibrary
                     buf[12] = Convert.ToByte(resValue);
                     buf[13] = Convert.ToByte(dltime.End.Year % 100); //Ending year
                     buf[14] = Convert.ToByte(dltime.End.Month); //Month
-                    buf[15] = (byte)0; //x.StartDay;
+                    buf[15] = 0; //x.StartDay;
                     buf[16] = Convert.ToByte(dltime.End.Hour); //Hour
                     buf[17] = Convert.ToByte(dltime.End.Minute); //Minute
                     buf[18] = Convert.ToByte(dltime.Delta.TotalMinutes); //Bias
@@ -481,7 +481,7 @@ namespace Multi_SegmentRESTLibrary
                 {
                     buf[6] = Convert.ToByte(DateTime.Now.Year % 100); //Starting Year
                     buf[7] = Convert.ToByte(1); //Month
-                    buf[8] = (byte)0; //x.StartDay;
+                    buf[8] = 0; //x.StartDay;
                     buf[9] = Convert.ToByte(0); //Hour
                     buf[10] = Convert.ToByte(0); //Minute
                     buf[11] = Convert.ToByte(0); //Bias
@@ -491,7 +491,7 @@ namespace Multi_SegmentRESTLibrary
                     buf[12] = Convert.ToByte(resValue);
                     buf[13] = Convert.ToByte(DateTime.Now.Year % 100); //Ending year
                     buf[14] = Convert.ToByte(1); //Month
-                    buf[15] = (byte)0; //Day
+                    buf[15] = 0; //Day
                     buf[16] = Convert.ToByte(0); //Hour
                     buf[17] = Convert.ToByte(0); //Minute
                     buf[18] = Convert.ToByte(0); //Bias
@@ -888,10 +888,10 @@ namespace Multi_SegmentRESTLibrary
 
                 for (i = 24; i <= 36; i++)
                 {
-                    masterMessage[i] = (byte)0;
+                    masterMessage[i] = 0;
                 }
 
-                masterMessage[37] = (byte)0;
+                masterMessage[37] = 0;
 
                 masterMessage[38] = CalcLRC(masterMessage);
 
@@ -1349,10 +1349,10 @@ namespace Multi_SegmentRESTLibrary
         {
             string FileID = ConvertLockProgrammingTypeToString(FH.FileID);
             byte[] buf = new byte[21];
-            buf[0] = (byte)20;
+            buf[0] = 20;
             buf[1] = CmdWRITE_FILE_HDR;
             buf[2] = 0x02;
-            buf[3] = (byte)15;
+            buf[3] = 15;
 
             //FileID 8 CHAR ASCII
             for (int i = 4; i <= 11; i++)

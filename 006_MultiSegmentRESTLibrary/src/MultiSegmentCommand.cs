@@ -334,12 +334,12 @@ namespace Multi_SegmentRESTLibrary
             gwConfig.DeviceType = eDeviceTypes.Gateway;
             gwConfig.MessageTime = DateTime.Now;
             gwConfig.OperatorName = "OPERATOR";
-            gwConfig.Priority = (byte)0;
+            gwConfig.Priority = 0;
             gwConfig.ExtendedPANID = gatewayConfig.ExtendedPANID;
             if (GetServerType() == eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY)
-                gwConfig.GatewayMode = (byte)2;
+                gwConfig.GatewayMode = 2;
             else
-                gwConfig.GatewayMode = (byte)1;
+                gwConfig.GatewayMode = 1;
             gwConfig.ServerPort = gatewayConfig.ServerPort;
             gwConfig.TransactionID = 0;
             gwConfig.ChannelMask = gatewayConfig.ChannelMask;

@@ -536,7 +536,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                                    ref oValue);
                                 this.FirstEmptyUserIndex = Convert.ToUInt16(oValue);
                                 if (this.FirstEmptyUserIndex == 0)    // * phasing in - 0 indicates prior to the associate exchange.  Value is not updated
-                                { this.FirstEmptyUserIndex = (ushort)10; }   // * Enrolled Users are allocated 1-9 if not then 10 is the first unassigned user
+                                { this.FirstEmptyUserIndex = 10; }   // * Enrolled Users are allocated 1-9 if not then 10 is the first unassigned user
                                 break;
                             }
 

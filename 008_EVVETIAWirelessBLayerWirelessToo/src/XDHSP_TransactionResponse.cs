@@ -138,7 +138,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
                 else if (ID == (ushort)(eTransactionResponse.ESGIP_TRANSSTATUS))
                 {
                     byte[] by = (byte[])oData;
-                    byte n = (byte)0;
+                    byte n = 0;
                     object x5 = n;
                     DeSerialize(ref by, 1, n.GetType(), ref x5);
                     n = Convert.ToByte(x5);
