@@ -1110,16 +1110,7 @@ namespace EVVETIA.GEN.Server.Tools
             // command.
             SqlCommand myCom = new SqlCommand(sqlCom.CommandText, myCon);
             myCom.CommandType = sqlCom.CommandType;
-            for (int i = 0; i < sqlCom.Parameters.Count; i++)
-            {
-                myCom.Parameters.Add(new System.Data.SqlClient.SqlParameter(
-                    sqlCom.Parameters[i].ParameterName,
-                    sqlCom.Parameters[i].SqlDbType,
-                    sqlCom.Parameters[i].Size,
-                    sqlCom.Parameters[i].Direction,
-                    false, ((System.Byte)(0)), ((System.Byte)(0)),
-                    string.Empty, DataRowVersion.Default, sqlCom.Parameters[i].Value));
-            }
+            CopyParameters(sqlCom, myCom);
 
             // set timeout
             myCom.CommandTimeout = sqlTimeout;
@@ -1244,21 +1235,9 @@ namespace EVVETIA.GEN.Server.Tools
                 myCon.Open();
 
                 // parameters
-                if (sqlCom.Parameters.Count > 0)
-                {
-                    for (int i = 0; i < sqlCom.Parameters.Count; i++)
-                    {
-                        // The parameters are copied onto a fresh command. Output values therefore
-                        // stay on myCom and are never written back to sqlCom.
-                        myCom.Parameters.Add(new System.Data.SqlClient.SqlParameter(
-                            sqlCom.Parameters[i].ParameterName,
-                            sqlCom.Parameters[i].SqlDbType,
-                            sqlCom.Parameters[i].Size,
-                            sqlCom.Parameters[i].Direction,
-                            false, ((System.Byte)(0)), ((System.Byte)(0)),
-                            string.Empty, DataRowVersion.Default, sqlCom.Parameters[i].Value));
-                    }
-                }
+                // The parameters are copied onto a fresh command. Output values therefore
+                // stay on myCom and are never written back to sqlCom.
+                CopyParameters(sqlCom, myCom);
 
                 // execute query
                 iAffectedRows = myCom.ExecuteNonQuery();
@@ -2645,6 +2624,23 @@ namespace EVVETIA.GEN.Server.Tools
             }
 
             return bConnOK;
+        }
+
+        /// <summary>
+        /// CopyParameters - adds a copy of each parameter of source to target
+        /// </summary>
+        private static void CopyParameters(SqlCommand source, SqlCommand target)
+        {
+            for (int i = 0; i < source.Parameters.Count; i++)
+            {
+                target.Parameters.Add(new System.Data.SqlClient.SqlParameter(
+                    source.Parameters[i].ParameterName,
+                    source.Parameters[i].SqlDbType,
+                    source.Parameters[i].Size,
+                    source.Parameters[i].Direction,
+                    false, ((System.Byte)(0)), ((System.Byte)(0)),
+                    string.Empty, DataRowVersion.Default, source.Parameters[i].Value));
+            }
         }
 
         /// <summary>
