@@ -260,7 +260,6 @@ namespace EVVETIA.GEN.Tools
                 // Shuts down and closes the socket before the loop test, so at most one socket is
                 // open at a time.
                 socket.Shutdown(SocketShutdown.Both);
-                socket.Close();
                 }
                 finally
                 {
@@ -460,7 +459,6 @@ namespace EVVETIA.GEN.Tools
                     System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(1000));
                 }
                 socket.Shutdown(SocketShutdown.Both);
-                socket.Close();
                 }
                 finally
                 {
