@@ -44,6 +44,7 @@ certmgr -add -c -m Trust "$DIR/ca.crt" >/dev/null
 certmgr -add -c -m My "$DIR/server-$IP.crt" >/dev/null
 certmgr -importKey -c -m -p "$PASS" My "$DIR/server-$IP.pfx" >/dev/null
 # HMS's own certificate (scripts/make-certs.sh, run that first): in LocalMachine "Trust" the EPLEX Server
-# names it among the issuers it accepts, without which Mono's TLS client in HMS sends no client certificate
+# names it among the issuers it accepts, without which Mono's TLS client in HMS sends no client certificate,
+# and its chain check passes
 if [ -f "certs/$IP.crt" ]; then certmgr -add -c -m Trust "certs/$IP.crt" >/dev/null; fi
 echo "EPLEX Server certificate for $IP installed (Mono LocalMachine My); files in $DIR"

@@ -132,7 +132,7 @@ namespace lorraNo
             m_Client = null;
         }
 
-        // The server's certificate is self-signed, as the server takes HMS's to be (chain errors only).
+        // Chain errors are accepted: the server's certificate may be self-signed.
         private static bool OnValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             if (sslPolicyErrors == SslPolicyErrors.None || sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)

@@ -1,5 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
 using EVVETIA.Wireless.BLayer.WirelessTools;
 using Xunit;
 
@@ -82,6 +88,38 @@ namespace Tests.Server
             string log = EPLEXServerRun.WaitFor(run.LogFile, "Device ID =4713");
             Assert.Contains("Deserialize failed", log);
             Assert.Matches(RouterEntry("M_uDHSP", "Device_Status", 4713), log);
+        }
+
+        [Fact]
+        public void ClientCertificateOfNoTrustedIssuer_IsRefused()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            var openssl = new ProcessStartInfo("sh", "-c \"openssl req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=Untrusted -keyout k.pem -out c.pem && " +
+                "openssl pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1\"")
+            { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
+            using (Process p = Process.Start(openssl))
+                p.WaitForExit();
+            var cert = new X509Certificate2(Path.Combine(dir, "c.pfx"), "");
+            run.Connect().Dispose();
+            using (var tcp = new TcpClient("127.0.0.1", run.Port))
+            using (var ssl = new SslStream(tcp.GetStream(), false, (s, c, ch, e) => true, (s, host, local, remote, issuers) => cert))
+            {
+                try { ssl.AuthenticateAsClient("127.0.0.1", new X509CertificateCollection { cert }, SslProtocols.Tls12, false); }
+                catch (Exception) { }
+            }
+            Assert.Contains("Certificate Validation: CN=Untrusted", EPLEXServerRun.WaitFor(run.LogFile, "Certificate Validation: CN=Untrusted"));
+        }
+
+        [Fact]
+        public void StalledHandshake_DoesNotKeepTheNextClientOut()
+        {
+            run.Connect().Dispose();
+            using (var stalled = new TcpClient("127.0.0.1", run.Port))
+            {
+                var next = Task.Run(() => run.Connect());
+                Assert.True(next.Wait(20000));
+                next.Result.Dispose();
+            }
         }
 
         [Fact]

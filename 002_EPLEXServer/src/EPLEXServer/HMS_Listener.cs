@@ -95,7 +95,9 @@ namespace EPLEXServer
                         C.Close();
                     return;
                 }
+                C.ReceiveTimeout = 5000;   // a client that stalls the handshake must not hold up the next accept
                 S.AuthenticateAsServer(certificate, true, SslProtocols.Tls12, false);
+                C.ReceiveTimeout = 0;
                 if (!S.IsAuthenticated) return;
                 HMSConnection conn = new HMSConnection() { ssl = S };
                 S.BeginRead(conn.ReadBuffer, 0, conn.ReadBuffer.Length, ReadCallbackHMS, conn);
@@ -137,8 +139,11 @@ namespace EPLEXServer
         }
         private bool CertificateValidation(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
+            // Mono's TLS reports a chain error for every client certificate, even one whose root is trusted: the chain
+            // is checked here against the machine's trusted roots, as ValidOffline does for the server's own certificate
             if (sslPolicyErrors == SslPolicyErrors.None ||
-                sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors) // Self signed certifs have this error
+                (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors && IsMono &&
+                 ValidOffline(new X509Certificate2Collection(new X509Certificate2(certificate))).Count > 0))
             {
                 return true;
             }
