@@ -567,10 +567,9 @@ namespace EVVETIA.GEN.Server.Tools
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
                     // Update encoder info
-                    oData = GetObject(EncID, clientType, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref iObjectIndex);
-                    // The lookup uses EncID with the caller's clientType, and the requester fields
-                    // are set only when such a record exists; the encoder status step below runs
-                    // either way.
+                    oData = GetObject(EncID, EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient, EVVETIA.GEN.Tools.EVVETIATools.eWinAppType.none, ref iObjectIndex);
+                    // The requester fields are set on the encoder's record only when it exists; the
+                    // encoder status step below runs either way.
                     if (oData != null)
                     {
                         oData.m_ReqComputerName = ReqComputerName;
@@ -742,28 +741,30 @@ namespace EVVETIA.GEN.Server.Tools
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
                     TakeResource();
+                    EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                     foreach (CMonObjDesc SearchData in ListOfMonObj)
                     {
                         if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.EncoderClient)
                         {
                             if (SearchData.m_ExtraInfo == sWorkstationName)
                             {
-                                // The first matching record that is logged out or unavailable ends
-                                // the scan with SYMELOR_MON_ENCODER_NOT_REGISTERED; matches
-                                // earlier in the list have already been refreshed by then.
+                                // A matching record that is logged out or unavailable makes the result
+                                // SYMELOR_MON_ENCODER_NOT_REGISTERED; the scan goes on, so the live
+                                // encoders after it are refreshed too.
                                 if ((SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.LoggedOut) ||
                                     (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.ServerNotAvailable) ||
                                     (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.NotAvailable))
                                 {
-                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
+                                    eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.EncoderNotRegistered;
+                                    continue;
                                 }
                                 // Update status
                                 SearchData.m_LastHeartbeatDetectionUTC = DateTime.Now.ToUniversalTime();
                             }
                         }
                     }
-                    // Returned even when no record matched the workstation name.
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
+                    // Success also when no record matched the workstation name.
+                    return eRet;
                 }
                 return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
             }
@@ -2229,7 +2230,9 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 // Stages every value of the new record in the static fields and then calls
                 // AddObject, which copies them into the list. The lookup below decides whether a
-                // ticket is drawn and which logout time carries over.
+                // ticket is drawn and which logout time carries over. The mutex is held throughout,
+                // so that logins on other threads (and GetNext) do not stage in between.
+                TakeResource();
                 CMonObjDesc oData = null;
                 int iObjectIndex = 0;
 
@@ -2331,6 +2334,10 @@ namespace EVVETIA.GEN.Server.Tools
             catch (Exception ex)
             {
                 m_EventLogger.LogError("MONMB007", ex);
+            }
+            finally
+            {
+                ReleaseResource();
             }
             return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.UnmanagedError;
         }
@@ -2651,11 +2658,12 @@ namespace EVVETIA.GEN.Server.Tools
             try
             {
                 // Same scan as EncoderBatchSignalHeartbeat, but over PMS records, matching
-                // m_ExtraInfo to the workstation name. The first matching PMS that is logged out
-                // or unavailable stops the scan with SYMELOR_MON_PMS_NOT_REGISTERED.
+                // m_ExtraInfo to the workstation name. A matching PMS that is logged out or
+                // unavailable makes the result SYMELOR_MON_PMS_NOT_REGISTERED; the scan goes on.
                 if (ValidateSessionTicket(ulSessionTicket) == true)
                 {
                     TakeResource();
+                    EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
                     foreach (CMonObjDesc SearchData in ListOfMonObj)
                     {
                         if (SearchData.m_ClientType == EVVETIA.GEN.Tools.EVVETIATools.eClientType.PMSClient)
@@ -2666,14 +2674,15 @@ namespace EVVETIA.GEN.Server.Tools
                                     (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.ServerNotAvailable) ||
                                     (SearchData.m_ClientStatus == EVVETIA.GEN.Tools.EVVETIATools.eClientStatus.NotAvailable))
                                 {
-                                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.PMSNotRegistered;
+                                    eRet = EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.PMSNotRegistered;
+                                    continue;
                                 }
                                 // Update status
                                 SearchData.m_LastHeartbeatDetectionUTC = DateTime.Now.ToUniversalTime();
                             }
                         }
                     }
-                    return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;
+                    return eRet;
                 }
                 return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.InvalidSessionTicket;
             }
@@ -3075,8 +3084,8 @@ namespace EVVETIA.GEN.Server.Tools
         }
 
         /// <summary>
-        /// Stores obj at iObjectIndex under the mutex. Callers pass the index that GetObject or
-        /// GetObjectWithMatchingSessionTicket returned together with obj.
+        /// Stores obj at its place in the list under the mutex. Callers pass the index that GetObject or
+        /// GetObjectWithMatchingSessionTicket returned together with obj, which may be stale by now.
         /// </summary>
         private EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes UpdateObject(CMonObjDesc obj, int iObjectIndex)
         {
@@ -3084,6 +3093,9 @@ namespace EVVETIA.GEN.Server.Tools
             {
                 TakeResource();
 
+                // obj is the list's own record: its position now, as a record before it may have been
+                // removed since GetObject gave the index
+                iObjectIndex = ListOfMonObj.IndexOf(obj);
                 ListOfMonObj[iObjectIndex] = obj;
 
                 return EVVETIA.GEN.Tools.EVVETIATools.eMonRetCodes.Success;

@@ -26,6 +26,12 @@ namespace Tests.ServerTools
             // an encoder logging in next must not carry this ticket, which would outlive the logout below
             ulong none = 0;
             Assert.Equal(eMonRetCodes.Success, mm.Login(102, "enc0", eClientType.EncoderClient, ref none));
+            // the operator's request for the encoder is recorded on the encoder
+            Assert.Equal(eMonRetCodes.Success, mm.ClientRequestEncoder(101, eClientType.WebClient, 102, 5, "opr-pc", "alice", false, ticket));
+            long encoderStatus = 0; string computer = null, requester = null; bool cleaning = false;
+            Assert.Equal(0UL, mm.GetEncoderStatus(102, ref encoderStatus, ref computer, ref requester, ref cleaning, ticket));
+            Assert.Equal("alice", requester);
+            Assert.Equal(eMonRetCodes.Success, mm.ClientCloseRequest(101, eClientType.WebClient, eWinAppType.none, ticket));
 
             Assert.Equal(eMonRetCodes.Success, mm.ClientSignalHeartbeat(101, eClientType.WebClient, eWinAppType.none, "sess-1", ticket));
             // another browser session of the same operator is not this client
@@ -50,6 +56,10 @@ namespace Tests.ServerTools
             // an encoder busy with a request refuses Logout; the timer must still log it out
             Assert.Equal(eMonRetCodes.Success, mm.EncoderIsProcessingRequest(203, 7, server));
             Assert.Equal(eMonRetCodes.ResourceIsProcessingRequest, mm.Logout(203, eClientType.EncoderClient, server));
+            // a logged-out encoder of a workstation must not keep its later encoders from their batch heartbeat
+            Assert.Equal(eMonRetCodes.Success, mm.Login(204, "encws", eClientType.EncoderClient, ref none));
+            Assert.Equal(eMonRetCodes.Success, mm.Logout(204, eClientType.EncoderClient, server));
+            Assert.Equal(eMonRetCodes.Success, mm.Login(205, "encws", eClientType.EncoderClient, ref none));
 
             mm.SetWebClientHeartbeatTimeout(3);
             try
@@ -61,11 +71,13 @@ namespace Tests.ServerTools
                         Status(mm, 203, eClientType.EncoderClient, server) != eClientStatus.LoggedOut))
                 {
                     Assert.Equal(eMonRetCodes.Success, mm.ClientSignalHeartbeat(201, eClientType.PMSClient, 0));
+                    Assert.Equal(eMonRetCodes.EncoderNotRegistered, mm.EncoderBatchSignalHeartbeat("encws", server));
                     Thread.Sleep(500);
                 }
                 Assert.Equal(eClientStatus.LoggedOut, Status(mm, 202, eClientType.PMSClient, server));
                 Assert.Equal(eClientStatus.LoggedOut, Status(mm, 203, eClientType.EncoderClient, server));
                 Assert.Equal(eClientStatus.LoggedIn, Status(mm, 201, eClientType.PMSClient, server));
+                Assert.Equal(eClientStatus.LoggedIn, Status(mm, 205, eClientType.EncoderClient, server));
                 Assert.Equal(eMonRetCodes.ClientNotRegistered, mm.ClientSignalHeartbeat(202, eClientType.PMSClient, 0));
             }
             finally
