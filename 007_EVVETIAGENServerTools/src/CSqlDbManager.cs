@@ -144,8 +144,7 @@ namespace EVVETIA.GEN.Server.Tools
 					cmd.Parameters.Add(new SqlParameter("@activeEndTime", activeEndTime));
 
 					// Initiate command
-					SqlServices.ExecuteStoredProc("[spCreateJobBackup]", EvvetiaTools.LoadSqlParameters(cmd));
-					bSucceeded = true;
+					bSucceeded = SqlServices.ExecuteStoredProc("[spCreateJobBackup]", EvvetiaTools.LoadSqlParameters(cmd)) != -1;
 				}
 
 				catch (Exception e)
@@ -352,8 +351,7 @@ namespace EVVETIA.GEN.Server.Tools
 				cmd.Parameters.Add(new SqlParameter("@file", bkpLocation));
 
 				// Initiate command
-				SqlServices.ExecuteStoredProc("[spExecuteBackupKeepLastWeek]", EvvetiaTools.LoadSqlParameters(cmd));
-				bSucceeded = true;
+				bSucceeded = SqlServices.ExecuteStoredProc("[spExecuteBackupKeepLastWeek]", EvvetiaTools.LoadSqlParameters(cmd)) != -1;
 			}
 
 			catch (Exception e)
@@ -391,8 +389,7 @@ namespace EVVETIA.GEN.Server.Tools
 				cmd.Parameters.Add(new SqlParameter("@file", bkpLocation));
 
 				// Initiate command
-				SqlServices.ExecuteStoredProc("[spExecuteBackupKeepLastWeek]", EvvetiaTools.LoadSqlParameters(cmd));
-				bSucceeded = true;
+				bSucceeded = SqlServices.ExecuteStoredProc("[spExecuteBackupKeepLastWeek]", EvvetiaTools.LoadSqlParameters(cmd)) != -1;
 			}
 
 			catch (Exception e)
@@ -432,8 +429,7 @@ namespace EVVETIA.GEN.Server.Tools
 				cmd.Parameters.Add(new SqlParameter("@file", bkpLocation));
 
 				// Initiate command
-				SqlServices.ExecuteStoredProc("[spExecuteBackupKeepLastWeek]", EvvetiaTools.LoadSqlParameters(cmd));
-				bSucceeded = true;
+				bSucceeded = SqlServices.ExecuteStoredProc("[spExecuteBackupKeepLastWeek]", EvvetiaTools.LoadSqlParameters(cmd), cmd.CommandTimeout) != -1;
 			}
 
 			catch (Exception e)
@@ -470,8 +466,7 @@ namespace EVVETIA.GEN.Server.Tools
 				cmd.Parameters.Add(new SqlParameter("@frequency", noMonths));
 
 				// Initiate command
-				SqlServices.ExecuteStoredProc("[spExecutePurge]", EvvetiaTools.LoadSqlParameters(cmd));
-				bSucceeded = true;
+				bSucceeded = SqlServices.ExecuteStoredProc("[spExecutePurge]", EvvetiaTools.LoadSqlParameters(cmd)) != -1;
 			}
 
 			catch (Exception e)
@@ -511,8 +506,7 @@ namespace EVVETIA.GEN.Server.Tools
 				cmd.Parameters.Add(new SqlParameter("@frequency", noMonths));
 
 				// Initiate command
-				SqlServices.ExecuteStoredProc("[spExecutePurge]", EvvetiaTools.LoadSqlParameters(cmd));
-				bSucceeded = true;
+				bSucceeded = SqlServices.ExecuteStoredProc("[spExecutePurge]", EvvetiaTools.LoadSqlParameters(cmd), cmd.CommandTimeout) != -1;
 			}
 
 			catch (Exception e)
@@ -553,8 +547,7 @@ namespace EVVETIA.GEN.Server.Tools
 				cmd.Parameters.Add(new SqlParameter("@unitType", UnitType));
 
 				// Initiate command
-				SqlServices.ExecuteStoredProc("[spExecutePurge]", EvvetiaTools.LoadSqlParameters(cmd));
-				bSucceeded = true;
+				bSucceeded = SqlServices.ExecuteStoredProc("[spExecutePurge]", EvvetiaTools.LoadSqlParameters(cmd), cmd.CommandTimeout) != -1;
 			}
 
 			catch (Exception e)

@@ -924,15 +924,15 @@ namespace EVVETIA.GEN.Server.Tools
 	        return iRet;
         }
 
-		public int ExecuteStoredProc(string spName, SqlParameter[] spParams)
-		// execute a sql stored proc
+		public int ExecuteStoredProc(string spName, SqlParameter[] spParams, int iCmdTimeOut = 0)
+		// execute a sql stored proc; a caller's longer timeout wins, as in RestoreDatabase
 		{
 			int i_returnValue = -1;
 
 			SqlConnection conn = ConnectToSqlDb();
 			SqlCommand cmd = new SqlCommand(spName, conn);
 			cmd.CommandType = CommandType.StoredProcedure;
-			cmd.CommandTimeout = sqlTimeout;
+			cmd.CommandTimeout = iCmdTimeOut > sqlTimeout ? iCmdTimeOut : sqlTimeout;
 		
 			try
 			{

@@ -190,6 +190,8 @@ namespace Tests.ServerTools
             Assert.True(manager.ExecuteBackupKeepLastWeek(sql.File("Weekly.bak"), ticket));
             Assert.True(File.Exists(sql.File("Weekly.bak")));
             Assert.True(master.RestoreDatabase("Weekly", sql.File("Weekly.bak"), SQLServerType.SQLServer2005));
+            // a backup the procedure fails to write is no success
+            Assert.False(manager.ExecuteBackupKeepLastWeek(sql.File("missing/Weekly.bak"), ticket, 120));
         }
 
         [Fact]
