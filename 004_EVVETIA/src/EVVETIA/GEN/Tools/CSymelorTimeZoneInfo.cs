@@ -267,7 +267,12 @@ namespace EVVETIA.GEN.Tools
         public TimeZoneInfo TimeZoneInfo
         {
             get { return m_TimeZoneInfo; }
-            set { m_TimeZoneInfo = value; }
+            set
+            {
+                m_TimeZoneInfo = value;
+                // the new zone's rules, which the constructors load through Init
+                m_TZAdjustments = value == null ? null : value.GetAdjustmentRules();
+            }
         }
         #endregion
 

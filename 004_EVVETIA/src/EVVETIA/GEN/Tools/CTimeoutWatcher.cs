@@ -321,6 +321,7 @@ namespace EVVETIA.GEN.Tools
                 if (Instance.LogEvent != null)
                     Instance.LogEvent.LogError("RemoveWatch failed: ", ex);
                 Instance.manualAddListEvent.Set();
+                Instance.manualWatchListEvent.Set();
                 return false;
             }
 

@@ -29,7 +29,9 @@ namespace EVVETIA.GEN.Tools
                     rk.Close();
 
                     DirectoryInfo directoryInfo = new FileInfo(folderPath).Directory;
-                    DirectoryInfo parentDir = directoryInfo == null ? null : directoryInfo.Parent;
+                    // the suite folder holds the ini: the exe's own folder in the first format, its parent in the other
+                    DirectoryInfo parentDir = directoryInfo == null ? null :
+                        File.Exists(Path.Combine(directoryInfo.FullName, SaflokIniFileName)) ? directoryInfo : directoryInfo.Parent;
 
                     if (parentDir != null)
                     {
