@@ -21,9 +21,10 @@ namespace Multi_SegmentRESTLibrary
         {
             // Check for an token in the authorization header
             WebHeaderCollection headers = context.IncomingRequest.Headers;
-            // The whole header value is passed on unchanged, so any scheme prefix such as "Bearer
-            // " stays part of the string that is parsed.
+            // The standard "Bearer " scheme prefix is not part of the token; a bare token is taken as it is.
             string authorization = headers.Get("Authorization");
+            if (authorization != null && authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+                authorization = authorization.Substring("Bearer ".Length).Trim();
 
             // Validate the token
             JwtSecurityToken token = authorization.Validate(out message);

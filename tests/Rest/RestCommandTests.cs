@@ -132,6 +132,9 @@ namespace Tests.Rest
             using (HttpWebResponse response = Post("AddCommandToQueue", json, Token("Lock_Control")))
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.Contains("M_uDHSP uDHSP_LockControl 00-11-22-33-44-55 7 RemoteUnlock", hms.Host.HandedOn());
+            // the same token with the standard scheme prefix
+            using (HttpWebResponse response = Post("AddCommandToQueue", json, "Bearer " + Token("Lock_Control")))
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         }
 
         [Fact]
