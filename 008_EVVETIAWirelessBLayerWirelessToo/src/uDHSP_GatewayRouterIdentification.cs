@@ -261,7 +261,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         public IList<ControllerInfo> GetControllerList()
         {
             // access method to protect list from external modification
-            return m_ControllerList.AsReadOnly();
+            // null after JsonDeserialization, which neither runs the constructor nor carries the list
+            return (m_ControllerList ?? new List<ControllerInfo>()).AsReadOnly();
         }
         #endregion base class overrides
 

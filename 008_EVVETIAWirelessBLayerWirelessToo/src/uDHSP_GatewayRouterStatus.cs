@@ -53,6 +53,7 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         private List<ControllerStatusInfo> m_ControllerList = null;
 
         private byte m_ControllerType;
+        [DataMember(Name = "ControllerType")]
         public byte ControllerType
         {
             get
@@ -273,7 +274,8 @@ namespace EVVETIA.Wireless.BLayer.WirelessTools
         /// <returns></returns>
         public IList<ControllerStatusInfo> GetControllerList()
         {
-            return m_ControllerList.AsReadOnly();
+            // null after JsonDeserialization, which neither runs the constructor nor carries the list
+            return (m_ControllerList ?? new List<ControllerStatusInfo>()).AsReadOnly();
         }
 
         [Serializable]

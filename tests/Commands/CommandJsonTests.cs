@@ -109,5 +109,16 @@ namespace Tests.Commands
             var lockControl = new uDHSP_LockControl(eMultiSegmentMessageClass.Lock_Control, eWirelessTechnology.EPlex) { OperatorName = "Zoë" };
             Assert.Equal("Zoë", uDHSP_LockControl.JsonDeserialization(lockControl.JsonSerialization()).OperatorName);
         }
+
+        [Fact]
+        public void GatewayStatusAndIdentification_ReadBackFromTheirJson()
+        {
+            var status = new uDHSP_GatewayRouterStatus(eMultiSegmentMessageClass.Gateway_Status, eWirelessTechnology.EPlex) { ControllerType = 2 };
+            uDHSP_GatewayRouterStatus statusBack = uDHSP_GatewayRouterStatus.JsonDeserialization(status.JsonSerialization());
+            Assert.Equal(2, statusBack.ControllerType);
+            Assert.Empty(statusBack.GetControllerList());
+            var identification = new uDHSP_GatewayRouterIdentification(eMultiSegmentMessageClass.Gateway_Identification, eWirelessTechnology.EPlex);
+            Assert.Empty(uDHSP_GatewayRouterIdentification.JsonDeserialization(identification.JsonSerialization()).GetControllerList());
+        }
     }
 }
