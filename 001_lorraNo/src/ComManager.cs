@@ -1273,7 +1273,6 @@ namespace lorraNo
                         Status.MiscellaneousRequestAttributes = XDHSP_MiscellaneousRequest.eMiscellaneousRequestAttributes.ESGIP_HUB_MISC_INTERNAL_GATEWAY_ONLINE;
                         Status.ClientTransactionID = InternalClientTransID;
                     }
-                    Status.ClientTransactionID = 0;
                     Status.ClientTransactionStatus = eTransactionStatus.Pending;
                     Status.DetailEventID = eWirelessCommandType.None;
                     Status.DeviceID = 0;
