@@ -147,8 +147,10 @@ namespace Tests.Tools
             var sydney = new CSymelorTimeZoneInfo(System.TimeZoneInfo.FindSystemTimeZoneById("Australia/Sydney"), 2024);
             Assert.Equal(new System.DateTime(2024, 10, 6, 2, 0, 0), sydney.TransitionStartDateTime);
             Assert.InRange(sydney.TransitionEndtDateTime, new System.DateTime(2025, 4, 6, 2, 59, 59), new System.DateTime(2025, 4, 6, 3, 0, 0));
-            // a zone set through the property, in its daylight period now (one of the two always is)
-            var zone = new[] { ny, sydney }.Select(z => z.TimeZoneInfo).First(z => z.IsDaylightSavingTime(System.DateTime.UtcNow));
+            // a zone set through the property, in its daylight period now, also by the class's reckoning (UtcNow + base
+            // offset); one of the two always is
+            var zone = new[] { ny, sydney }.Select(z => z.TimeZoneInfo).First(z => z.IsDaylightSavingTime(System.DateTime.UtcNow) &&
+                z.IsDaylightSavingTime(System.DateTime.UtcNow + z.BaseUtcOffset));
             var set = new CSymelorTimeZoneInfo { TimeZoneInfo = zone };
             System.DateTime expected = System.DateTime.UtcNow + zone.BaseUtcOffset + System.TimeSpan.FromHours(1);
             Assert.InRange(set.GetCurrentTimezoneDateTime(), expected.AddSeconds(-5), expected.AddSeconds(5));

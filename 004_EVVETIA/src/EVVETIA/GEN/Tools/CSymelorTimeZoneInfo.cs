@@ -270,8 +270,8 @@ namespace EVVETIA.GEN.Tools
             set
             {
                 m_TimeZoneInfo = value;
-                // the new zone's rules, which the constructors load through Init
-                m_TZAdjustments = value == null ? null : value.GetAdjustmentRules();
+                // the new zone's rules and transitions, as the constructors load them
+                if (value != null) Init();
             }
         }
         #endregion
