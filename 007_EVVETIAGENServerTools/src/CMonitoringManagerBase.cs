@@ -475,8 +475,8 @@ namespace EVVETIA.GEN.Server.Tools
                 oData.m_eObjectStatus = ObjectStatus;
                 oData.m_SkipTicketValidation = SkipTicketValidation;
 
-                // Only the Add itself runs under the mutex here. The lookup and the removal above
-                // each take and release it on their own.
+                // Login, the caller, holds the mutex through the whole add; the lookup, the removal
+                // and the Add take it again (it is recursive).
                 TakeResource();
                 ListOfMonObj.Add(oData);
                 ReleaseResource();
