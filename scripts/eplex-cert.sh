@@ -38,8 +38,8 @@ keyUsage=critical,digitalSignature,keyEncipherment"
     chmod 600 "$DIR"/*.key "$DIR"/*.pfx
 fi
 
-# Mono's machine stores (certmgr -m); on Windows import server-$IP.pfx into LocalMachine\My and ca.crt
-# into Trusted Root instead.
+# Mono's machine stores (certmgr -m); on Windows import server-$IP.pfx into LocalMachine\My, and ca.crt and
+# HMS's certs/$IP.crt into Trusted Root instead.
 certmgr -add -c -m Trust "$DIR/ca.crt" >/dev/null
 certmgr -add -c -m My "$DIR/server-$IP.crt" >/dev/null
 certmgr -importKey -c -m -p "$PASS" My "$DIR/server-$IP.pfx" >/dev/null
