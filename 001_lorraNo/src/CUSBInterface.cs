@@ -846,6 +846,8 @@ namespace lorraNo
                             }
                             ReceivingFromGateway.Set();
                         }
+                        if (Type.GetType("Mono.Runtime") != null)   // Mono's Set wakes no waiter that the Reset above comes before: let a sender take its turn as on Windows
+                            Thread.Sleep(1);
                     }
                 } while (bStopReceiveGatewayThread == false);
                 bReceiveGatewayThreadStopped = true;
