@@ -449,7 +449,7 @@ namespace lorraNo
                 else
                 {
                     M_XDHSP GWYAdapterNotifyStatus = new M_XDHSP();
-                    XDHSP GWYAdapterNotifyMsgObj = GetXDHSPMessage(byStatusMsg, ref bGetMsgResult);
+                    DHSP GWYAdapterNotifyMsgObj = GetXDHSPMessage(byStatusMsg, ref bGetMsgResult);
 
                     bDeSerializeSuccess = GWYAdapterNotifyMsgObj != null && bGetMsgResult;
                     bDeSerializeSuccess = GWYAdapterNotifyStatus.DeSerialize(byStatusMsg, true, eWirelessTechnology.ZIGBEE_WIRELESS_TECHNOLOGY);
@@ -1157,12 +1157,12 @@ namespace lorraNo
 
         /// <summary>
         /// Converts a data stream received from a compatible zigbee-only gateway,
-        /// into an XDHSP object type.
+        /// into an XDHSP object type (an uDHSP one where it parses only as multi-segment).
         /// </summary>
         /// <param name="FullStreamFromGateway">Byte array of data from the gateway</param>
         /// <param name="bGetXDHSPResult">Result of the conversion to be reported</param>
-        /// <returns>XDHSP object that was built</returns>
-        public XDHSP GetXDHSPMessage(byte[] FullStreamFromGateway, ref bool bGetXDHSPResult)
+        /// <returns>XDHSP or uDHSP object that was built</returns>
+        public DHSP GetXDHSPMessage(byte[] FullStreamFromGateway, ref bool bGetXDHSPResult)
         {
             try
             {
@@ -1181,6 +1181,11 @@ namespace lorraNo
                 {
                     M_uDHSP uDHSPZigBee = new M_uDHSP();
                     bMsgSerializeResult = uDHSPZigBee.DeSerialize(FullStreamFromGateway, HMS._serviceType);
+                    if (bMsgSerializeResult)
+                    {
+                        bGetXDHSPResult = true;
+                        return uDHSPZigBee.GetMessage();
+                    }
                 }
 
                 bGetXDHSPResult = bMsgSerializeResult;

@@ -73,6 +73,13 @@ namespace Tests.Gateways
                 Assert.NotNull(hms.ToServer(Json(mac), "\"MiscellaneousRequest\":" +
                     (int)XDHSP_MiscellaneousRequest.eMiscellaneousRequestAttributes.ESGIP_HUB_MISC_INTERNAL_GATEWAY_ONLINE));
             }
+
+            // the same converter gives back a stream that parses only as multi-segment as what it parsed
+            bool parsed = false;
+            object status = HMS.eComManagerObj.GetXDHSPMessage(
+                Command(new M_uDHSP(eMultiSegmentMessageClass.Gateway_Status, HMS._serviceType), mac, 56).Serialize(), ref parsed);
+            Assert.True(parsed);
+            Assert.IsType<uDHSP_GatewayRouterStatus>(status);
         }
 
         [Fact]
